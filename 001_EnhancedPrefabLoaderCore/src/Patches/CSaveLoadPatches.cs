@@ -1,0 +1,32 @@
+using EnhancedPrefabLoader.Core.Services.Internal;
+using HarmonyLib;
+using System.IO;
+
+namespace EnhancedPrefabLoader.Core.Patches;
+
+[HarmonyPatch(typeof(CSaveLoad))]
+class CSaveLoadPatches
+{
+    [HarmonyPatch(nameof(CSaveLoad.Save))]
+    [HarmonyPrefix]
+    private static void SavePrefix(int saveSlotIndex, bool skipJSONSave)
+    {
+        // The folder is created first so the per-slot write has somewhere to go.
+        if (!Directory.Exists($"{UnityEngine.Application.persistentDataPath}/PrefabLoader")) Directory.CreateDirectory($"{UnityEngine.Application.persistentDataPath}/PrefabLoader");
+        EplRuntimeData.Services.SaveDataManager.SaveToFile(
+            $"{UnityEngine.Application.persistentDataPath}/PrefabLoader/EnhancedPrefabLoader_{saveSlotIndex}");
+    }
+
+    [HarmonyPatch(nameof(CSaveLoad.Load))]
+    [HarmonyPrefix]
+    private static void LoadPrefix(int slotIndex)
+    {
+        SaveDataService saveDataService = EplRuntimeData.Services.SaveDataManager;
+        string path = $"{UnityEngine.Application.persistentDataPath}/PrefabLoader/EnhancedPrefabLoader_{slotIndex}";
+        // With no file for this slot, the service keeps whatever data it already holds.
+        if (File.Exists(path))
+        {
+            saveDataService.LoadFromFile(path);
+        }
+    }
+}
