@@ -81,5 +81,62 @@ namespace CollectionWeaver.Extensions
 
             return false;
         }
+
+        /// <summary>
+        /// Generic instances match when they close the same generic type over equivalent
+        /// arguments, e.g. Predicate&lt;!0&gt; in a List&lt;int&gt; call and Predicate&lt;T&gt; in
+        /// ListInterceptor&lt;T&gt;.
+        /// </summary>
+        internal static bool IsEquivalentTo(
+            this GenericInstanceType source,
+            GenericInstanceType target,
+            GenericInstanceType genericContext = null)
+        {
+            if (source.ElementType.FullName != target.ElementType.FullName
+                || source.GenericArguments.Count != target.GenericArguments.Count)
+                return false;
+
+            for (int i = 0; i < source.GenericArguments.Count; i++)
+            {
+                if (!source.GenericArguments[i].IsEquivalentTo(target.GenericArguments[i], genericContext))
+                    return false;
+            }
+            return true;
+        }
+
+        internal static bool IsEquivalentTo(
+            this ArrayType source,
+            ArrayType target,
+            GenericInstanceType genericContext = null)
+            => source.Rank == target.Rank && source.ElementType.IsEquivalentTo(target.ElementType, genericContext);
+
+        /// <summary>
+        /// Two type parameters match by position, e.g. List's !0 and ListInterceptor's T. Otherwise a
+        /// type parameter stands for the context's argument at its position, which must be
+        /// equivalent to the other type. A method parameter, a missing context or an out-of-range
+        /// position gives false.
+        /// </summary>
+        internal static bool TryResolveAndMatch(
+            this GenericParameter genericParameter,
+            TypeReference other,
+            GenericInstanceType genericContext)
+        {
+            if (other is GenericParameter otherParameter)
+                return genericParameter.Type == otherParameter.Type && genericParameter.Position == otherParameter.Position;
+
+            if (genericContext is null
+                || genericParameter.Type != GenericParameterType.Type
+                || genericParameter.Position >= genericContext.GenericArguments.Count)
+                return false;
+
+            var resolved = genericContext.GenericArguments[genericParameter.Position];
+
+            // An argument that is itself a type parameter cannot be resolved further here, and
+            // other is not one, so they differ. Stopping also keeps this from recursing forever.
+            if (resolved is GenericParameter)
+                return false;
+
+            return resolved.IsEquivalentTo(other, genericContext);
+        }
     }
 }
