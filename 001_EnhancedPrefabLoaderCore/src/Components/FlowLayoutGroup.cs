@@ -29,7 +29,7 @@ public class FlowLayoutGroup : LayoutGroup
     /// The transparent Image makes the whole area catch drags, and RectMask2D clips the content.
     /// The scroll view acts as its own viewport.
     /// </summary>
-    public static GameObject Create(Transform parent, bool isScrollable)
+    public static GameObject Create(Transform parent, bool isScrollable = true)
     {
         var scrollView = new GameObject("FlowLayoutGroup", typeof(RectTransform), typeof(ScrollRect),
                                         typeof(ScrollRectAutoScroller), typeof(Image), typeof(RectMask2D));

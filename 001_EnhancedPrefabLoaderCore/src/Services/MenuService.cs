@@ -1,5 +1,5 @@
 using EnhancedPrefabLoader.API.Services;
-using EnhancedPrefabLoader.Core.Components.NestedMenu;
+using static EnhancedPrefabLoader.Core.Components.NestedMenu;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@ using ILogger = CollectionWeaver.Core.ILogger;
 using LogLevel = CollectionWeaver.Core.LogLevel;
 using BepInEx.Logging;
 
-namespace EnhancedPrefabLoader.Prepatch
+namespace EnhancedPrefabLoader.Prepatch.Loggers
 {
     /// <summary>
     /// Forwards CollectionWeaver log lines to a BepInEx log source, mapping each level to the

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BundleAssetsPreloader;
+using static BundleAssetsPreloader;
 using EnhancedPrefabLoader.API.Models;
 using EnhancedPrefabLoader.Core.Cards;
 using EnhancedPrefabLoader.Core.Cards.ExpGenerators;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using System.Linq;
-using BundleAssetsPreloader;
+using static BundleAssetsPreloader;
 using EnhancedPrefabLoader.API.Extensions;
 using EnhancedPrefabLoader.API.Models;
 using EnhancedPrefabLoader.Core.Cards.PriceGenerators;

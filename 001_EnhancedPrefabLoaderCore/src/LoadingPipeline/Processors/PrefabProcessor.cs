@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using BundleAssetsPreloader;
+using static BundleAssetsPreloader;
 using EnhancedPrefabLoader.API.Models;
 using EnhancedPrefabLoader.Core.Extensions;
 using EnhancedPrefabLoader.Core.Models.Runtime;
@@ -79,12 +79,12 @@ internal class PrefabProcessor
         // registered data points at that object's InteractableObject component.
         ProcessVideoClips(prefabObj, prefab.VideoClips, prefab.Name, bundleInfo.BundlePath);
 
-        Services.ScriptHookService.ScanPrefab(prefabObj, bundleInfo);
+        EplRuntimeData.Services.ScriptHookService.ScanPrefab(prefabObj, bundleInfo);
 
         bundleInfo.furnitureTypes.Add(objectType);
         // Assigning by key replaces any existing entry, so the last prefab with a given object
         // type wins.
-        Assets.FurnitureLibrary.FurnitureData[objectType] = newFurnitureData;
+        EplRuntimeData.Assets.FurnitureLibrary.FurnitureData[objectType] = newFurnitureData;
     }
 
     /// <summary>
@@ -123,17 +123,17 @@ internal class PrefabProcessor
 
             ProcessVideoClips(prefabObj, prefab.VideoClips, prefab.Name, bundleInfo.BundlePath);
 
-            Services.ScriptHookService.ScanPrefab(prefabObj, bundleInfo);
+            EplRuntimeData.Services.ScriptHookService.ScanPrefab(prefabObj, bundleInfo);
 
             // Parsed only after the prefab has been patched, so an undefined DecoObject name
             // throws after that work is done.
             var decoObject = global::System.Enum.Parse<EDecoObject>(prefab.DecoObject);
             bundleInfo.decoObjects.Add(decoObject);
-            Assets.DecoLibrary.DecoObjectData[decoObject] = data;
+            EplRuntimeData.Assets.DecoLibrary.DecoObjectData[decoObject] = data;
 
             // A fresh save entry keyed by bundle id and deco object. DecoCountListHandler reads
             // and writes item counts through this entry.
-            Services.SaveDataManager.RegisterSaveData<EDecoObject, DecoSaveData>(bundleInfo.BundleId, decoObject,
+            EplRuntimeData.Services.SaveDataManager.RegisterSaveData<EDecoObject, DecoSaveData>(bundleInfo.BundleId, decoObject,
                 new DecoSaveData());
         }
         else
@@ -165,27 +165,27 @@ internal class PrefabProcessor
             if (prefab.IsDecoWallTexture)
             {
                 bundleInfo.wallTextures.Add(prefab.Name);
-                Assets.DecoLibrary.DecoWallTextureData.Add(data);
+                EplRuntimeData.Assets.DecoLibrary.DecoWallTextureData.Add(data);
 
-                Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
+                EplRuntimeData.Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
                     bundleInfo.BundleId, DecoFlags.WallTexture.ToString(), prefab.Name, new DecoSaveData());
             }
 
             if (prefab.IsDecoFloorTexture)
             {
                 bundleInfo.floorTextures.Add(prefab.Name);
-                Assets.DecoLibrary.DecoFloorTextureData.Add(data);
+                EplRuntimeData.Assets.DecoLibrary.DecoFloorTextureData.Add(data);
 
-                Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
+                EplRuntimeData.Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
                     bundleInfo.BundleId, DecoFlags.FloorTexture.ToString(), prefab.Name, new DecoSaveData());
             }
 
             if (prefab.IsDecoCeilingTexture)
             {
                 bundleInfo.ceilingTextures.Add(prefab.Name);
-                Assets.DecoLibrary.DecoCeilingTextureData.Add(data);
+                EplRuntimeData.Assets.DecoLibrary.DecoCeilingTextureData.Add(data);
 
-                Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
+                EplRuntimeData.Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
                     bundleInfo.BundleId, DecoFlags.CeilingTexture.ToString(), prefab.Name, new DecoSaveData());
             }
         }

@@ -1,5 +1,7 @@
 using EnhancedPrefabLoader.Core.Assets;
 using EnhancedPrefabLoader.Core.Components;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 

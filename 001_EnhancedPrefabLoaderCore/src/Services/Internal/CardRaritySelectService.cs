@@ -1,5 +1,7 @@
 using EnhancedPrefabLoader.API.Extensions;
 using EnhancedPrefabLoader.Core.Components;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 

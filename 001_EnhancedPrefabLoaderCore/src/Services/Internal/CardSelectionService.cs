@@ -1,5 +1,7 @@
 using EnhancedPrefabLoader.Core.Extensions;
 using EnhancedPrefabLoader.Core.Models.Runtime;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace EnhancedPrefabLoader.Core.Services.Internal;
@@ -39,7 +41,7 @@ internal class CardSelectionService
         // Select random card from valid indices
         int validCards = InventoryBase.GetShownMonsterList(expansion)
                                      .Count *
-                         CPlayerData.GetCardAmountPerMonsterType(expansion, withConsiderFoilCheck: true);
+                         CPlayerData.GetCardAmountPerMonsterType(expansion, true);
         // Random.Range with ints excludes the maximum, so the index runs from 0 to validCards - 1.
         // validCards is the shown monster count times the cards per monster type.
         int cardIndex = Random.Range(0, validCards);
@@ -161,7 +163,7 @@ internal class CardSelectionService
         {
             // Only Ghost is checked for foils. Other expansions contribute only non-foil and
             // graded cards.
-            List<int> foilCards = CPlayerData.GetCardCollectedList(expansion, isFoil: true);
+            List<int> foilCards = CPlayerData.GetCardCollectedList(expansion, true);
             for (var i = 0; i < foilCards.Count; i++)
             {
                 if (foilCards[i] <= 0)
@@ -177,7 +179,7 @@ internal class CardSelectionService
                     continue; // Ignore card if the value is not in the boundaries
                 }
 
-                CardData cardData = CPlayerData.GetCardData(i, expansion, isFoil: true);
+                CardData cardData = CPlayerData.GetCardData(i, expansion, true);
                 if (!cardData.IsEqual(targetCard))
                 {
                     suitableCards.Add(cardData);

@@ -3,6 +3,9 @@ using EnhancedPrefabLoader.Core.Registry;
 using EnhancedPrefabLoader.Core.Models.SaveData;
 using EnhancedPrefabLoader.Core.Saves;
 using EnhancedPrefabLoader.Shared.Extensions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 
 namespace EnhancedPrefabLoader.Core.Services.Internal;

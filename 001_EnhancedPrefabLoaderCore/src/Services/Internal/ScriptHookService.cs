@@ -1,5 +1,8 @@
 using EnhancedPrefabLoader.Core.Components;
 using EnhancedPrefabLoader.API.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 

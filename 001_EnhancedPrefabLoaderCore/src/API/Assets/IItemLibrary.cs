@@ -1,0 +1,8 @@
+namespace EnhancedPrefabLoader.API.Assets;
+
+/// <summary>
+/// Store items registered by bundles.
+/// </summary>
+public interface IItemLibrary
+{
+}

@@ -1,0 +1,120 @@
+// Stand-in for the game's Assembly-CSharp (the game can't be had here): card UI, pack opening and binder behaviours.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Placeholder name: the plugin reaches this type only through InteractableAutoPackOpener.m_AutoCardOpenerUI.
+public class AutoCardOpenerUI : MonoBehaviour
+{
+    public void UpdatePackCountText(int count, int maxCount) { }
+}
+
+// Placeholder name: the plugin reaches this type only through CollectionBinderFlipAnimCtrl.m_BinderPageGrpList.
+public class BinderPageGrp : MonoBehaviour
+{
+    public List<Card3dUIGroup> m_CardList = new List<Card3dUIGroup>();
+    public void SetSingleCard(int cardIndex, CardData cardData, int cardCount, ECollectionSortingType sortingType) { }
+}
+
+public class Card3dUIGroup : MonoBehaviour
+{
+    public CardUI m_CardUI;
+    public GameObject m_CardBackMesh;
+    public TextMeshProUGUI m_GradeExpansionRarityText;
+    public void EvaluateCardGrade(CardData cardData) { }
+}
+
+public class Card3dUISpawner : CSingleton<Card3dUISpawner> { }
+
+public class CardExpansionSelectScreen : CSingleton<CardExpansionSelectScreen>
+{
+    public ControllerScreenUIExtension m_ControllerScreenUIExtension;
+    public GameObject m_ScreenGrp;
+    public static void OpenScreen(ECardExpansionType initCardExpansion) { }
+    public void OnPressButton(int index) { }
+}
+
+public class CardFanRandomizer : MonoBehaviour
+{
+    public List<GameObject> m_CardFanGrpList = new List<GameObject>();
+    public List<Material> m_PlayCardMatList = new List<Material>();
+    public List<MeshRenderer> m_MeshRendererList = new List<MeshRenderer>();
+    public void RandomizePlayCard() { }
+}
+
+public class CardOpeningSequence : MonoBehaviour
+{
+    public bool m_HasFoilCard;
+    public bool m_IsScreenActive;
+    public ECollectionPackType m_CollectionPackType;
+    public int m_CurrentOpenedCardIndex;
+    public int m_StateIndex;
+    public int m_TotalCardValue;
+    public int m_TotalExpGained;
+    public Item m_CurrentItem;
+    public List<bool> m_IsNewlList = new List<bool>();
+    public List<Card3dUIGroup> m_Card3dUIList = new List<Card3dUIGroup>();
+    public List<CardData> m_ManualOpenCardDataList = new List<CardData>();
+    public List<float> m_CardValueList = new List<float>();
+    public SkinnedMeshRenderer m_CardPackMesh;
+    public void ReadyingCardPack(Item item) { }
+    public void OpenScreen(ECollectionPackType collectionPackType, bool isMultiPack, bool isPremiumPack) { }
+    public void Update() { }
+}
+
+public class CardRaritySelectScreen : CSingleton<CardRaritySelectScreen>
+{
+    public GameObject m_ScreenGrp;
+    public int m_CurrentIndex;
+    public static void OpenScreen() { }
+    public void OnPressButton(int index) { }
+}
+
+public class CardUI : MonoBehaviour
+{
+    public Card3dUIGroup m_Card3dUIGroup;
+    public CardData m_CardData;
+    public GameObject m_CenterFoilGlitter;
+    public GameObject m_CenterFrameMaskGrp;
+    public GameObject m_EvoAndArtistNameGrp;
+    public GameObject m_FoilGrp;
+    public GameObject m_StatGrp;
+    public Image m_CardBGImage;
+    public Image m_CenterFrameImage;
+    public Image m_CenterFrameMaskImage;
+    public Image m_RarityImage;
+    public TextMeshProUGUI m_FirstEditionText;
+    public TextMeshProUGUI m_MonsterNameText;
+    public TextMeshProUGUI m_NumberText;
+    public CardData GetCardData() => m_CardData;
+    public void SetCardUI(CardData cardData) { m_CardData = cardData; }
+}
+
+public class CollectionBinderFlipAnimCtrl : MonoBehaviour
+{
+    public ECardExpansionType m_ExpansionType;
+    public ECollectionSortingType m_SortingType;
+    public int m_MaxIndex;
+    public List<BinderPageGrp> m_BinderPageGrpList = new List<BinderPageGrp>();
+    public List<int> m_SortedIndexList = new List<int>();
+    public void EnterViewUpCloseState() { }
+    public void SetCanUpdateSort(bool canUpdate) { }
+    public void SortByCardRarity() { }
+    public void UpdateBinderAllCardUI(int binderIndex, int pageIndex) { }
+}
+
+public class CollectionBinderUI : MonoBehaviour
+{
+    public GameObject m_ExpansionSelectScreen;
+    public List<Transform> m_ExpansionBtnList = new List<Transform>();
+    public void OnPressSwitchExpansion(int index) { }
+    public void OnPressSwitchToGradedAlbum() { }
+    public void OpenSortAlbumScreen(int sortingMethodIndex, int currentExpansionIndex, bool isGradedCardAlbum) { }
+}
+
+// Placeholder name: the plugin reaches this type only through CardShelf.m_ElectronicCardListener.
+public class ElectronicCardListener : MonoBehaviour
+{
+    public void UpdateCardUI(CardData cardData) { }
+}

@@ -1,0 +1,150 @@
+// Stand-in for the game's Assembly-CSharp (the game can't be had here): UI screens and panels, A to InteractionPlayerController
+// (the rest are in Screens.cs).
+using System.Collections;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BulkDonationBoxQuickFillScreen : UIScreenBase
+{
+    public ECardExpansionType m_CurrentCardExpansionType;
+    public void OnCardExpansionUpdated(CEventPlayer_OnCardExpansionSelectScreenUpdated evt) { }
+    public void OnPressChangeRarityButton() { }
+    public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) { }
+    public void RunBundleCardBulkFunction() { }
+}
+
+public class CheckPricePanelUI : UIElementPanel
+{
+    public EItemType m_ItemType;
+    public Image m_ItemImage;
+
+    public void InitItem(CheckPriceScreen checkPriceScreen, EItemType itemType)
+    {
+        m_ItemType = itemType;
+        ItemData itemData = InventoryBase.GetItemData(itemType);
+        m_ItemImage.sprite = itemData.icon;
+    }
+
+    public void InitCard(CheckPriceScreen checkPriceScreen, int index, ECardExpansionType expansionType, bool isDestiny, int cardGrade) { }
+}
+
+public class CheckPriceScreen : GenericSliderScreen
+{
+    public GameObject m_ScrollEndParent;
+    public List<CheckPricePanelUI> m_CheckPricePanelUIList = new List<CheckPricePanelUI>();
+    public void EvaluateItemPanelUI(int pageIndex) { }
+    public void Init() { }
+}
+
+public class ControllerButton : MonoBehaviour { }
+
+public class ControllerScreenUIExtManager : CSingleton<ControllerScreenUIExtManager>
+{
+    public static void OnOpenScreen(ControllerScreenUIExtension screen) { }
+}
+
+public class ControllerScreenUIExtension : MonoBehaviour
+{
+    public ControllerButton m_StartControllerButton;
+    public List<ControllerBtnList> m_ControllerBtnColumnList = new List<ControllerBtnList>();
+    public List<ECtrlBtnXChangeMethod> m_CtrlBtnXChangeMethodList = new List<ECtrlBtnXChangeMethod>();
+    public void OnOpenScreen() { }
+    public void SetControllerUIActive(bool isActive) { }
+}
+
+public class CustomerTradeCardScreen : UIScreenBase
+{
+    public Animation m_CustomerTopTextAnim;
+    public bool m_HasAccepted;
+    public bool m_IsTrading;
+    public CardData m_CardData_L;
+    public CardData m_CardData_R;
+    public CardUI m_CardUI_Album;
+    public CardUI m_CardUI_Album_L;
+    public CardUI m_CardUI_Buying;
+    public CardUI m_CardUI_L;
+    public CardUI m_CardUI_R;
+    public Customer m_CurrentCustomer;
+    public float m_LastPriceSet;
+    public float m_PriceSet;
+    public float m_SellCardAskPrice;
+    public float m_SellCardMarketPrice;
+    public GameObject m_AcceptBtn;
+    public GameObject m_CancelBtn;
+    public GameObject m_CustomerSellingText;
+    public GameObject m_CustomerTradingText;
+    public GameObject m_DoneBtn;
+    public GameObject m_IsNewUI;
+    public GameObject m_LetMeThinkBtn;
+    public GameObject m_SellGrp_R;
+    public GameObject m_TradeGrp_R;
+    public int m_DeclineCount;
+    public int m_MaxDeclineCount;
+    public List<string> m_CustomerSellCardTextList = new List<string>();
+    public List<string> m_CustomerTradeCardTextList = new List<string>();
+    public TextMeshProUGUI m_AlbumCardCount;
+    public TextMeshProUGUI m_AlbumCardCount_L;
+    public TextMeshProUGUI m_CustomerTopText;
+    public TextMeshProUGUI m_MarketPrice_L;
+    public TextMeshProUGUI m_MarketPrice_R;
+    public void OnInputTextUpdated(string text) { }
+    public void SetCustomer(Customer customer, CustomerTradeData customerTradeData) { }
+}
+
+public class DeckEditScreen : UIScreenBase
+{
+    public ControllerScreenUIExtension m_ControllerScreenUIExtension;
+    public void UpdateSelectedCardData(CardData cardData) { }
+}
+
+public class FurnitureShopConfirmPurchaseScreen : UIScreenBase
+{
+    public Image m_Image;
+    public void UpdateData() { }
+}
+
+public class FurnitureShopPanelUI : UIElementPanel
+{
+    public Image m_Image;
+
+    public void Init(FurnitureShopUIScreen furnitureShopUIScreen, int index)
+    {
+        FurniturePurchaseData furniturePurchaseData = InventoryBase.GetFurniturePurchaseData(index);
+        m_Image.sprite = furniturePurchaseData.icon;
+    }
+}
+
+public class FurnitureShopUIScreen : GenericSliderScreen
+{
+    public List<FurnitureShopPanelUI> m_FurnitureShopPanelUIList = new List<FurnitureShopPanelUI>();
+    public void Init() { }
+    public void OnPressPanelUIButton(int index) { }
+}
+
+public class GenericSliderScreen : UIScreenBase
+{
+    public bool m_EvalSliderMaxOnOpen;
+    public bool m_ResetScrollPosOnOpen;
+    public float m_GamepadJoystickSpeedMultiplier;
+    public float m_LerpPosX;
+    public float m_MaximizePosY;
+    public float m_MaxPosXClamp;
+    public float m_PosX;
+    public float m_ScrollEndPosOffsetYAmount;
+    public float m_ScrollSpeedMultiplier;
+    public GameObject m_ScrollEndComparer;
+    public GameObject m_ScrollEndPos;
+    public GameObject m_ScrollEndPosParent;
+    public GameObject m_SliderGrp;
+    public Transform m_VerticalLayoutGrp;
+    public VerticalLayoutGroup m_VerticalLayout;
+    public IEnumerator EvaluateActiveRestockUIScroller() { yield break; }
+}
+
+public class HostTournamentScreen : UIScreenBase
+{
+    public List<Image> m_RewardSideItemImageList = new List<Image>();
+    public void EvaluateSideRewardImage() { }
+}
