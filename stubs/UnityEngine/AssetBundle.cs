@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine's AssetBundle and the UnityEngine.Networking namespace (the engine can't be had here). A bundle is a UTF-8 text file,
-// one asset a line: "<TypeName> <assetName> [Component ...]", e.g. "GameObject WoodShelf MeshFilter
-// MeshRenderer BoxCollider" or "Sprite WoodShelfIcon". Loading an asset makes an object of that type
-// and name (a GameObject gets the listed components); the same asset is returned on later loads.
+// Stand-in for UnityEngine's AssetBundle and the UnityEngine.Networking namespace (the engine can't be
+// had here). A bundle is a UTF-8 text file, one asset a line: "<TypeName> <assetName> [Component ...]",
+// e.g. "GameObject WoodShelf MeshFilter MeshRenderer BoxCollider" or "Sprite WoodShelfIcon". Loading an
+// asset makes an object of that type and name (a GameObject gets the listed components); the same
+// asset is returned on later loads.
 using System;
 using System.Collections.Generic;
 using System.IO;

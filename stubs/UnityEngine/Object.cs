@@ -186,6 +186,19 @@ namespace UnityEngine
             }
             go.m_SceneName = SceneManagement.SceneManager.DontDestroyOnLoadSceneName;
         }
+
+        /// <summary>The first enabled component (or object) of type <typeparamref name="T"/> on an active scene object.</summary>
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (var go in EngineLoop.SceneObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                if (go is T self) return self;
+                foreach (var c in go.m_Components)
+                    if (c is T t && c.IsAlive && (c is not Behaviour b || b.enabled)) return t;
+            }
+            return null;
+        }
     }
 
     public class ScriptableObject : Object { }
