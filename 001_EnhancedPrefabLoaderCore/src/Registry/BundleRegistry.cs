@@ -62,9 +62,7 @@ namespace EnhancedPrefabLoader.Core.Registry
 
             foreach (string wallTexture in bundleInfo.floorTextures)
             {
-                // Floor textures are tracked under the Ground category, so lookups for them must
-                // pass DecoFlags.Ground.
-                this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Ground.ToString(), wallTexture);
+                this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Floor.ToString(), wallTexture);
             }
 
             // A bundle (and its id) may be scanned and registered more than once during one load.

@@ -9,13 +9,14 @@ namespace EnhancedPrefabLoader.Core.Saves
     internal class SaveDataSerialization
     {
         /// <summary>
-        /// TypeNameHandling.Objects writes a "$type" on every object, so each SaveData entry reads
-        /// back as the subclass it was saved as. The binder decides how those names map to types in
-        /// both directions.
+        /// TypeNameHandling.Auto writes a "$type" where an object's type differs from the declared
+        /// one, so each SaveData entry reads back as the subclass it was saved as, while the
+        /// dictionaries and game objects carry none. The binder decides how those names map to
+        /// types in both directions.
         /// </summary>
         private readonly JsonSerializerSettings serializerSettings = new JsonSerializerSettings
         {
-            TypeNameHandling = TypeNameHandling.Objects,
+            TypeNameHandling = TypeNameHandling.Auto,
             Formatting = Formatting.Indented,
             SerializationBinder = new EplSerializationBinder()
         };

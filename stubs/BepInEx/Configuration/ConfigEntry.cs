@@ -2,6 +2,7 @@
 // setting. Setting Value to a new value raises SettingChanged and saves the file.
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace BepInEx.Configuration
 {
@@ -46,7 +47,9 @@ namespace BepInEx.Configuration
             {
                 BoxedValue = SettingType.IsEnum
                     ? Enum.Parse(SettingType, value, true)
-                    : Convert.ChangeType(value, SettingType, CultureInfo.InvariantCulture);
+                    : SettingType == typeof(UnityEngine.Vector2)
+                        ? ParseVector2(value)
+                        : Convert.ChangeType(value, SettingType, CultureInfo.InvariantCulture);
             }
             catch (Exception ex) when (ex is FormatException or ArgumentException or OverflowException or InvalidCastException)
             {
@@ -60,7 +63,18 @@ namespace BepInEx.Configuration
             ConfigFile.Save();
         }
 
-        private static string Serialize(object value) => Convert.ToString(value, CultureInfo.InvariantCulture);
+        private static string Serialize(object value) => value is UnityEngine.Vector2 v
+            ? string.Format(CultureInfo.InvariantCulture, "{{\"x\":{0}, \"y\":{1}}}", v.x, v.y)
+            : Convert.ToString(value, CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// Reads the {"x":1, "y":2} form that Vector2 settings are saved in.
+        /// </summary>
+        private static UnityEngine.Vector2 ParseVector2(string value)
+        {
+            var parts = value.Trim('{', '}', ' ').Split(',').Select(p => float.Parse(p.Split(':')[1], CultureInfo.InvariantCulture)).ToArray();
+            return new UnityEngine.Vector2(parts[0], parts[1]);
+        }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase

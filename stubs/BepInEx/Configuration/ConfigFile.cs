@@ -39,7 +39,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
         {
-            if (!typeof(IConvertible).IsAssignableFrom(typeof(T)))
+            if (!typeof(IConvertible).IsAssignableFrom(typeof(T)) && typeof(T) != typeof(UnityEngine.Vector2))
             {
                 throw new ArgumentException($"Type {typeof(T)} is not supported by the config system.");
             }

@@ -168,7 +168,7 @@ internal class PrefabProcessor
                 EplRuntimeData.Assets.DecoLibrary.DecoWallTextureData.Add(data);
 
                 EplRuntimeData.Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
-                    bundleInfo.BundleId, DecoFlags.WallTexture.ToString(), prefab.Name, new DecoSaveData());
+                    bundleInfo.BundleId, DecoFlags.Wall.ToString(), prefab.Name, new DecoSaveData());
             }
 
             if (prefab.IsDecoFloorTexture)
@@ -177,7 +177,7 @@ internal class PrefabProcessor
                 EplRuntimeData.Assets.DecoLibrary.DecoFloorTextureData.Add(data);
 
                 EplRuntimeData.Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
-                    bundleInfo.BundleId, DecoFlags.FloorTexture.ToString(), prefab.Name, new DecoSaveData());
+                    bundleInfo.BundleId, DecoFlags.Floor.ToString(), prefab.Name, new DecoSaveData());
             }
 
             if (prefab.IsDecoCeilingTexture)
@@ -186,7 +186,7 @@ internal class PrefabProcessor
                 EplRuntimeData.Assets.DecoLibrary.DecoCeilingTextureData.Add(data);
 
                 EplRuntimeData.Services.SaveDataManager.RegisterSaveData<DecoSaveData>(
-                    bundleInfo.BundleId, DecoFlags.CeilingTexture.ToString(), prefab.Name, new DecoSaveData());
+                    bundleInfo.BundleId, DecoFlags.Ceiling.ToString(), prefab.Name, new DecoSaveData());
             }
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 
 namespace EnhancedPrefabLoader.Core.Models.SaveData;
 
@@ -19,10 +18,6 @@ internal class CardExpansionSaveData : EplBaseSaveData, IResettable, IPriceReset
     public List<bool> IsCardCollectedList { get; set; } = [];
     public List<float> CardPriceList { get; set; } = [];
     public List<List<float>> GradedCardPriceList { get; set; } = [];
-    /// <summary>
-    /// Game objects; written without a type annotation, as only the save types carry one.
-    /// </summary>
-    [JsonProperty(ItemTypeNameHandling = TypeNameHandling.None)]
     public List<MarketPrice> CardMarketPriceList { get; set; } = [];
 
     public CardExpansionSaveData()

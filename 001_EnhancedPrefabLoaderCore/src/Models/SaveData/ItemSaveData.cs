@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 
 namespace EnhancedPrefabLoader.Core.Models.SaveData;
 
@@ -14,10 +13,6 @@ internal class ItemSaveData : EplBaseSaveData, IResettable, IPriceResettable
     public float GeneratedMarketPrice { get; set; }
     public float ItemPrice { get; set; }
     public float ItemPriceChangePercent { get; set; }
-    /// <summary>
-    /// A game type; written without a type annotation, as only the save types carry one.
-    /// </summary>
-    [JsonProperty(TypeNameHandling = TypeNameHandling.None)]
     public FloatList ItemPriceChangeHistory { get; set; }
     public bool IsBigBoxUnlocked { get; set; }
     public bool IsSmallBoxUnlocked { get; set; }

@@ -103,17 +103,17 @@ namespace EnhancedPrefabLoader.Core.Services.Internal
                 case 0:
                     insertedIndex = lookup.firstInsertedWallTexture;
                     dataList = objData.m_WallDecoDataList;
-                    decoObjectType = DecoFlags.WallType;
+                    decoObjectType = DecoFlags.Wall;
                     break;
                 case 1:
                     insertedIndex = lookup.firstInsertedFloorTexture;
                     dataList = objData.m_FloorDecoDataList;
-                    decoObjectType = DecoFlags.FloorType;
+                    decoObjectType = DecoFlags.Floor;
                     break;
                 case 2:
                     insertedIndex = lookup.firstInsertedCeilingTexture;
                     dataList = objData.m_CeilingDecoDataList;
-                    decoObjectType = DecoFlags.CeilingType;
+                    decoObjectType = DecoFlags.Ceiling;
                     break;
                 default:
                     return false;

@@ -151,11 +151,10 @@ internal class SaveDataService
         keys.UnionWith(bundleAssetTracker.GetEnumValuesForBundle<EObjectType>(bundleId).Select(v => GenerateKey(v)));
         keys.UnionWith(bundleAssetTracker.GetEnumValuesForBundle<EDecoObject>(bundleId).Select(v => GenerateKey(v)));
         keys.UnionWith(bundleAssetTracker.GetEnumValuesForBundle<ECardExpansionType>(bundleId).Select(v => GenerateKey(v)));
-        keys.UnionWith(GetTextureKeys(bundleId, DecoFlags.Font));
-        keys.UnionWith(GetTextureKeys(bundleId, DecoFlags.Decoration));
-        // The category is the flag's ToString(), so Font, Decoration and Both each form separate
-        // keys, e.g. "Font:MyAsset" and "Both:MyAsset".
-        keys.UnionWith(GetTextureKeys(bundleId, DecoFlags.Both));
+        keys.UnionWith(GetTextureKeys(bundleId, DecoFlags.Wall));
+        keys.UnionWith(GetTextureKeys(bundleId, DecoFlags.Floor));
+        // The category is the flag's ToString(), e.g. "Ceiling:MyAsset".
+        keys.UnionWith(GetTextureKeys(bundleId, DecoFlags.Ceiling));
 
         orphanedSaveData.Remove(bundleId);
 
