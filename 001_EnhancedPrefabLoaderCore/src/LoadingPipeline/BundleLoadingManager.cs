@@ -73,6 +73,10 @@ internal class BundleLoadingManager
             LoadingProgress = (float)(i + 1) / descriptorPaths.Count;
         }
 
+        // Shop inventories take the loaded content once InventoryBase wakes in the game scene,
+        // after the processors' own InventoryBase handlers.
+        EplRuntimeData.Events.OnInventoryBaseAwake += EplRuntimeData.Services.ShopInventoryManager.PopulateAllShopInventories;
+
         try
         {
             EplRuntimeData.Events.FireOnBundleLoadingComplete();

@@ -57,6 +57,9 @@ namespace EnhancedPrefabLoader.Core.Patches
                 yield return null;
             }
 
+            // The custom shops clone the game scene's screens, so they are built once it is up.
+            EplRuntimeData.Services.ShopService.CreateAndRegisterCustomShops();
+
             // Messages stop only after the scene load reports done.
             loadingScreenMessages.Stop(__instance);
         }
