@@ -16,7 +16,7 @@ using Object = UnityEngine.Object;
 
 namespace Game;
 
-internal sealed class GameStart
+internal sealed partial class GameStart
 {
     internal const string GameScene = "Start";
     internal const int Slot = 0;

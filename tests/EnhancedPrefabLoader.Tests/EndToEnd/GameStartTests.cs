@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Reflection;
-
 namespace EnhancedPrefabLoader.Tests.EndToEnd;
 
 /// <summary>
@@ -9,45 +6,14 @@ namespace EnhancedPrefabLoader.Tests.EndToEnd;
 /// </summary>
 public sealed class GameStartTests : IDisposable
 {
-    private static readonly TimeSpan Timeout = TimeSpan.FromMinutes(2);
+    private readonly GameRun run = new();
 
-    private readonly string game = Directory.CreateTempSubdirectory("epl-game-").FullName;
-
-    public void Dispose() => Directory.Delete(game, true);
-
-    private static string Metadata(string key) =>
-        typeof(GameStartTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value!;
-
-    /// <summary>One start of the game with the example installed; the commands go to its stdin.</summary>
-    private (int ExitCode, string Log) Start(params string[] commands)
-    {
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        };
-        foreach (var arg in new[] { Metadata("GameStandIn"), game, Metadata("Examples") })
-            start.ArgumentList.Add(arg);
-
-        using var process = Process.Start(start)!;
-        var stdout = process.StandardOutput.ReadToEndAsync();
-        var stderr = process.StandardError.ReadToEndAsync();
-        foreach (var command in commands)
-            process.StandardInput.WriteLine(command);
-        process.StandardInput.Close();
-        if (!process.WaitForExit(Timeout))
-        {
-            process.Kill(true);
-            Assert.Fail($"The game did not quit within {Timeout}:\n{stdout.Result}");
-        }
-        return (process.ExitCode, stdout.Result + stderr.Result);
-    }
+    public void Dispose() => run.Dispose();
 
     [Fact]
     public void ExampleLoadsAndItsProgressSurvivesASecondStart()
     {
-        var first = Start(
+        var first = run.Start(
             "call InventoryBase.GetCardExpansionName ExampleSet",
             "call InventoryBase.GetItemData ExampleSetBox",
             "call InventoryBase.GetItemDecoPurchaseData ExamplePlant",
@@ -69,10 +35,10 @@ public sealed class GameStartTests : IDisposable
         var loading = first.Log[first.Log.IndexOf("Title scene up")..first.Log.IndexOf("Scene Start up")];
         Assert.DoesNotContain(loading.Split('\n'), line =>
             (line.StartsWith("[Error") || line.StartsWith("Error") || line.StartsWith("Exception")) && !line.Contains("Phone Overhaul not found"));
-        Assert.True(File.Exists(Path.Combine(game, "UserData", "save_0.json")));
-        Assert.True(File.Exists(Path.Combine(game, "UserData", "PrefabLoader", "EnhancedPrefabLoader_0")));
+        Assert.True(File.Exists(Path.Combine(run.Game, "UserData", "save_0.json")));
+        Assert.True(File.Exists(Path.Combine(run.Game, "UserData", "PrefabLoader", "EnhancedPrefabLoader_0")));
 
-        var second = Start("call CPlayerData.GetAverageItemCost ExampleFigurine", "quit");
+        var second = run.Start("call CPlayerData.GetAverageItemCost ExampleFigurine", "quit");
 
         Assert.True(second.ExitCode == 0, second.Log);
         Assert.Contains("Added field ExampleFigurine with value 200000 to enum EItemType", second.Log);
