@@ -50,6 +50,9 @@ public class CPlayerData
 
     private static List<T> NewList<T>(int count, T value) => Enumerable.Repeat(value, count).ToList();
 
+    /// <summary>The shop's open sign: the day's clock runs only while the shop is open.</summary>
+    public static void SetShopOpen(bool isOpen) => m_IsShopOpen = isOpen;
+
     #region Items (woven lists)
 
     public static float GetItemCost(EItemType itemType) => m_GeneratedCostPriceList[(int)itemType];
@@ -106,7 +109,13 @@ public class CPlayerData
     }
 
     public static bool HasGradedCardInAlbum(CardData cardData) => false;
-    public static CardData GetGradedCardData(CompactCardDataAmount compactCardData) => null;
+    public static CardData GetGradedCardData(CompactCardDataAmount compactCardData)
+    {
+        CardData cardData = GetCardData(compactCardData.cardSaveIndex, compactCardData.expansionType, compactCardData.isDestiny);
+        cardData.cardGrade = compactCardData.amount;
+        cardData.gradedCardIndex = compactCardData.gradedCardIndex;
+        return cardData;
+    }
     public static float GetCardMarketPrice(CardData cardData) => 0f;
     public static float GetCardMarketPrice(int index, ECardExpansionType expansionType, bool isDestiny = false, int cardGrade = 0) => 0f;
     public static float GetCardMarketPriceCustomPercent(int index, ECardExpansionType expansionType, bool isDestiny, float percent, int cardGrade) => 0f;

@@ -58,9 +58,36 @@ public class CardOpeningSequence : MonoBehaviour
     public List<CardData> m_ManualOpenCardDataList = new List<CardData>();
     public List<float> m_CardValueList = new List<float>();
     public SkinnedMeshRenderer m_CardPackMesh;
-    public void ReadyingCardPack(Item item) { }
+    public void ReadyingCardPack(Item item) { m_CurrentItem = item; }
     public void OpenScreen(ECollectionPackType collectionPackType, bool isMultiPack, bool isPremiumPack) { }
-    public void Update() { }
+
+    /// <summary>
+    /// The pack-opening loop: while the screen is open, each frame reveals the next card and adds its EXP,
+    /// (border + 1) x ceil((border + 1) / 2), x 8 for foils, to m_TotalExpGained and its value to m_TotalCardValue;
+    /// the screen closes with the last card.
+    /// </summary>
+    public void Update()
+    {
+        if (!m_IsScreenActive)
+            return;
+        int cardCount = m_ManualOpenCardDataList.Count;
+        int valueCount = m_CardValueList.Count;
+        bool hasCardLeft = m_CurrentOpenedCardIndex < cardCount;
+        bool isLastCard = m_CurrentOpenedCardIndex >= cardCount - 1;
+        int cardIndex = m_CurrentOpenedCardIndex;
+        if (hasCardLeft)
+        {
+            int cardExp = ((int)m_ManualOpenCardDataList[cardIndex].GetCardBorderType() + 1) * Mathf.CeilToInt(((int)m_ManualOpenCardDataList[cardIndex].GetCardBorderType() + 1) / 2f) * (m_ManualOpenCardDataList[cardIndex].isFoil ? 8 : 1);
+            m_TotalExpGained += cardExp;
+            if (cardIndex < valueCount)
+                m_TotalCardValue += Mathf.RoundToInt(m_CardValueList[cardIndex]);
+            if (cardIndex < m_Card3dUIList.Count)
+                m_Card3dUIList[cardIndex].gameObject.SetActive(true);
+            m_CurrentOpenedCardIndex++;
+        }
+        if (isLastCard)
+            m_IsScreenActive = false;
+    }
 }
 
 public class CardRaritySelectScreen : CSingleton<CardRaritySelectScreen>

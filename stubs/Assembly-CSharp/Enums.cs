@@ -26,7 +26,9 @@ public enum EItemCategory { MainProduct = 0 }
 public enum EItemType
 {
     None = -1, RareCardPack = 0, EpicCardPack = 1, LegendaryCardPack = 2, DestinyBasicCardPack = 3, DestinyRareCardPack = 4,
-    DestinyEpicCardPack = 5, DestinyLegendaryCardPack = 6, FloorExpansion = 7, Nothing = 8, NONE = 9
+    DestinyEpicCardPack = 5, DestinyLegendaryCardPack = 6, FloorExpansion = 7, Nothing = 8, NONE = 9,
+    // The base meshes the loader gives packs, boxes and bulk boxes that name no mesh of their own.
+    BasicCardPack = 10, BasicCardBox = 11, BulkBox_TetramonBase = 12
 }
 
 public enum EMonsterType { None = 0 }

@@ -34,6 +34,14 @@ public class InteractableAutoPackOpener : InteractableObject
     public List<CompactCardDataAmount> m_CompactCardDataAmountList = new List<CompactCardDataAmount>();
     public List<Item> m_StoredItemList = new List<Item>();
     public void OpenPack() { }
+
+    /// <summary>The player puts the items in hand into the opener.</summary>
+    public void StoreHeldItems()
+    {
+        InteractionPlayerController player = CSingleton<InteractionPlayerController>.Instance;
+        m_StoredItemList.AddRange(player.m_HoldItemList);
+        player.m_HoldItemList.Clear();
+    }
     public void RemoveItem(Item item) { }
 }
 
@@ -96,7 +104,7 @@ public class InteractablePlayTable : InteractableObject
     public int m_MaxSeatCount;
     public List<CustomerTournamentData> m_CustomerTournamentDataList = new List<CustomerTournamentData>();
     public List<TableGameItemSetData> m_TableGameItemSetDataList = new List<TableGameItemSetData>();
-    public void CustomerHasReached() { }
+    public void CustomerHasReached() => m_CurrentPlayerCount++;
     public void StopTableGame() { }
 }
 
@@ -129,12 +137,44 @@ public class InteractionPlayerController : CSingleton<InteractionPlayerControlle
     public List<Transform> m_HoldCardPosList = new List<Transform>();
     public MeshFilter m_OpenCardBoxMeshFilter;
     public MeshRenderer m_OpenCardBoxMesh;
-    public bool CanOpenCardBox() => false;
-    public bool CanOpenPack() => false;
+    public CardOpeningSequence m_CardOpeningSequence;
+    public bool CanOpenCardBox() => m_HoldItemList.Count > 0 && CardBoxToCardPack(m_HoldItemList[0].GetItemType()) != EItemType.None;
+    public bool CanOpenPack() => m_HoldItemList.Count > 0 && IsCardPackType(m_HoldItemList[0].GetItemType());
+
+    /// <summary>Picks up an item of a type (from a box or a shelf), shown with that type's mesh data.</summary>
+    public Item HoldItem(EItemType itemType)
+    {
+        Item item = ItemSpawnManager.GetItem(m_WalkerCtrl.transform);
+        ItemMeshData itemMeshData = InventoryBase.GetItemMeshData(itemType);
+        item.SetMesh(itemMeshData.mesh, itemMeshData.material, itemType, itemMeshData.meshSecondary, itemMeshData.materialSecondary, itemMeshData.materialList);
+        m_HoldItemList.Add(item);
+        m_IsHoldItemMode = true;
+        return item;
+    }
+
+    /// <summary>Opens the first held item: a card pack on the card opening screen, a card box into packs in hand, one per pack hold position.</summary>
+    public void EvaluateOpenCardPack()
+    {
+        if (CanOpenPack())
+        {
+            Item pack = m_HoldItemList[0];
+            m_HoldItemList.RemoveAt(0);
+            m_CardOpeningSequence.ReadyingCardPack(pack);
+            m_CardOpeningSequence.OpenScreen(InventoryBase.ItemTypeToCollectionPackType(pack.GetItemType()), false, false);
+        }
+        else if (CanOpenCardBox())
+        {
+            EItemType packType = CardBoxToCardPack(m_HoldItemList[0].GetItemType());
+            ItemSpawnManager.DisableItem(m_HoldItemList[0]);
+            m_HoldItemList.RemoveAt(0);
+            for (int i = 0; i < m_HoldCardPackPosList.Count; i++)
+                HoldItem(packType);
+        }
+    }
+
     public bool IsHoldingSpray() => false;
     public static bool IsCardPackType(EItemType itemType) => false;
     public static EItemType CardBoxToCardPack(EItemType cardBoxItemType) => EItemType.None;
-    public void EvaluateOpenCardPack() { }
     public void ExitHoldCardMode() { }
     public void SetCurrentGameState(EGameState state) { }
 }

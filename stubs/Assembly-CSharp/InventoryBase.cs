@@ -98,7 +98,13 @@ public class InventoryBase : CSingleton<InventoryBase>
 
     public static ECollectionPackType ItemTypeToCollectionPackType(EItemType itemType) => default;
 
-    public static ObjectData GetObjectData(EObjectType objType) => Instance.m_ObjectData_SO.m_ObjectDataList[(int)objType];
+    public static ObjectData GetObjectData(EObjectType objType)
+    {
+        List<ObjectData> objectDataList = Instance.m_ObjectData_SO.m_ObjectDataList;
+        for (int i = 0; i < objectDataList.Count; i++)
+            if (objectDataList[i].objectType == objType) return objectDataList[i];
+        return null;
+    }
 
     public static FurniturePurchaseData GetFurniturePurchaseData(int index) => Instance.m_ObjectData_SO.m_FurniturePurchaseDataList[index];
 

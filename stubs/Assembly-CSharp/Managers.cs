@@ -7,12 +7,19 @@ using UnityEngine;
 
 public class ItemSpawnManager : CSingleton<ItemSpawnManager>
 {
+    public Item m_ItemPrefab;
+
+    public static Item GetItem(Transform parent) => Object.Instantiate(Instance.m_ItemPrefab, parent);
+
     public static void DisableItem(Item item) => item.gameObject.SetActive(false);
 }
 
 public class LoadingScreen : CSingleton<LoadingScreen>
 {
-    public static void SetPercentDone(int percent) { }
+    /// <summary>The percentage the loading bar shows.</summary>
+    public static int PercentDone { get; private set; }
+
+    public static void SetPercentDone(int percent) => PercentDone = percent;
 }
 
 public class PhoneManager : CSingleton<PhoneManager>

@@ -43,16 +43,20 @@ public class RestockItemPanelUI : UIElementPanel
 {
     public EItemType m_ItemType;
     public Image m_ItemImage;
+    public int m_Index;
+    public RestockItemScreen m_RestockItemScreen;
 
     public void Init(RestockItemScreen restockItemScreen, int index)
     {
+        m_RestockItemScreen = restockItemScreen;
+        m_Index = index;
         RestockData restockData = InventoryBase.GetRestockData(index);
         ItemData itemData = InventoryBase.GetItemData(restockData.itemType);
         m_ItemType = restockData.itemType;
         m_ItemImage.sprite = itemData.icon;
     }
 
-    public void OnPressPurchaseButton() { }
+    public void OnPressPurchaseButton() => m_RestockItemScreen.OnPressAddToCartButton(m_Index);
 }
 
 public class RestockItemScreen : GenericSliderScreen
@@ -80,7 +84,14 @@ public class RestockItemScreen : GenericSliderScreen
         }
     }
 
-    public void OnPressAddToCartButton(int index) { }
+    /// <summary>Buys a box of the restock entry: its cost leaves the coins and the box waits to be delivered.</summary>
+    public void OnPressAddToCartButton(int index)
+    {
+        RestockData restockData = InventoryBase.GetRestockData(index);
+        CPlayerData.m_CoinAmountDouble -= CPlayerData.GetItemCost(restockData.itemType) * RestockManager.GetMaxItemCountInBox(restockData.itemType, restockData.isBigBox);
+        CPlayerData.m_SpawnBoxRestockIndexWaitingList.Add(index);
+        CPlayerData.m_SpawnBoxItemCountWaitingList.Add(1);
+    }
 
     public void OnPressCheckoutButton() { }
 
@@ -104,6 +115,8 @@ public class SetItemPriceScreen : UIScreenBase
     {
         m_ItemImage.sprite = InventoryBase.GetItemData(itemType).icon;
     }
+
+    public void OpenSetCardPriceScreen(CardData cardData) { }
 }
 
 public class SettingScreen : CSingleton<SettingScreen>
@@ -232,7 +245,12 @@ public class UI_CashCounterScreen : UIScreenBase
 
 public class UI_PhoneScreen : UIScreenBase
 {
-    public void OpenChildScreen(UIScreenBase screen) { if (screen) screen.gameObject.SetActive(true); }
+    public void OpenChildScreen(UIScreenBase screen)
+    {
+        if (!screen) return;
+        screen.gameObject.SetActive(true);
+        if (screen.m_ScreenGroup) screen.m_ScreenGroup.SetActive(true);
+    }
 
     public void SetPhoneButtonRaycastEnable(bool isEnable) { }
 }

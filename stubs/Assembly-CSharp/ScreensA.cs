@@ -97,6 +97,9 @@ public class DeckEditScreen : UIScreenBase
 {
     public ControllerScreenUIExtension m_ControllerScreenUIExtension;
     public void UpdateSelectedCardData(CardData cardData) { }
+
+    /// <summary>The player picks a card of the collection to put in the deck.</summary>
+    public void OnPressCardPanel(int cardIndex, ECardExpansionType expansionType) => UpdateSelectedCardData(CPlayerData.GetCardData(cardIndex, expansionType, false));
 }
 
 public class FurnitureShopConfirmPurchaseScreen : UIScreenBase
@@ -119,7 +122,17 @@ public class FurnitureShopPanelUI : UIElementPanel
 public class FurnitureShopUIScreen : GenericSliderScreen
 {
     public List<FurnitureShopPanelUI> m_FurnitureShopPanelUIList = new List<FurnitureShopPanelUI>();
-    public void Init() { }
+
+    public void Init()
+    {
+        int furnitureCount = CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_FurniturePurchaseDataList.Count;
+        for (int i = 0; i < m_FurnitureShopPanelUIList.Count; i++)
+        {
+            if (i < furnitureCount) m_FurnitureShopPanelUIList[i].Init(this, i);
+            m_FurnitureShopPanelUIList[i].SetActive(i < furnitureCount);
+        }
+    }
+
     public void OnPressPanelUIButton(int index) { }
 }
 

@@ -44,6 +44,16 @@ public class ShelfCompartment : MonoBehaviour
     }
 
     public void RemoveLabel(bool isPlaySound) { }
+
+    /// <summary>Puts an item of a type on the compartment, shown with that type's mesh data.</summary>
+    public Item SpawnItem(EItemType itemType)
+    {
+        Item item = ItemSpawnManager.GetItem(transform);
+        ItemMeshData itemMeshData = InventoryBase.GetItemMeshData(itemType);
+        item.SetMesh(itemMeshData.mesh, itemMeshData.material, itemType, itemMeshData.meshSecondary, itemMeshData.materialSecondary, itemMeshData.materialList);
+        m_StoredItemList.Add(item);
+        return item;
+    }
 }
 
 public class TableGameItemSet : MonoBehaviour

@@ -117,6 +117,11 @@ internal sealed partial class GameStart
         Child(canvas.transform, "RestockItemScreen_Grp").AddComponent(GameType("RestockItemScreen"));
         Child(new GameObject("CanvasWorldspaceFixedFOV").transform, "CanvasGrp/UI_PhoneScreen_Grp").AddComponent(GameType("UI_PhoneScreen"));
         Log.LogInfo($"Scene {GameScene} built: InventoryBase, {managers.transform.childCount} managers, Canvas, phone screen");
+        BuildSettingScreen();
+        BuildTradeScenes();
+        BuildItemScenes();
+        BuildCardScenes();
+        BuildPhoneShopScreen();
     }
 
     /// <summary>The game's item data: one entry per base item type, restock entries for the named ones.</summary>
@@ -126,7 +131,7 @@ internal sealed partial class GameStart
         var itemTypeCount = (int)GameType("CPlayerData").GetField("BaseItemTypeCount").GetRawConstantValue();
         for (var i = 0; i < itemTypeCount; i++)
         {
-            Add(data, "m_ItemDataList", New("ItemData", "name", $"Item{i}", "baseCost", 1f + i % 10, "marketPriceMinPercent", -0.1f, "marketPriceMaxPercent", 0.1f));
+            Add(data, "m_ItemDataList", New("ItemData", "name", $"Item{i}", "baseCost", 1f + i % 10, "marketPriceMinPercent", 1.5f, "marketPriceMaxPercent", 3f));
             Add(data, "m_ItemMeshDataList", New("ItemMeshData", "material", new Material(Shader.Find("Standard")) { name = $"Item{i}Mat" }));
         }
         foreach (var itemType in BaseValues("EItemType"))
@@ -213,7 +218,8 @@ internal sealed partial class GameStart
             var child = parent.Find(name);
             if (child is null)
             {
-                child = new GameObject(name).transform;
+                // Objects under a canvas are UI objects, placed by a RectTransform.
+                child = new GameObject(name, parent.root.name.StartsWith("Canvas") ? [typeof(RectTransform)] : []).transform;
                 child.SetParent(parent, false);
             }
             parent = child;

@@ -153,6 +153,14 @@ internal class BundleLoadingManager
         try
         {
             EplRuntimeData.Assets.BundleRegistry.RegisterBundle(bundleInfo);
+            if (bundleInfo.IsLoaded)
+            {
+                ModLogger.Info($"Loaded bundle {bundleInfo.Name} ({bundleInfo.BundleId}): {bundleInfo.itemTypes.Count} items, " +
+                    $"{bundleInfo.furnitureTypes.Count} furniture, {bundleInfo.decoObjects.Count} deco objects, " +
+                    $"{bundleInfo.expansionTypes.Count} card expansions, {bundleInfo.wallTextures.Count} wall, " +
+                    $"{bundleInfo.floorTextures.Count} floor and {bundleInfo.ceilingTextures.Count} ceiling textures, " +
+                    $"{bundleInfo.errors.Count} errors, {bundleInfo.warnings.Count} warnings");
+            }
         }
         catch (Exception ex)
         {

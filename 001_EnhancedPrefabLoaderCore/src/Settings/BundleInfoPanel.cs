@@ -243,7 +243,7 @@ internal class BundleInfoPanel
         layoutElement.preferredHeight = 180f;
         layoutElement.flexibleWidth = 1f;
 
-        issuesFlow = issuesPanel.GetComponentInChildren<FlowLayoutGroup>();
+        issuesFlow = issuesPanel.GetComponentInChildren<FlowLayoutGroup>(true);
         if (issuesFlow)
         {
             issuesFlow.ChildWidth = 1150f;

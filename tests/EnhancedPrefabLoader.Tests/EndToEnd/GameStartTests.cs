@@ -26,6 +26,7 @@ public sealed class GameStartTests : IDisposable
         Assert.Contains("Added field ExampleSet with value 200000 to enum ECardExpansionType", first.Log);
         Assert.Matches(@"Collection weaving complete\. Weaved: [1-9]", first.Log);
         Assert.Contains("[Info:EnhancedPrefabLoader] Enhanced Prefab Loader loaded", first.Log);
+        Assert.Contains("[Info:EnhancedPrefabLoader] Loaded bundle Example Content (example.content): 3 items, 1 furniture, 1 deco objects,", first.Log);
         Assert.Contains("[Info:Game] Scene Start up", first.Log);
         Assert.Contains("=> Example Set\n", first.Log);
         Assert.Contains("=> ItemData { name=Example Set Box,", first.Log);

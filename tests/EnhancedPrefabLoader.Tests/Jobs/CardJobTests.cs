@@ -1,0 +1,155 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using EnhancedPrefabLoader.Tests.EndToEnd;
+using Newtonsoft.Json.Linq;
+
+namespace EnhancedPrefabLoader.Tests.Jobs;
+
+/// <summary>
+/// Players' card jobs (J25-J36), each played in the game stand-in on the README example: the player
+/// holds boxes and packs, opens them, and uses the opener, workbench, deck editor and price days.
+/// </summary>
+public sealed class CardJobTests : IDisposable
+{
+    private readonly GameRun run = new();
+
+    public void Dispose() => run.Dispose();
+
+    /// <summary>J25.</summary>
+    [Fact]
+    public void ModCardBoxOpensIntoItsPacks()
+    {
+        var log = run.Play(
+            "call InteractionPlayerController.HoldItem ExampleSetBox",
+            "call InteractionPlayerController.CanOpenCardBox",
+            "call InteractionPlayerController.EvaluateOpenCardPack",
+            "call InteractionPlayerController.m_HoldItemList",
+            "call InteractionPlayerController.CanOpenPack",
+            "call InteractionPlayerController.CardBoxToCardPack ExampleSetBox",
+            "quit");
+
+        Assert.Contains("> call InteractionPlayerController.CanOpenCardBox\n=> True\n", log);
+        Assert.Contains("=> [ItemTemplate(Clone) (Item), ItemTemplate(Clone) (Item), ItemTemplate(Clone) (Item), ItemTemplate(Clone) (Item)]\n", log);
+        Assert.Contains("> call InteractionPlayerController.CanOpenPack\n=> True\n", log);
+        Assert.Contains("=> ExampleSetPack\n", log);
+    }
+
+    /// <summary>J26, J28 and J31: the pack's cards are drawn, collected, drawn with the set's art and give EXP.</summary>
+    [Fact]
+    public void ModPackOpensIntoDrawnCollectedCardsThatGiveExp()
+    {
+        var log = run.Play(
+            "call InteractionPlayerController.HoldItem ExampleSetPack",
+            "call InteractionPlayerController.EvaluateOpenCardPack",
+            "call CardOpeningSequence.m_ManualOpenCardDataList",
+            "frames 10",
+            "call CardOpeningSequence.m_CardValueList",
+            "call CardOpeningSequence.m_TotalExpGained",
+            "call CPlayerData.GetTotalCardCollectedAmount",
+            "tree Canvas/CardOpeningSequence/Card3dUI0",
+            "quit");
+
+        Assert.DoesNotContain("UpdateTranspiler", log);
+        Assert.Equal(7, Regex.Matches(log, "expansionType=ExampleSet, monsterType=[1-4],").Count);
+        Assert.Contains("> call CPlayerData.GetTotalCardCollectedAmount\n=> 7\n", log);
+        Assert.Matches(@"CenterFrame <(EmberFox|TideCrab|MossGolem|VoltHawk)>", log);
+        Assert.Contains("FoilMask <ExampleFoilMask>", log);
+        // The patched loop gives each mod card the set's EXP for its market price.
+        var prices = Regex.Match(log, @"m_CardValueList\n=> \[(.*)\]").Groups[1].Value.Split(", ").Select(p => float.Parse(p, CultureInfo.InvariantCulture));
+        var exp = prices.Sum(p => Math.Clamp((int)MathF.Round(p < 10 ? 2 + 8 * (p / 10) : 10 + (MathF.Log10(p) - 1) * 47.1831f), 2, 150));
+        Assert.Contains($"> call CardOpeningSequence.m_TotalExpGained\n=> {exp}\n", log);
+    }
+
+    /// <summary>J27.</summary>
+    [Fact]
+    public void AutoPackOpenerAndWorkersOpenModPacks()
+    {
+        var log = run.Play(
+            "call InteractionPlayerController.HoldItem ExampleSetPack",
+            "call InteractableAutoPackOpener.StoreHeldItems",
+            "call InteractableAutoPackOpener.OpenPack",
+            "call InteractableAutoPackOpener.m_CompactCardDataAmountList",
+            "call InteractableAutoPackOpener.m_PackOpenedCount",
+            "call Worker.LoadWorkerSaveData",
+            "call Worker.m_CardPackItemTypeList",
+            "call Worker.GetCardPackItemTypeEnabledList",
+            "quit");
+
+        var amounts = Regex.Matches(log, @"expansionType=ExampleSet, amount=(\d+), cardSaveIndex=(\d)");
+        Assert.Equal(7, amounts.Sum(m => int.Parse(m.Groups[1].Value)));
+        Assert.Equal(amounts.Count, amounts.Select(m => m.Groups[2].Value).Distinct().Count());
+        Assert.Contains("> call InteractableAutoPackOpener.m_PackOpenedCount\n=> 1\n", log);
+        Assert.Contains("BasicCardPack, ExampleSetPack]\n", log);
+        Assert.Contains("=> [True, True, True, True, True, True, True, True, True]\n", log);
+    }
+
+    /// <summary>J29: the save index round trip, names, and the collection kept across a save.</summary>
+    [Fact]
+    public void ModCardCollectionKeepsCountsAcrossASave()
+    {
+        var log = run.Play(
+            "call InteractionPlayerController.HoldItem ExampleSetPack",
+            "call InteractionPlayerController.EvaluateOpenCardPack",
+            "call CPlayerData.GetCardCollectedList ExampleSet False",
+            "call CPlayerData.GetCardData 2 ExampleSet False",
+            "save",
+            "quit");
+        var counts = Regex.Match(log, @"GetCardCollectedList ExampleSet False\n=> (\[.*\])").Groups[1].Value;
+        Assert.Contains("CardData { isDestiny=False, isFoil=False, isNew=False, borderType=Silver, expansionType=ExampleSet, monsterType=3,", log);
+
+        log = run.Play("call CPlayerData.GetCardCollectedList ExampleSet False", "call CPlayerData.GetTotalCardCollectedAmount", "quit");
+        Assert.Contains($"=> {counts}\n", log);
+        Assert.Contains("> call CPlayerData.GetTotalCardCollectedAmount\n=> 7\n", log);
+    }
+
+    /// <summary>J30.</summary>
+    [Fact]
+    public void ModCardPricesAreGeneratedAndMoveWithTheDay()
+    {
+        var log = run.Play(
+            "call CPlayerData.GetCardMarketPrice 0 ExampleSet",
+            "call CPlayerData.GetCardPricePercentChange 0 ExampleSet False",
+            "call PriceChangeManager.EvaluatePriceChange",
+            "call PriceChangeManager.EvaluatePriceChange",
+            "call CPlayerData.GetCardPricePercentChange 0 ExampleSet False",
+            "quit");
+
+        Assert.Matches(@"GetCardMarketPrice 0 ExampleSet\n=> [0-9.]*[1-9]", log);
+        Assert.Contains("GetCardPricePercentChange 0 ExampleSet False\n=> 0\n", log);
+        Assert.Matches(@"GetCardPricePercentChange 0 ExampleSet False\n=> -?[0-9.]*[1-9][0-9.]*\n> quit", log);
+    }
+
+    /// <summary>J35: the first bulk box whose value the bundle's total exceeds; below it the stock box.</summary>
+    [Fact]
+    public void WorkbenchBundlesCardsIntoModBulkBoxes()
+    {
+        run.UseExampleCopy(d => ((JArray)d["Items"]!).Add(JObject.FromObject(new
+        {
+            Name = "Example Bulk Box", ItemType = "ExampleBulkBox", ItemCategory = "MainProduct", BaseCost = 5, SpriteName = "ExampleSetBoxIcon",
+            UsesBaseGameMesh = true, MeshToUse = "BulkBox_TetramonBase", IsBulkBox = true, CardExpansion = "ExampleSet", MinValue = 50
+        })));
+        var log = run.Play(
+            "call InteractableWorkbench.m_ValidStoreItemTypeList",
+            "call InteractableWorkbench.GetBulkBoxItemType ExampleSet 80",
+            "call InteractableWorkbench.GetBulkBoxItemType ExampleSet 50",
+            "quit");
+
+        Assert.Contains("m_ValidStoreItemTypeList\n=> [ExampleBulkBox]\n", log);
+        Assert.Contains("ExampleSet 80\n=> ExampleBulkBox\n", log);
+        Assert.Contains("ExampleSet 50\n=> None\n", log);
+    }
+
+    /// <summary>J36.</summary>
+    [Fact]
+    public void ModCardsStayOutOfDecks()
+    {
+        var log = run.Play(
+            "call DeckEditScreen.OnPressCardPanel 1 ExampleSet",
+            "call CPlayerData.GetCardCollectedList ExampleSet False",
+            "tree Managers/NotEnoughResourceTextPopup",
+            "quit");
+
+        Assert.Contains("GetCardCollectedList ExampleSet False\n=> [0, 1, 0, 0]\n", log);
+        Assert.Contains("ShowText0 \"Cards from custom expansions can't be used in decks\"", log);
+    }
+}

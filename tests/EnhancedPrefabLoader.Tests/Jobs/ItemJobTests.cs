@@ -1,0 +1,179 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
+using EnhancedPrefabLoader.Tests.EndToEnd;
+using Newtonsoft.Json.Linq;
+
+namespace EnhancedPrefabLoader.Tests.Jobs;
+
+/// <summary>
+/// The player's item, furniture and deco jobs, each played on the game stand-in with the README example
+/// (or a changed copy of it), as the player's actions call the game's methods.
+/// </summary>
+public sealed class ItemJobTests : IDisposable
+{
+    private readonly GameRun run = new();
+
+    public void Dispose() => run.Dispose();
+
+    /// <summary>The number a call printed.</summary>
+    private static float Number(string log, string call) =>
+        float.Parse(Regex.Match(log, $@"> call {Regex.Escape(call)}\n=> (\S+)\n").Groups[1].Value, CultureInfo.InvariantCulture);
+
+    [Fact]
+    public void ModEntriesReadAndWriteThroughTheGameListsAndAWriteForAnUnregisteredItemIsDropped()
+    {
+        // The figurine's invalid category keeps it out of the library, while its enum value stays.
+        run.UseExampleCopy(d => d["Items"]![0]!["ItemCategory"] = "NoSuchCategory");
+
+        var log = run.Play(
+            "call CPlayerData.AddDecorationInventory ExamplePlant 2",
+            "call CPlayerData.GetDecorationInventory ExamplePlant",
+            "call CPlayerData.SetItemPrice ExampleSetBox 12.5",
+            "call CPlayerData.GetItemPrice ExampleSetBox",
+            "call CPlayerData.GetCollectionSortingMethodIndex ExampleSet",
+            "call InventoryBase.GetCardFoilMaskImage ExampleSet",
+            "call InventoryBase.GetCardUISetting ExampleSet",
+            "call CPlayerData.SetItemPrice ExampleFigurine 3",
+            "call CPlayerData.GetItemPrice ExampleFigurine",
+            "quit");
+
+        Assert.Equal(2, Number(log, "CPlayerData.GetDecorationInventory ExamplePlant"));
+        Assert.Equal(12.5f, Number(log, "CPlayerData.GetItemPrice ExampleSetBox"));
+        Assert.Equal(3, Number(log, "CPlayerData.GetCollectionSortingMethodIndex ExampleSet"));
+        Assert.Contains("> call InventoryBase.GetCardFoilMaskImage ExampleSet\n=> null\n", log);
+        Assert.Contains("=> CardUISetting { expansionType=Tetramon }", log);
+        Assert.Contains("Dropped save-data write to CPlayerData.m_SetItemPriceList for 'ExampleFigurine'", log);
+        Assert.Equal(0, Number(log, "CPlayerData.GetItemPrice ExampleFigurine"));
+    }
+
+    [Fact]
+    public void ModFurnitureDecoAndWallsAreListedPlacedAndApplied()
+    {
+        var log = run.Play(
+            "call FurnitureShopUIScreen.Init",
+            "call ShopDecoPanelUI.InitDecoObject null ExamplePlant",
+            "call ShelfManager.SpawnInteractableObject ExampleCounter",
+            "call ShelfManager.SpawnDecoObject ExamplePlant",
+            "call ShopCustomizationManager.ChangeWallMaterial 2 false",
+            "frames 2",
+            "tree Canvas/FurnitureShopUIScreen_Grp",
+            "tree Canvas/ShopBuyDecoUIScreen_Grp",
+            "tree Managers/ShopCustomizationManager",
+            "quit");
+
+        Assert.Contains("FurnitureShopPanelUI2\n              Image <ExampleCounterIcon>", log);
+        Assert.Contains("Image <ExamplePlantIcon>", log);
+        Assert.Contains("=> ExampleCounter(Clone) (InteractableObject)", log);
+        Assert.Contains("=> ExamplePlant(Clone) (InteractableDecoration)", log);
+        Assert.Contains("ShopWall_WithBar (inactive)\n  ShopWall_WithBarB\n  ShopWall_NoBar\n  ShopWall_NoBarB (inactive)", log);
+    }
+
+    [Fact]
+    public void ModItemsAreStockedInTheRestockShop()
+    {
+        var log = run.Play(
+            "call RestockItemScreen.Init",
+            "call RestockItemScreen.EvaluateRestockItemPanelUI 1",
+            "call InventoryBase.GetRestockDataUsingItemType ExampleSetBox",
+            "call RestockManager.SpawnPackageBoxItem ExampleFigurine 4 false",
+            "call RestockManager.GetItemPackagingBoxList",
+            "frames 2",
+            "tree Canvas/RestockItemScreen_Grp",
+            "quit");
+
+        Assert.Contains("Image <ExampleFigurineIcon>", log);
+        Assert.Contains("Image <ExampleSetPackIcon>", log);
+        Assert.Contains("Image <ExampleSetBoxIcon>", log);
+        Assert.Contains("itemType=ExampleSetBox, isBigBox=True, ignoreDoubleImage=False, isHideItemUntilUnlocked=False, licensePrice=200, licenseShopLevelRequired=2", log);
+        Assert.Contains("=> [PackagingBox_ExampleFigurine (InteractablePackagingBox_Item)]", log);
+    }
+
+    [Fact]
+    public void ModItemPricesFollowTheirBaseCostTheFollowedItemAndTheBoxesPack()
+    {
+        // The pack follows a base item's price settings (its base cost 5); the box follows the pack.
+        run.UseExampleCopy(d => d["Items"]![1]!["FollowItemPrice"] = "DestinyRareCardPack");
+
+        var log = run.Play(
+            "call CPlayerData.GetItemCost ExampleFigurine",
+            "call CPlayerData.GetItemMarketPrice ExampleFigurine",
+            "call CPlayerData.GetItemCost ExampleSetPack",
+            "call CPlayerData.GetItemCost ExampleSetBox",
+            "call InventoryBase.GetUnlockItemLevelRequired ExampleSetBox",
+            "quit");
+
+        var figurineCost = Number(log, "CPlayerData.GetItemCost ExampleFigurine");
+        Assert.InRange(figurineCost, 8f, 8f * 1.3f);
+        Assert.InRange(Number(log, "CPlayerData.GetItemMarketPrice ExampleFigurine"), figurineCost * 1.5f, figurineCost * 2f);
+        var packCost = Number(log, "CPlayerData.GetItemCost ExampleSetPack");
+        Assert.InRange(packCost, 5f, 5f * 1.3f);
+        Assert.InRange(Number(log, "CPlayerData.GetItemCost ExampleSetBox"), packCost * 8f, packCost * 8f * 1.15f);
+        Assert.Equal(2, Number(log, "InventoryBase.GetUnlockItemLevelRequired ExampleSetBox"));
+    }
+
+    [Fact]
+    public void ModItemsShowTheirMeshDataAndActAsPacksOrNot()
+    {
+        var log = run.Play(
+            "call ShelfCompartment.SpawnItem ExampleFigurine",
+            "call InteractionPlayerController.IsCardPackType ExampleSetPack",
+            "call InteractionPlayerController.IsCardPackType ExampleFigurine",
+            "tree Managers/ShelfManager/ShelfParentGrp/Shelf/Compartment",
+            "quit");
+
+        // The bundle material is carried over onto a copy of the game's item material.
+        Assert.Contains("ItemTemplate(Clone) [Item0Mat]\n    Secondary (inactive) []", log);
+        Assert.Contains("> call InteractionPlayerController.IsCardPackType ExampleSetPack\n=> True", log);
+        Assert.Contains("> call InteractionPlayerController.IsCardPackType ExampleFigurine\n=> False", log);
+    }
+
+    [Fact]
+    public void ModIconsShowOnTheGameItemScreens()
+    {
+        var log = run.Play(
+            "call SetItemPriceScreen.OpenScreen ExampleFigurine",
+            "call ItemPriceGraphScreen.ShowItemPriceChart ExampleSetBox",
+            "frames 2",
+            "tree Canvas/SetItemPriceScreen_Grp",
+            "tree Canvas/ItemPriceGraphScreen_Grp",
+            "quit");
+
+        Assert.Contains("ItemImage <ExampleFigurineIcon>", log);
+        Assert.Contains("ItemImage <ExampleSetBoxIcon>", log);
+        Assert.DoesNotContain("sprite anchor", log);
+    }
+
+    [Fact]
+    public void ModIconsGetCellsOnThePriceTagAtlas()
+    {
+        var log = run.Play(
+            "call UI_PriceTag.SetItemImage ExampleFigurine",
+            "call UI_PriceTag.SetObjectImage ExampleCounter",
+            "frames 2",
+            "quit");
+
+        Assert.Contains("Price tag atlas extended to a 8x8 grid with 3 item and 1 furniture icon cells.", log);
+        Assert.DoesNotContain("[Error", log[log.IndexOf("> call UI_PriceTag")..]);
+    }
+
+    [Fact]
+    public void PlacedModFurnitureAndDecoRaiseTheCustomerCap()
+    {
+        // A deco adds its price / 20000, furniture its deco bonus (the counter's is 1).
+        run.UseExampleCopy(d => d["Prefabs"]![1]!["Price"] = 20000);
+
+        var log = run.Play(
+            "call ShelfManager.SpawnInteractableObject ExampleCounter",
+            "call ShelfManager.SpawnDecoObject ExamplePlant",
+            "call CustomerManager.EvaluateMaxCustomerCount",
+            "call CustomerManager.m_CustomerCountMax",
+            "call ShelfManager.m_InteractableObjectList",
+            "call ShelfManager.m_DecoObjectList",
+            "quit");
+
+        Assert.Equal(2, Number(log, "CustomerManager.m_CustomerCountMax"));
+        // The finalizer puts the objects hidden from the game's count back.
+        Assert.Matches(@"> call ShelfManager.m_InteractableObjectList\n=> \[[^\n]*ExampleCounter\(Clone\)", log);
+        Assert.Matches(@"> call ShelfManager.m_DecoObjectList\n=> \[[^\n]*ExamplePlant\(Clone\)", log);
+    }
+}
