@@ -32,7 +32,13 @@ public class CardExpansionSelectScreen : CSingleton<CardExpansionSelectScreen>
     public ControllerScreenUIExtension m_ControllerScreenUIExtension;
     public GameObject m_ScreenGrp;
     public static void OpenScreen(ECardExpansionType initCardExpansion) { }
-    public void OnPressButton(int index) { }
+
+    /// <summary>The player picks an expansion: the screen closes and tells the screen that opened it.</summary>
+    public void OnPressButton(int index)
+    {
+        m_ScreenGrp.SetActive(false);
+        CEventManager.QueueEvent(new CEventPlayer_OnCardExpansionSelectScreenUpdated { m_CardExpansionTypeIndex = index });
+    }
 }
 
 public class CardFanRandomizer : MonoBehaviour
@@ -94,8 +100,14 @@ public class CardRaritySelectScreen : CSingleton<CardRaritySelectScreen>
 {
     public GameObject m_ScreenGrp;
     public int m_CurrentIndex;
-    public static void OpenScreen() { }
-    public void OnPressButton(int index) { }
+    public static void OpenScreen() => Instance.m_ScreenGrp.SetActive(true);
+
+    /// <summary>The player picks a rarity (-1 for any): the screen closes and tells the screen that opened it.</summary>
+    public void OnPressButton(int index)
+    {
+        m_ScreenGrp.SetActive(false);
+        CEventManager.QueueEvent(new CEventPlayer_OnCardRaritySelectScreenUpdated(index));
+    }
 }
 
 public class CardUI : MonoBehaviour
@@ -127,7 +139,21 @@ public class CollectionBinderFlipAnimCtrl : MonoBehaviour
     public List<int> m_SortedIndexList = new List<int>();
     public void EnterViewUpCloseState() { }
     public void SetCanUpdateSort(bool canUpdate) { }
-    public void SortByCardRarity() { }
+
+    /// <summary>Lists the binder's card indices by their monster's rarity, rarest first.</summary>
+    public void SortByCardRarity()
+    {
+        int cardCount = CPlayerData.GetCardCollectedList(m_ExpansionType, false).Count;
+        List<ERarity> rarityList = new List<ERarity>();
+        m_SortedIndexList.Clear();
+        for (int i = 0; i < cardCount; i++)
+        {
+            rarityList.Add(InventoryBase.GetMonsterData(CPlayerData.GetMonsterTypeFromCardSaveIndex(i, m_ExpansionType)).Rarity);
+            m_SortedIndexList.Add(i);
+        }
+        m_SortedIndexList.Sort((a, b) => rarityList[b] != rarityList[a] ? rarityList[b].CompareTo(rarityList[a]) : a.CompareTo(b));
+    }
+
     public void UpdateBinderAllCardUI(int binderIndex, int pageIndex) { }
 }
 
@@ -135,9 +161,18 @@ public class CollectionBinderUI : MonoBehaviour
 {
     public GameObject m_ExpansionSelectScreen;
     public List<Transform> m_ExpansionBtnList = new List<Transform>();
-    public void OnPressSwitchExpansion(int index) { }
+
+    /// <summary>The player switches the binder to an expansion: the switcher closes and the player's binder shows it.</summary>
+    public void OnPressSwitchExpansion(int index)
+    {
+        m_ExpansionSelectScreen.SetActive(false);
+        CSingleton<InteractionPlayerController>.Instance.m_CollectionBinderFlipAnimCtrl.m_ExpansionType = (ECardExpansionType)index;
+    }
+
     public void OnPressSwitchToGradedAlbum() { }
-    public void OpenSortAlbumScreen(int sortingMethodIndex, int currentExpansionIndex, bool isGradedCardAlbum) { }
+
+    /// <summary>Opens the binder's expansion switcher.</summary>
+    public void OpenSortAlbumScreen(int sortingMethodIndex, int currentExpansionIndex, bool isGradedCardAlbum) => m_ExpansionSelectScreen.SetActive(true);
 }
 
 // Placeholder name: the plugin reaches this type only through CardShelf.m_ElectronicCardListener.

@@ -53,7 +53,10 @@ public class CEventPlayer_CardPriceChanged : CEvent
 
 public class CEventPlayer_NewRoomUnlocked : CEvent { }
 
-public class CEventPlayer_OnCardExpansionSelectScreenUpdated : CEvent { }
+public class CEventPlayer_OnCardExpansionSelectScreenUpdated : CEvent
+{
+    public int m_CardExpansionTypeIndex;
+}
 
 public class CEventPlayer_OnCardRaritySelectScreenUpdated : CEvent
 {

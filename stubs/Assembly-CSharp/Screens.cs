@@ -9,6 +9,7 @@ using UnityEngine.UI;
 public class ItemPriceGraphScreen : UIScreenBase
 {
     public Image m_ItemImage;
+    public TextMeshProUGUI m_NameText;
 
     public void ShowCardPriceChart(int index, ECardExpansionType expansionType, bool isDestiny, int cardGrade)
     {
@@ -32,7 +33,7 @@ public class ItemPriceGraphScreen : UIScreenBase
         ShowChart(itemData.name, price, new List<float> { cost });
     }
 
-    private void ShowChart(string title, float price, List<float> points) { }
+    private void ShowChart(string title, float price, List<float> points) => m_NameText.text = title;
 }
 
 public class RestockItemAddToCartScreen : UIScreenBase { }
@@ -238,9 +239,24 @@ public class UI_BarcodeScannerScreen : UIScreenBase
 
 public class UI_CashCounterScreen : UIScreenBase
 {
-    public void OnCardScanned() { }
+    public TextMeshProUGUI m_CardNameText;
+    public List<CardData> m_ScannedCardDataList = new List<CardData>();
 
-    public void OnLanguageChanged() { }
+    /// <summary>A card of the collection is scanned at the counter: it joins the scanned cards and its name shows.</summary>
+    public void OnCardScanned(int cardIndex, ECardExpansionType expansionType)
+    {
+        CardData cardData = CPlayerData.GetCardData(cardIndex, expansionType, false);
+        m_ScannedCardDataList.Add(cardData);
+        m_CardNameText.text = InventoryBase.GetMonsterData(cardData.monsterType)?.GetName();
+    }
+
+    /// <summary>Shows the last scanned card's name again, in the new language.</summary>
+    public void OnLanguageChanged()
+    {
+        if (m_ScannedCardDataList.Count == 0) return;
+        CardData cardData = m_ScannedCardDataList[m_ScannedCardDataList.Count - 1];
+        m_CardNameText.text = InventoryBase.GetMonsterData(cardData.monsterType)?.GetName();
+    }
 }
 
 public class UI_PhoneScreen : UIScreenBase
@@ -272,17 +288,30 @@ public class WorkbenchUIScreen : CSingleton<WorkbenchUIScreen>
     public Slider m_SliderPriceMinimum;
     public TextMeshProUGUI m_PriceLimitMaxText;
     public TextMeshProUGUI m_PriceMinimumMaxText;
+    public int m_RarityLimitIndex = -1;
+
+    /// <summary>The screen hears the expansion and rarity picks.</summary>
+    public override void Awake()
+    {
+        base.Awake();
+        CEventManager.AddListener<CEventPlayer_OnCardExpansionSelectScreenUpdated>(OnCardExpansionUpdated);
+        CEventManager.AddListener<CEventPlayer_OnCardRaritySelectScreenUpdated>(OnRarityLimitUpdated);
+    }
 
     public static void OpenScreen(InteractableWorkbench interactableWorkbench)
     {
         Instance.m_CurrentCardExpansionType = CPlayerData.m_WorkbenchCardExpansionType;
     }
 
-    public void OnCardExpansionUpdated(CEventPlayer_OnCardExpansionSelectScreenUpdated evt) { }
+    public void OnCardExpansionUpdated(CEventPlayer_OnCardExpansionSelectScreenUpdated evt)
+    {
+        m_CurrentCardExpansionType = (ECardExpansionType)evt.m_CardExpansionTypeIndex;
+        CPlayerData.m_WorkbenchCardExpansionType = m_CurrentCardExpansionType;
+    }
 
-    public void OnPressChangeRarityButton() { }
+    public void OnPressChangeRarityButton() => CardRaritySelectScreen.OpenScreen();
 
-    public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) { }
+    public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) => m_RarityLimitIndex = evt.m_CardRarityIndex;
 
     public void RunBundleCardBulkFunction() { }
 }

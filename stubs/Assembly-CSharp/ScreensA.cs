@@ -19,6 +19,7 @@ public class CheckPricePanelUI : UIElementPanel
 {
     public EItemType m_ItemType;
     public Image m_ItemImage;
+    public TextMeshProUGUI m_NameText;
 
     public void InitItem(CheckPriceScreen checkPriceScreen, EItemType itemType)
     {
@@ -27,7 +28,17 @@ public class CheckPricePanelUI : UIElementPanel
         m_ItemImage.sprite = itemData.icon;
     }
 
-    public void InitCard(CheckPriceScreen checkPriceScreen, int index, ECardExpansionType expansionType, bool isDestiny, int cardGrade) { }
+    /// <summary>Shows the card at a save index of an expansion: its name.</summary>
+    public void InitCard(CheckPriceScreen checkPriceScreen, int index, ECardExpansionType expansionType, bool isDestiny, int cardGrade)
+    {
+        CardData cardData = new CardData();
+        cardData.monsterType = CPlayerData.GetMonsterTypeFromCardSaveIndex(index, expansionType);
+        cardData.isDestiny = isDestiny;
+        cardData.cardGrade = cardGrade;
+        cardData.expansionType = expansionType;
+        MonsterData monsterData = InventoryBase.GetMonsterData(cardData.monsterType);
+        m_NameText.text = monsterData?.GetName();
+    }
 }
 
 public class CheckPriceScreen : GenericSliderScreen

@@ -122,6 +122,8 @@ internal sealed partial class GameStart
         BuildItemScenes();
         BuildCardScenes();
         BuildPhoneShopScreen();
+        BuildCardScreens();
+        BuildMenuScreens();
     }
 
     /// <summary>The game's item data: one entry per base item type, restock entries for the named ones.</summary>

@@ -13,7 +13,7 @@ namespace ApiTestPlugin;
 
 /// <summary>
 /// Another mod using the loader through Epl.Api, as the API job tests run it: Awake subscribes to
-/// the loader's events and logs them; the public static methods (run with the game's `call`
+/// the loader's events (and the game's day end) and logs them; the public static methods (run with the game's `call`
 /// command) use the API and return what came back. Mod enum values come in as arguments, because
 /// they exist only in the patched game.
 /// </summary>
@@ -48,6 +48,7 @@ public class ApiProbe : BaseUnityPlugin
         };
         Api.Events.Bundles.OnBundleUninstalled += id => log.LogInfo($"Uninstalled {id}");
         Api.Events.Shops.OnShopsReady += () => log.LogInfo("Shops ready");
+        CEventManager.AddListener<CEventPlayer_OnDayEnded>(_ => log.LogInfo("Day ended"));
     }
 
     public static string LateSubscriber()

@@ -133,8 +133,9 @@ namespace EnhancedPrefabLoader.Core.Patches
                 __instance.m_IsLerpingSunIntensity = false;
                 __instance.m_HasDayEnded = false;
             }
-            else if (__instance.m_TimeHour == 21 && __instance.m_TimeMin == 0)
+            else if (__instance.m_TimeHour == 21 && __instance.m_TimeMin == 0 && !__instance.m_HasDayEnded)
             {
+                // The clock is held at 21:00 and evaluated every frame, so the day ends only once.
                 __instance.m_TimeOfDayString = "Day End";
                 __instance.m_HasDayEnded = true;
                 __instance.m_TImeOfDayIndex = 4;

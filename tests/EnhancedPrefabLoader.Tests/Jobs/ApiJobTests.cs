@@ -18,7 +18,7 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
 
         public string Log { get; }
 
-        public Start() => Log = run.Play(
+        public Start() => Log = run.Play([
             Probe + "LateSubscriber",
             Probe + "Owners ExampleFigurine ExampleCounter ExamplePlant ExampleSet example.content",
             Probe + "Content ExampleSet 4 ExampleCounter ExamplePlant", "frames 5",
@@ -37,7 +37,9 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
             Probe + "CardUI Tetramon 1",
             Probe + "FurnitureAndDeco ExampleCounter Plant",
             Probe + "Maintenance no.such.bundle",
-            "quit");
+            // The player uninstalls the example from the settings screen at the day's end.
+            .. SaveAndSettingsTests.OpenTab, .. SaveAndSettingsTests.Uninstall, Probe + "Maintenance example.content",
+            "quit"]);
 
         public void Dispose() => run.Dispose();
     }
@@ -130,6 +132,22 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
         Output("CardUI ExampleSet 4"));
 
     [Fact]
+    public void J59_AddsButtonsAtTheEndOfTheExpansionMenus()
+    {
+        const string picker = "Canvas/CardExpansionSelectScreen/ScreenGrp/AnimGrp/Mask/FlowLayoutGroup/FlowContent/Tetramon_Button_CLONE";
+        const string binder = "Canvas/CollectionBinderUI/ExpansionSelectScreen/Mask/FlowLayoutGroup/FlowContent/Tetramon_Button_CLONE";
+        using var run = WithProbe(new GameRun());
+        var log = run.Play(Probe + "MenuButtons", "call CardExpansionSelectScreen.OpenScreen Tetramon", $"tree {picker}[5]", $"click {picker}[5]",
+            "call CollectionBinderUI.OpenSortAlbumScreen 0 0 false", $"tree {binder}[6]", $"click {binder}[6]", "quit");
+
+        // After the four base expansions and the example's category (and, in the binder, Graded Cards).
+        Assert.Contains("[5]\nTetramon_Button_CLONE 'Api Generic'\n", log);
+        Assert.Contains("[6]\nTetramon_Button_CLONE 'Api Binder'\n", log);
+        Assert.Contains("Generic button clicked", log);
+        Assert.Contains("Binder button clicked", log);
+    }
+
+    [Fact]
     public void J60_ChangesFurnitureAndDecoPriceAndLevel() =>
         Assert.Contains("=> furniture 99 level 4/4, deco 7 level 5/5", Output("FurnitureAndDeco ExampleCounter ExamplePlant"));
 
@@ -139,13 +157,20 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
         var output = Output("Maintenance example.content");
         Assert.Contains("Reset prices for ", output);
         Assert.Contains("=> uninstalled False, prices reset True", output);
+        // The clock is held at 21:00 once the day has ended; the day ends once.
+        Assert.Single(Regex.Matches(start.Log, @"\[Info:Api Test Plugin\] Day ended\n"));
+        Assert.Matches(@"\[Info:Api Test Plugin\] Uninstalled example\.content\n[\s\S]*> call ApiTestPlugin\.ApiProbe\.Maintenance example\.content\n=> uninstalled True", start.Log);
     }
 
     [Fact]
-    public void J62_ShopsAreNotReadyWithoutThePhoneMod()
+    public void J62_ShopsAreReadyOnlyWithThePhoneMod()
     {
         Assert.Contains("Phone Overhaul not found", start.Log);
         Assert.DoesNotContain("Shops ready", start.Log);
+
+        using var run = WithProbe(new GameRun());
+        File.Copy(GameRun.Metadata("PhoneOverhaul"), Path.Combine(run.Game, "BepInEx", "plugins", "PhoneOverhaul.dll"));
+        Assert.Matches(@"Registered app example_shop [\s\S]*\[Info:Api Test Plugin\] Shops ready\n", run.Play("quit"));
     }
 
     [Fact]

@@ -13,9 +13,9 @@ public sealed class SaveAndSettingsTests : IDisposable
     private const string Screen = "Canvas/SettingScreen/ScreenGrp";
     private const string Tab = Screen + "/Settings Content(Clone)";
     private const string Confirm = "click " + Screen + "/EplSettingsDialog/ConfirmBtnGrp/ConfirmBtn";
-    private static readonly string[] OpenTab = ["call SettingScreen.OpenScreen false", $"click {Screen}/KeybindSettingBtn(Clone)"];
+    internal static readonly string[] OpenTab = ["call SettingScreen.OpenScreen false", $"click {Screen}/KeybindSettingBtn(Clone)"];
     /// <summary>Plays the day to its end (uninstalling waits for it) and uninstalls the example.</summary>
-    private static readonly string[] Uninstall =
+    internal static readonly string[] Uninstall =
         ["call CPlayerData.SetShopOpen true", "call UnityEngine.Time.set_timeScale 60", "frames 800", $"click {Tab}/UninstallBtn", Confirm];
 
     private readonly GameRun run = new();
