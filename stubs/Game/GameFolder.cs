@@ -131,6 +131,7 @@ internal sealed class GameFolder
     internal void RunChainloader()
     {
         var plugins = Directory.GetFiles(Paths.PluginPath, "*.dll", SearchOption.AllDirectories)
+            .Where(DeclaresPlugin)
             .SelectMany(LoadTypes)
             .Where(t => !t.IsAbstract && typeof(BaseUnityPlugin).IsAssignableFrom(t) && t.GetCustomAttribute<BepInPlugin>() is not null)
             .ToDictionary(t => t.GetCustomAttribute<BepInPlugin>().GUID);
@@ -176,6 +177,23 @@ internal sealed class GameFolder
         var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(path);
         loaded[assembly.GetName().Name] = assembly;
         return assembly;
+    }
+
+    /// <summary>
+    /// Like BepInEx, the chainloader loads only assemblies declaring a [BepInPlugin] type; others,
+    /// such as the helper assemblies beside a bundle, are left to whoever loads them.
+    /// </summary>
+    private static bool DeclaresPlugin(string path)
+    {
+        try
+        {
+            using var module = ModuleDefinition.ReadModule(path);
+            return module.Types.Any(t => t.CustomAttributes.Any(a => a.AttributeType.FullName == typeof(BepInPlugin).FullName));
+        }
+        catch (BadImageFormatException)
+        {
+            return false;
+        }
     }
 
     private IEnumerable<Type> LoadTypes(string path)

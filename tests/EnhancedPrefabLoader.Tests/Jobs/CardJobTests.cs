@@ -109,6 +109,8 @@ public sealed class CardJobTests : IDisposable
         var log = run.Play(
             "call CPlayerData.GetCardMarketPrice 0 ExampleSet",
             "call CPlayerData.GetCardPricePercentChange 0 ExampleSet False",
+            // A day can leave a card's price as it was; the seed picks days that move it.
+            "call UnityEngine.Random.InitState 1",
             "call PriceChangeManager.EvaluatePriceChange",
             "call PriceChangeManager.EvaluatePriceChange",
             "call CPlayerData.GetCardPricePercentChange 0 ExampleSet False",
