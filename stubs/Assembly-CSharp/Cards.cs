@@ -25,7 +25,16 @@ public class Card3dUIGroup : MonoBehaviour
     public void EvaluateCardGrade(CardData cardData) { }
 }
 
-public class Card3dUISpawner : CSingleton<Card3dUISpawner> { }
+public class Card3dUISpawner : CSingleton<Card3dUISpawner>
+{
+    /// <summary>A new card view for a card shown in the world.</summary>
+    public Card3dUIGroup GetCardUI()
+    {
+        Card3dUIGroup card3dUI = new GameObject("Card3dUI").AddComponent<Card3dUIGroup>();
+        card3dUI.m_CardUI = card3dUI.gameObject.AddComponent<CardUI>();
+        return card3dUI;
+    }
+}
 
 public class CardExpansionSelectScreen : CSingleton<CardExpansionSelectScreen>
 {
@@ -137,7 +146,17 @@ public class CollectionBinderFlipAnimCtrl : MonoBehaviour
     public int m_MaxIndex;
     public List<BinderPageGrp> m_BinderPageGrpList = new List<BinderPageGrp>();
     public List<int> m_SortedIndexList = new List<int>();
-    public void EnterViewUpCloseState() { }
+    public int m_CurrentViewIndex;
+    public TextMeshProUGUI m_ViewUpCloseNameText;
+
+    /// <summary>The player looks closely at the binder's card at m_CurrentViewIndex of the sorted list: its name shows.</summary>
+    public void EnterViewUpCloseState()
+    {
+        CardData cardData = CPlayerData.GetCardData(m_SortedIndexList[m_CurrentViewIndex], m_ExpansionType, false);
+        MonsterData monsterData = InventoryBase.GetMonsterData(cardData.monsterType);
+        m_ViewUpCloseNameText.text = monsterData?.GetName();
+    }
+
     public void SetCanUpdateSort(bool canUpdate) { }
 
     /// <summary>Lists the binder's card indices by their monster's rarity, rarest first.</summary>

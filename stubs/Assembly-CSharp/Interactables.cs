@@ -16,7 +16,22 @@ public class CardShelf : InteractableObject
 {
     public ElectronicCardListener m_ElectronicCardListener;
     public List<InteractableCardCompartment> m_CardCompartmentList = new List<InteractableCardCompartment>();
-    public void LoadCardCompartment(List<CardData> cardDataList) { }
+
+    /// <summary>Puts each card of the list in the compartment of the same index, as a card view stored there; a card whose monster the game doesn't know stays off the shelf.</summary>
+    public void LoadCardCompartment(List<CardData> cardDataList)
+    {
+        int count = Mathf.Min(cardDataList.Count, m_CardCompartmentList.Count);
+        for (int i = 0; i < count; i++)
+        {
+            if (InventoryBase.GetMonsterData(cardDataList[i].monsterType) == null) continue;
+            Card3dUIGroup card3dUI = CSingleton<Card3dUISpawner>.Instance.GetCardUI();
+            card3dUI.m_CardUI.m_CardData = cardDataList[i];
+            InteractableCard3d card3d = card3dUI.gameObject.AddComponent<InteractableCard3d>();
+            card3d.m_Card3dUI = card3dUI;
+            card3d.transform.SetParent(m_CardCompartmentList[i].transform, false);
+            m_CardCompartmentList[i].m_StoredCardList.Add(card3d);
+        }
+    }
 }
 
 public class CardItemCombiShelf : CardShelf

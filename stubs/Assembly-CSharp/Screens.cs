@@ -196,6 +196,7 @@ public class ShowCardObtainedPage : MonoBehaviour
 public class TournamentPrizePanelUI : UIElementPanel
 {
     public Image m_ItemImage;
+    public TextMeshProUGUI m_NameText;
 
     public void InitItem(EItemType itemType)
     {
@@ -203,10 +204,12 @@ public class TournamentPrizePanelUI : UIElementPanel
         m_ItemImage.sprite = itemData.icon;
     }
 
+    /// <summary>Shows a card prize: its image and name.</summary>
     public void InitCard(CardData cardData)
     {
         MonsterData monsterData = InventoryBase.GetMonsterData(cardData.monsterType);
         m_ItemImage.sprite = monsterData?.GetIcon(cardData.expansionType);
+        m_NameText.text = monsterData?.GetName();
     }
 }
 
@@ -313,7 +316,20 @@ public class WorkbenchUIScreen : CSingleton<WorkbenchUIScreen>
 
     public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) => m_RarityLimitIndex = evt.m_CardRarityIndex;
 
-    public void RunBundleCardBulkFunction() { }
+    /// <summary>Bundles the collected cards of the current expansion up to the rarity limit (-1 for any): they leave the collection.</summary>
+    public void RunBundleCardBulkFunction()
+    {
+        int rarityLimit = m_RarityLimitIndex;
+        ECardExpansionType expansionType = m_CurrentCardExpansionType;
+        List<int> cardCountList = CPlayerData.GetCardCollectedList(expansionType, false);
+        for (int i = 0; i < cardCountList.Count; i++)
+        {
+            if (cardCountList[i] <= 0) continue;
+            CardData cardData = CPlayerData.GetCardData(i, expansionType, false);
+            if (rarityLimit >= 0 && (int)InventoryBase.GetMonsterData(cardData.monsterType).Rarity > rarityLimit) continue;
+            CPlayerData.ReduceCardUsingIndex(i, expansionType, false, cardCountList[i]);
+        }
+    }
 }
 
 public class WorkerPackTypeOptionPanelUI : UIElementPanel

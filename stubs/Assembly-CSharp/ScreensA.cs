@@ -9,10 +9,25 @@ using UnityEngine.UI;
 public class BulkDonationBoxQuickFillScreen : UIScreenBase
 {
     public ECardExpansionType m_CurrentCardExpansionType;
-    public void OnCardExpansionUpdated(CEventPlayer_OnCardExpansionSelectScreenUpdated evt) { }
+    public int m_RarityLimitIndex = -1;
+    public void OnCardExpansionUpdated(CEventPlayer_OnCardExpansionSelectScreenUpdated evt) => m_CurrentCardExpansionType = (ECardExpansionType)evt.m_CardExpansionTypeIndex;
     public void OnPressChangeRarityButton() { }
-    public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) { }
-    public void RunBundleCardBulkFunction() { }
+    public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) => m_RarityLimitIndex = evt.m_CardRarityIndex;
+
+    /// <summary>Fills the donation box with the collected cards of the current expansion up to the rarity limit (-1 for any): they leave the collection.</summary>
+    public void RunBundleCardBulkFunction()
+    {
+        int rarityLimit = m_RarityLimitIndex;
+        ECardExpansionType expansionType = m_CurrentCardExpansionType;
+        List<int> cardCountList = CPlayerData.GetCardCollectedList(expansionType, false);
+        for (int i = 0; i < cardCountList.Count; i++)
+        {
+            if (cardCountList[i] <= 0) continue;
+            CardData cardData = CPlayerData.GetCardData(i, expansionType, false);
+            if (rarityLimit >= 0 && (int)InventoryBase.GetMonsterData(cardData.monsterType).Rarity > rarityLimit) continue;
+            CPlayerData.ReduceCardUsingIndex(i, expansionType, false, cardCountList[i]);
+        }
+    }
 }
 
 public class CheckPricePanelUI : UIElementPanel
@@ -116,7 +131,14 @@ public class DeckEditScreen : UIScreenBase
 public class FurnitureShopConfirmPurchaseScreen : UIScreenBase
 {
     public Image m_Image;
-    public void UpdateData() { }
+    public int m_Index;
+
+    /// <summary>Shows the furniture about to be bought: its image.</summary>
+    public void UpdateData()
+    {
+        FurniturePurchaseData furniturePurchaseData = InventoryBase.GetFurniturePurchaseData(m_Index);
+        m_Image.sprite = furniturePurchaseData.icon;
+    }
 }
 
 public class FurnitureShopPanelUI : UIElementPanel
@@ -133,6 +155,7 @@ public class FurnitureShopPanelUI : UIElementPanel
 public class FurnitureShopUIScreen : GenericSliderScreen
 {
     public List<FurnitureShopPanelUI> m_FurnitureShopPanelUIList = new List<FurnitureShopPanelUI>();
+    public FurnitureShopConfirmPurchaseScreen m_FurnitureShopConfirmPurchaseScreen;
 
     public void Init()
     {
@@ -144,7 +167,12 @@ public class FurnitureShopUIScreen : GenericSliderScreen
         }
     }
 
-    public void OnPressPanelUIButton(int index) { }
+    /// <summary>The player picks the furniture at a purchase index: the confirm screen shows it.</summary>
+    public void OnPressPanelUIButton(int index)
+    {
+        m_FurnitureShopConfirmPurchaseScreen.m_Index = index;
+        m_FurnitureShopConfirmPurchaseScreen.UpdateData();
+    }
 }
 
 public class GenericSliderScreen : UIScreenBase
@@ -170,5 +198,26 @@ public class GenericSliderScreen : UIScreenBase
 public class HostTournamentScreen : UIScreenBase
 {
     public List<Image> m_RewardSideItemImageList = new List<Image>();
-    public void EvaluateSideRewardImage() { }
+    public List<EItemType> m_RewardSideItemTypeList = new List<EItemType>();
+
+    /// <summary>The player adds an item as a side reward of the tournament they host: the reward images show it.</summary>
+    public void OnPressAddSideReward(EItemType itemType)
+    {
+        m_RewardSideItemTypeList.Add(itemType);
+        EvaluateSideRewardImage();
+    }
+
+    /// <summary>Shows each side reward's item image.</summary>
+    public void EvaluateSideRewardImage()
+    {
+        int imageCount = m_RewardSideItemImageList.Count;
+        List<EItemType> itemTypeList = m_RewardSideItemTypeList;
+        int rewardCount = itemTypeList.Count;
+        int shownCount = Mathf.Min(imageCount, rewardCount);
+        for (int i = 0; i < shownCount; i++)
+        {
+            ItemData itemData = InventoryBase.GetItemData(itemTypeList[i]);
+            m_RewardSideItemImageList[i].sprite = itemData.icon;
+        }
+    }
 }

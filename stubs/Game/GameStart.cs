@@ -124,6 +124,8 @@ internal sealed partial class GameStart
         BuildPhoneShopScreen();
         BuildCardScreens();
         BuildMenuScreens();
+        BuildIconScreens();
+        BuildCardScreens2();
     }
 
     /// <summary>The game's item data: one entry per base item type, restock entries for the named ones.</summary>

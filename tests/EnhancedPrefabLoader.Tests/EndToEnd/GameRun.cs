@@ -43,6 +43,17 @@ public sealed class GameRun : IDisposable
         return copy;
     }
 
+    /// <summary>
+    /// Installs another mod, by the metadata key naming its built plugin, into the game folder
+    /// before the next start, as a player drops it into BepInEx/plugins.
+    /// </summary>
+    public GameRun Install(string mod)
+    {
+        var plugins = Directory.CreateDirectory(Path.Combine(Game, "BepInEx", "plugins")).FullName;
+        File.Copy(Metadata(mod), Path.Combine(plugins, mod + ".dll"), true);
+        return this;
+    }
+
     /// <summary>One start; returns its exit code and everything it printed.</summary>
     public (int ExitCode, string Log) Start(params string[] commands)
     {

@@ -45,12 +45,7 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
     }
 
     /// <summary>Installs the other mod's plugin into the game folder before its start.</summary>
-    private static GameRun WithProbe(GameRun run)
-    {
-        var plugins = Directory.CreateDirectory(Path.Combine(run.Game, "BepInEx", "plugins")).FullName;
-        File.Copy(GameRun.Metadata("ApiTestPlugin"), Path.Combine(plugins, "ApiTestPlugin.dll"));
-        return run;
-    }
+    private static GameRun WithProbe(GameRun run) => run.Install("ApiTestPlugin");
 
     /// <summary>What one call printed: from its command line up to the next command.</summary>
     private string Output(string call)
@@ -169,7 +164,7 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
         Assert.DoesNotContain("Shops ready", start.Log);
 
         using var run = WithProbe(new GameRun());
-        File.Copy(GameRun.Metadata("PhoneOverhaul"), Path.Combine(run.Game, "BepInEx", "plugins", "PhoneOverhaul.dll"));
+        run.Install("PhoneOverhaul");
         Assert.Matches(@"Registered app example_shop [\s\S]*\[Info:Api Test Plugin\] Shops ready\n", run.Play("quit"));
     }
 

@@ -16,19 +16,13 @@ public sealed class CompatibilityTests : IDisposable
 
     public void Dispose() => run.Dispose();
 
-    private void Install(string mod)
-    {
-        var plugins = Directory.CreateDirectory(Path.Combine(run.Game, "BepInEx", "plugins")).FullName;
-        File.Copy(GameRun.Metadata(mod), Path.Combine(plugins, mod + ".dll"));
-    }
-
     private static void AssertNoErrorBesidesMissingPhoneMod(string log) =>
         Assert.DoesNotContain(log.Split('\n'), line => line.StartsWith("[Error") && !line.Contains("Phone Overhaul not found"));
 
     [Fact]
     public void ExampleShopIsAPhoneAppThatListsAndSellsItsItems()
     {
-        Install("PhoneOverhaul");
+        run.Install("PhoneOverhaul");
 
         var log = run.Play(
             "call PhoneOverhaul.API.PhoneOverhaulAPI.OpenApp example_shop", "frames 2",
@@ -56,7 +50,7 @@ public sealed class CompatibilityTests : IDisposable
     [Fact]
     public void FastPackOpeningGivesModPacksTheirMaterialsAndModCardsTheirExp()
     {
-        Install("FastPackOpening");
+        run.Install("FastPackOpening");
         run.UseExampleCopy(d =>
         {
             var pack = d["Items"]!.First(i => (string)i["ItemType"]! == "ExampleSetPack");
@@ -86,7 +80,7 @@ public sealed class CompatibilityTests : IDisposable
     [Fact]
     public void TextureReplacerLeavesModCardsAlone()
     {
-        Install("TextureReplacer");
+        run.Install("TextureReplacer");
 
         var log = run.Play(
             "call InteractionPlayerController.HoldItem ExampleSetPack",

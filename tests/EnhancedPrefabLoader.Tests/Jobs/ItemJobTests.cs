@@ -130,17 +130,39 @@ public sealed class ItemJobTests : IDisposable
     [Fact]
     public void ModIconsShowOnTheGameItemScreens()
     {
+        // With the phone mod the example's items sell in its shop; the check-price screen lists them after the page's base items.
+        run.Install("PhoneOverhaul");
+
         var log = run.Play(
             "call SetItemPriceScreen.OpenScreen ExampleFigurine",
             "call ItemPriceGraphScreen.ShowItemPriceChart ExampleSetBox",
+            "call CheckPriceScreen.Init",
+            "call CheckPriceScreen.EvaluateItemPanelUI 2",
+            "call FurnitureShopUIScreen.OnPressPanelUIButton 5",
+            "call HostTournamentScreen.OnPressAddSideReward ExampleSetPack",
+            "call TournamentPrizeUIGrp.UpdatePrizeData {\"m_PrizeDataList\":[{\"m_ItemType\":\"ExampleFigurine\"}]}",
+            "call TournamentPrizePanelUI.InitItem ExampleSetBox",
+            "call UI_BarcodeScannerScreen.UpdateScannerUI ExampleFigurine",
             "frames 2",
             "tree Canvas/SetItemPriceScreen_Grp",
             "tree Canvas/ItemPriceGraphScreen_Grp",
+            "tree Canvas/CheckPriceScreen_Grp/ScreenGrp/AnimGrp/WebsiteContent_Grp/ScrollerGrp/HorizontalLayout",
+            "tree Canvas/FurnitureShopConfirmPurchaseScreen_Grp",
+            "tree Canvas/HostTournamentScreen_Grp",
+            "tree Canvas/TournamentPrizeUIGrp",
+            "tree Canvas/TournamentPrizePanelUI",
+            "tree Canvas/UI_BarcodeScannerScreen_Grp",
             "quit");
 
-        Assert.Contains("ItemImage <ExampleFigurineIcon>", log);
-        Assert.Contains("ItemImage <ExampleSetBoxIcon>", log);
-        Assert.DoesNotContain("sprite anchor", log);
+        Assert.Contains("SetItemPriceScreen_Grp\n  ItemImage <ExampleFigurineIcon>", log);
+        Assert.Contains("ItemPriceGraphScreen_Grp\n  ItemImage <ExampleSetBoxIcon>", log);
+        Assert.Contains("CheckPricePanelUI0\n    Image <ExampleFigurineIcon>", log);
+        Assert.Contains("FurnitureShopConfirmPurchaseScreen_Grp\n  Image <ExampleCounterIcon>", log);
+        Assert.Contains("ItemImage0 <ExampleFigurineIcon>", log);
+        Assert.Contains("SideRewardImage0 <ExampleSetPackIcon>", log);
+        Assert.Contains("TournamentPrizePanelUI\n  ItemImage <ExampleSetBoxIcon>", log);
+        Assert.Contains("UI_BarcodeScannerScreen_Grp\n  ItemImage <ExampleFigurineIcon>", log);
+        Assert.DoesNotContain("[Error", log);
     }
 
     [Fact]

@@ -35,6 +35,9 @@ public sealed class LoadingTests : IDisposable
             "call CPlayerData.GetDecorationInventory ExamplePlant",
             "call CPlayerData.SetCollectionSortingMethodIndex ExampleSet 3",
             "call CPlayerData.GetCollectionSortingMethodIndex ExampleSet",
+            "call ShelfManager.SpawnInteractableObject ExampleCounter",
+            "call UnityEngine.Video.VideoPlayer.get_source",
+            "call UnityEngine.Video.VideoPlayer.get_url",
             "quit");
 
         var loaded = log.IndexOf("[Info:EnhancedPrefabLoader] Loaded bundle Example Content (example.content): 3 items, 1 furniture, 1 deco objects, " +
@@ -42,6 +45,9 @@ public sealed class LoadingTests : IDisposable
         Assert.InRange(loaded, 0, log.IndexOf("Scene Start built", StringComparison.Ordinal));
         Assert.Contains("Video player Screen not found on prefab Example Plant", log);
         Assert.DoesNotContain("Video player ExampleCounter not found", log);
+        // The placed counter plays the file beside the bundle.
+        var video = Path.Combine(run.Game, "BepInEx", "plugins", "Example_prefabloader", "counter.mp4");
+        Assert.Contains($"get_source\n=> Url\n> call UnityEngine.Video.VideoPlayer.get_url\n=> file:///{video}\n", log);
         Assert.Contains("=> 100\n> call EplRuntimeData.get_IsBundleLoadingComplete\n=> True\n", log);
         Assert.Contains("=> FurniturePurchaseData { objectType=ExampleCounter, price=120, levelRequirement=1,", log);
         Assert.Contains("=> [RestockData { name=Example Figurine,", log);

@@ -173,4 +173,35 @@ public sealed class SaveAndSettingsTests : IDisposable
         Assert.All(picked, p => Assert.StartsWith("Example", p));
         Assert.Contains("PreferEplTableItemsChance = 100", File.ReadAllText(config));
     }
+
+    [Fact]
+    public void ConfigEntriesSizeAndSpaceEachMenusButtonsAndHideTheFoilSparkle()
+    {
+        run.Play("quit");
+        var config = Path.Combine(run.Game, "BepInEx", "config", "EnhancedPrefabLoader.cfg");
+        var text = File.ReadAllText(config);
+        // The player edits a key of one section.
+        void Set(string section, string key, string value) => text = Regex.Replace(text, $@"(\[{section}\][^\[]*?\n{key} = ).*", "${1}" + value);
+        foreach (var (section, size, x, y) in new[] { ("Collection Binder", "{\"x\":20, \"y\":50}", "10", "5"),
+            ("Card Expansion Select", "{\"x\":30, \"y\":40}", "5", "0"), ("Card Rarity Select", "{\"x\":15, \"y\":60}", "10", "-10") })
+        {
+            Set(section, "ButtonSize", size);
+            Set(section, "SpacingX", x);
+            Set(section, "SpacingY", y);
+        }
+        Set("Cards", "SparkleFoilEnabled", "False");
+        Set("Trading", "ExcludeBaseGameCardsFromTrade", "True");
+        File.WriteAllText(config, text);
+        const string Menus = "Canvas/CardExpansionSelectScreen/ScreenGrp/AnimGrp/Mask/FlowLayoutGroup/FlowContent";
+
+        var log = run.Play("call CollectionBinderUI.OpenSortAlbumScreen 0 0 false", "call CardExpansionSelectScreen.OpenScreen Tetramon",
+            "call WorkbenchUIScreen.OnPressChangeRarityButton", "tree Canvas/CollectionBinderUI/ExpansionSelectScreen/Mask/FlowLayoutGroup/FlowContent",
+            $"tree {Menus}", $"tree {Menus.Replace("CardExpansion", "CardRarity")}", "call CustomerTradeCardScreen.SetCustomer null null",
+            "tree Canvas/CustomerTradeCardScreen/CardL", "quit");
+
+        // The binder's, the expansion select's and the rarity select's layouts, in that order.
+        Assert.Equal(["ChildWidth=20 ChildHeight=50 SpacingX=10 SpacingY=5", "ChildWidth=30 ChildHeight=40 SpacingX=5 SpacingY=0",
+            "ChildWidth=15 ChildHeight=60 SpacingX=10 SpacingY=-10"], Regex.Matches(log, @"\nFlowContent \{(.*)\}").Select(m => m.Groups[1].Value));
+        Assert.Contains("FoilMask <>\n      FoilGlitter (inactive)", log);
+    }
 }

@@ -133,19 +133,14 @@ internal class CollectionBinderService
                 }
             };
 
-            // A size change resizes the button rects already listed by the binder UI.
+            // A size change sets the size the layout gives its buttons.
             EplRuntimeData.Config.CollectionBinderButtonSizeEntry.SettingChanged += (_, _) =>
             {
                 var size = EplRuntimeData.Config.CollectionBinderButtonSizeEntry.Value;
-                if (collectionBinderUI is not null)
+                if (flowLayoutGroup is not null)
                 {
-                    foreach (var transform in collectionBinderUI.m_ExpansionBtnList)
-                    {
-                        if (transform is RectTransform rect)
-                        {
-                            rect.sizeDelta = size;
-                        }
-                    }
+                    flowLayoutGroup.ChildWidth = size.x;
+                    flowLayoutGroup.ChildHeight = size.y;
                 }
             };
         }
