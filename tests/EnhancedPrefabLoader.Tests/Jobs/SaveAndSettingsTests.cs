@@ -56,7 +56,10 @@ public sealed class SaveAndSettingsTests : IDisposable
         Assert.Contains("Preserving 8 save entries under bundle id 'example.content' that match no loaded content", removed);
         Assert.Equal(4.5f, (float)SavedData["EItemType:ExampleFigurine"]["AverageItemCost"]);
 
-        // The bundle returns.
+        // The bundle returns, and its entries' types are named in full, as older builds wrote them.
+        File.WriteAllText(SlotFile, File.ReadAllText(SlotFile)
+            .Replace("\"item\"", "\"EnhancedPrefabLoader.Models.SaveData.ItemSaveData, EnhancedPrefabLoader\"")
+            .Replace("\"deco\"", "\"EnhancedPrefabLoader.Models.SaveData.DecoSaveData, EnhancedPrefabLoader\""));
         run.Content.AddRange(example);
         var returned = run.Play("call CPlayerData.GetAverageItemCost ExampleFigurine", "call CPlayerData.GetDecorationInventory ExamplePlant", "quit");
         Assert.Contains("=> 4.5\n", returned);
