@@ -1,3 +1,4 @@
+using EnhancedPrefabLoader.Prepatch.Extensions;
 using EnhancedPrefabLoader.Shared.Extensions;
 using Mono.Cecil;
 
