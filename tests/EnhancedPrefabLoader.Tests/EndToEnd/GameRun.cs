@@ -44,6 +44,19 @@ public sealed class GameRun : IDisposable
     }
 
     /// <summary>
+    /// Adds a second bundle beside the content: a copy of the example with each "Example" name made
+    /// "Second" (its own bundle id, expansion, items, furniture and shop).
+    /// </summary>
+    public void AddSecondBundle()
+    {
+        var copy = Directory.CreateDirectory(Path.Combine(Game, "content", "Second_prefabloader")).FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(Metadata("Examples"), "Example_prefabloader")))
+            File.WriteAllText(Path.Combine(copy, Path.GetFileName(file).Replace("example", "second")),
+                File.ReadAllText(file).Replace("Example", "Second").Replace("example", "second"));
+        Content.Add(copy);
+    }
+
+    /// <summary>
     /// Installs another mod, by the metadata key naming its built plugin, into the game folder
     /// before the next start, as a player drops it into BepInEx/plugins.
     /// </summary>
