@@ -1,5 +1,6 @@
 using HarmonyLib;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection.Emit;
 using UnityEngine;
 
@@ -23,9 +24,14 @@ namespace EnhancedPrefabLoader.Core.Patches
                 return true;
             }
 
-            foreach(var card in expansionData.Cards.Values)
+            // With random foils a card has two save slots, even for normal and odd for foil, and
+            // each moves on its own.
+            var cardSlots = expansionData.Cards.Values.Select(card => (card, saveIndex: CPlayerData.GetCardSaveIndex(card.ToCardData())));
+            if (expansionData.HasRandomFoils)
+                cardSlots = cardSlots.SelectMany(slot => new[] { (slot.card, slot.saveIndex & ~1), (slot.card, slot.saveIndex | 1) });
+
+            foreach(var (card, saveIndex) in cardSlots)
             {
-                var saveIndex = CPlayerData.GetCardSaveIndex(card.ToCardData());
                 float percentChange;
 
                 // With random foils, save index parity stands in for foil status: odd indexes

@@ -121,6 +121,19 @@ public sealed class CardJobTests : IDisposable
         Assert.Matches(@"GetCardPricePercentChange 0 ExampleSet False\n=> -?[0-9.]*[1-9][0-9.]*\n> quit", log);
     }
 
+    /// <summary>J30 with random foils: each card's normal and foil slot moves on its own.</summary>
+    [Fact]
+    public void RandomFoilCardsMoveInBothTheirSlots()
+    {
+        run.UseExampleCopy(d => d["CardExpansions"]![0]!["HasRandomFoils"] = true);
+        var log = run.Play(new[] { "call UnityEngine.Random.InitState 1" }
+            .Concat(Enumerable.Repeat("call PriceChangeManager.EvaluatePriceChange", 12))
+            .Concat(Enumerable.Range(0, 8).Select(i => $"call CPlayerData.GetCardPricePercentChange {i} ExampleSet False"))
+            .Append("quit").ToArray());
+
+        Assert.Equal(8, Regex.Matches(log, @"GetCardPricePercentChange \d ExampleSet False\n=> -?[0-9.]*[1-9]").Count);
+    }
+
     /// <summary>J35: the first bulk box whose value the bundle's total exceeds; below it the stock box.</summary>
     [Fact]
     public void WorkbenchBundlesCardsIntoModBulkBoxes()

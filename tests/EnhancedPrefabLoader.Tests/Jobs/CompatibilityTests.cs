@@ -23,6 +23,14 @@ public sealed class CompatibilityTests : IDisposable
     public void ExampleShopIsAPhoneAppThatListsAndSellsItsItems()
     {
         run.Install("PhoneOverhaul");
+        // Four figurines and four accessories beside the pack and box: the "all" page lists ten.
+        run.UseExampleCopy(d =>
+        {
+            foreach (var (kind, flag) in new[] { ("Figurine", "AddItemAsFigurine"), ("Sleeve", "AddItemAsAccessory") })
+                for (var i = kind == "Figurine" ? 1 : 0; i < 4; i++)
+                    ((JArray)d["Items"]!).Add(new JObject { ["Name"] = $"Extra {kind} {i}", ["ItemType"] = $"Extra{kind}{i}", ["ItemCategory"] = "MainProduct",
+                        [flag] = true, ["BaseCost"] = 2, ["SpriteName"] = "ExampleFigurineIcon", ["Mesh"] = "ExampleFigurineMesh", ["PhoneAppId"] = "example_shop" });
+        });
 
         var log = run.Play(
             "call PhoneOverhaul.API.PhoneOverhaulAPI.OpenApp example_shop", "frames 2",
@@ -34,9 +42,12 @@ public sealed class CompatibilityTests : IDisposable
             $"click {ShopScreen}/WebsiteTopBar/FigurineBtn/AnimGrp/BGBarGrp/BtnRaycast", "frames 2",
             $"tree {ShopScreen}/TopWebBar/AddressBar",
             $"tree {ShopScreen}/WebsiteContent_Grp",
+            $"click {ShopScreen}/WebsiteTopBar/AllBtn/AnimGrp/BGBarGrp/BtnRaycast", "frames 2",
+            $"tree {ShopScreen}/WebsiteContent_Grp",
             "quit");
 
         Assert.Contains("[Info:Phone Overhaul] Registered app example_shop (Example Shop)", log);
+        Assert.Equal(10, System.Text.RegularExpressions.Regex.Matches(log[log.LastIndexOf("> tree", StringComparison.Ordinal)..], @"RestockItemPanelUI\d\n").Count);
         Assert.DoesNotContain("[Error", log);
         Assert.Contains("\"www.example-shop.com/shop/cards\"", log);
         Assert.Contains("Logo <ExampleShopLogo>", log);
@@ -44,7 +55,7 @@ public sealed class CompatibilityTests : IDisposable
         Assert.Contains("=> ExampleSetBox\n", log);
         Assert.Matches(@"m_SpawnBoxRestockIndexWaitingList\n=> \[\d+\]\n", log);
         Assert.Contains("\"www.example-shop.com/shop/figurines\"", log);
-        Assert.Contains("<ExampleFigurineIcon>", log[log.LastIndexOf("> tree", StringComparison.Ordinal)..]);
+        Assert.Contains("<ExampleFigurineIcon>", log[log.LastIndexOf("figurines", StringComparison.Ordinal)..log.IndexOf("AllBtn", StringComparison.Ordinal)]);
     }
 
     [Fact]

@@ -134,6 +134,11 @@ public sealed class ItemJobTests : IDisposable
         run.Install("PhoneOverhaul");
 
         var log = run.Play(
+            // A base item shown in the same frame keeps its own icon: the mod icon's load is dropped.
+            "call SetItemPriceScreen.OpenScreen ExampleFigurine",
+            "call SetItemPriceScreen.OpenScreen BasicCardPack",
+            "frames 2",
+            "tree Canvas/SetItemPriceScreen_Grp",
             "call SetItemPriceScreen.OpenScreen ExampleFigurine",
             "call ItemPriceGraphScreen.ShowItemPriceChart ExampleSetBox",
             "call CheckPriceScreen.Init",
@@ -162,6 +167,7 @@ public sealed class ItemJobTests : IDisposable
         Assert.Contains("SideRewardImage0 <ExampleSetPackIcon>", log);
         Assert.Contains("TournamentPrizePanelUI\n  ItemImage <ExampleSetBoxIcon>", log);
         Assert.Contains("UI_BarcodeScannerScreen_Grp\n  ItemImage <ExampleFigurineIcon>", log);
+        Assert.Contains("SetItemPriceScreen_Grp\n  ItemImage <>\n", log);
         Assert.DoesNotContain("[Error", log);
     }
 

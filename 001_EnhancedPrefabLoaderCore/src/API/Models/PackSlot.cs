@@ -3,8 +3,9 @@ using System;
 namespace EnhancedPrefabLoader.API.Models;
 
 /// <summary>
-/// The seven card slots of a pack. Descriptors name slots by these names; a comma list names
-/// several slots at once.
+/// The seven card slots of a pack. Descriptors name slots by these names: a SlotWeights key is
+/// one slot name or All (keys are sanitised, so a comma list there names no slot), while a
+/// rarity's GuaranteedSlots may list several, comma-separated.
 /// </summary>
 [Flags]
 public enum PackSlot

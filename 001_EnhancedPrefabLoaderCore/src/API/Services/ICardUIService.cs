@@ -6,7 +6,8 @@ namespace EnhancedPrefabLoader.API.Services;
 public interface ICardUIService
 {
     /// <summary>
-    /// Restyles the CardUI for the mod card: art, card back and foil mask.
+    /// Restyles the CardUI for the mod card: its card back, foil mask and the mod card layout. The
+    /// card's art is not set here: the game's own SetCardUI draws it, from the card's expansion.
     /// </summary>
     /// <exception cref="System.ArgumentException">Thrown when the card's expansion is not registered.</exception>
     void ApplyEplCardUI(CardUI cardUI, CardData cardData);

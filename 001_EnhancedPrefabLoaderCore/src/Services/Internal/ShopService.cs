@@ -54,9 +54,9 @@ internal class ShopService
             }
 
             // One shared screen serves every shop, so its panel count is sized for the largest
-            // single list in any shop. For example, with TCG 9 in one shop and Accessories 12 in
-            // another, the size is 12, which gives 3 rows of 4.
-            int maxTypeCount = Mathf.Max(shopData.TCG.Count, Mathf.Max(shopData.Accessories.Count, shopData.Figurines.Count));
+            // "all" page, the shop's lists merged without repeats, in any shop. For example, with
+            // TCG 1, Accessories 4 and Figurines 4 in one shop, the size is 9, which gives 3 rows of 4.
+            int maxTypeCount = shopData.TCG.Concat(shopData.Accessories).Concat(shopData.Figurines).Distinct().Count();
 
             if (maxTypeCount > maxItemsPerShop)
                 maxItemsPerShop = maxTypeCount;
