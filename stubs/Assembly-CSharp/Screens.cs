@@ -58,6 +58,18 @@ public class RestockItemPanelUI : UIElementPanel
     }
 
     public void OnPressPurchaseButton() => m_RestockItemScreen.OnPressAddToCartButton(m_Index);
+
+    /// <summary>Shows the restock entries of the item types on the panels, in order; the panels left over hide.</summary>
+    internal static void InitPanels(List<RestockItemPanelUI> panels, List<EItemType> itemTypes, RestockItemScreen restockItemScreen)
+    {
+        List<int> restockIndexList = new List<int>();
+        foreach (EItemType itemType in itemTypes) restockIndexList.AddRange(InventoryBase.GetRestockDataIndexList(itemType));
+        for (int i = 0; i < panels.Count; i++)
+        {
+            if (i < restockIndexList.Count) panels[i].Init(restockItemScreen, restockIndexList[i]);
+            panels[i].SetActive(i < restockIndexList.Count);
+        }
+    }
 }
 
 public class RestockItemScreen : GenericSliderScreen
@@ -74,15 +86,11 @@ public class RestockItemScreen : GenericSliderScreen
 
     public void Init() => EvaluateRestockItemPanelUI(0);
 
+    /// <summary>Shows a tab's restock entries, those of its shown items: cards (0), accessories (1) or figurines (2).</summary>
     public virtual void EvaluateRestockItemPanelUI(int pageIndex)
     {
-        int restockCount = CSingleton<InventoryBase>.Instance.m_StockItemData_SO.m_RestockDataList.Count;
-        for (int i = 0; i < m_RestockItemPanelUIList.Count; i++)
-        {
-            int index = pageIndex * m_RestockItemPanelUIList.Count + i;
-            if (index < restockCount) m_RestockItemPanelUIList[i].Init(this, index);
-            m_RestockItemPanelUIList[i].SetActive(index < restockCount);
-        }
+        StockItemData_ScriptableObject stockItemData = CSingleton<InventoryBase>.Instance.m_StockItemData_SO;
+        RestockItemPanelUI.InitPanels(m_RestockItemPanelUIList, new[] { stockItemData.m_ShownItemType, stockItemData.m_ShownAccessoryItemType, stockItemData.m_ShownFigurineItemType }[pageIndex], this);
     }
 
     /// <summary>Buys a box of the restock entry: its cost leaves the coins and the box waits to be delivered.</summary>
@@ -104,8 +112,11 @@ public class RestockItemScreen : GenericSliderScreen
 public class RestockItemBoardGameScreen : GenericSliderScreen
 {
     public List<RestockItemPanelUI> m_RestockItemPanelUIList = new List<RestockItemPanelUI>();
+    public RestockItemScreen m_RestockItemScreen;
 
-    public void EvaluateRestockItemPanelUI() { }
+    /// <summary>Shows the restock entries of the shown board games; a box bought here joins the restock screen's cart.</summary>
+    public void EvaluateRestockItemPanelUI() =>
+        RestockItemPanelUI.InitPanels(m_RestockItemPanelUIList, CSingleton<InventoryBase>.Instance.m_StockItemData_SO.m_ShownBoardGameItemType, m_RestockItemScreen);
 }
 
 public class SetItemPriceScreen : UIScreenBase

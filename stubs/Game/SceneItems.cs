@@ -12,7 +12,7 @@ namespace Game;
 
 internal sealed partial class GameStart
 {
-    private const string ShopRowPath = "ScreenGrp/AnimGrp/WebsiteContent_Grp/ScrollerGrp/HorizontalLayout";
+    private const string ShopScrollerPath = "ScreenGrp/AnimGrp/WebsiteContent_Grp/ScrollerGrp";
 
     private void BuildItemScenes()
     {
@@ -20,13 +20,18 @@ internal sealed partial class GameStart
         var restockManager = GameObject.Find("Managers/RestockManager").GetComponent(GameType("RestockManager"));
         GameType("RestockManager").GetMethod("Init").Invoke(restockManager, null);
 
-        // The restock and furniture shops: a template row of panels, each with its image.
+        // The restock and furniture shops: rows of panels, each with its image, one panel per base entry
+        // (the restock shop's cards tab lists every base item); the board game shop, closed: a row.
         var canvas = GameObject.Find("Canvas").transform;
         var restockScreen = canvas.Find("RestockItemScreen_Grp").GetComponent(GameType("RestockItemScreen"));
-        ShopRow(restockScreen, "m_RestockItemPanelUIList", "RestockItemPanelUI", "m_ItemImage", 4);
+        ShopRow(restockScreen, "m_RestockItemPanelUIList", "RestockItemPanelUI", "m_ItemImage", 4, BaseValues("EItemType").Length);
         var furnitureGroup = Child(canvas, "FurnitureShopUIScreen_Grp");
         var furnitureScreen = furnitureGroup.GetComponent(GameType("FurnitureShopUIScreen")) ?? furnitureGroup.AddComponent(GameType("FurnitureShopUIScreen"));
-        ShopRow(furnitureScreen, "m_FurnitureShopPanelUIList", "FurnitureShopPanelUI", "m_Image", 3);
+        ShopRow(furnitureScreen, "m_FurnitureShopPanelUIList", "FurnitureShopPanelUI", "m_Image", 3, BaseValues("EObjectType").Length);
+        var boardGameScreen = Child(canvas, "RestockItemBoardGameScreen_Grp").AddComponent(GameType("RestockItemBoardGameScreen"));
+        ShopRow(boardGameScreen, "m_RestockItemPanelUIList", "RestockItemPanelUI", "m_ItemImage", 4);
+        Set(boardGameScreen, "m_RestockItemScreen", restockScreen);
+        boardGameScreen.transform.Find("ScreenGrp").gameObject.SetActive(false);
 
         var decoPanel = Child(canvas, "ShopBuyDecoUIScreen_Grp/ShopDecoPanelUI").AddComponent(GameType("ShopDecoPanelUI"));
         Set(decoPanel, "m_Image", Child(decoPanel.transform, "Image").AddComponent<Image>());
@@ -81,14 +86,23 @@ internal sealed partial class GameStart
         Set(tagComponent, "m_InstancedRenderer", tagRenderer);
     }
 
-    /// <summary>A shop screen's template row of panels, listed on the screen as the game's serialized screen lists them.</summary>
-    private void ShopRow(Component screen, string panelList, string panelType, string imageField, int panelsPerRow)
+    /// <summary>
+    /// A shop screen's rows of panels, one panel per base entry and at least one full row (the row the
+    /// loader copies), listed on the screen as the game's serialized screen lists them.
+    /// </summary>
+    private void ShopRow(Component screen, string panelList, string panelType, string imageField, int panelsPerRow, int baseEntries = 0)
     {
-        var row = Child(screen.transform, ShopRowPath);
+        var scroller = Child(screen.transform, ShopScrollerPath).transform;
         var panels = (IList)screen.GetType().GetField(panelList).GetValue(screen);
-        for (var i = 0; i < panelsPerRow; i++)
+        Transform row = null;
+        for (var i = 0; i < Math.Max(baseEntries, panelsPerRow); i++)
         {
-            var panel = Child(row.transform, $"{panelType}{i}");
+            if (i % panelsPerRow == 0)
+            {
+                row = new GameObject("HorizontalLayout", typeof(RectTransform)).transform;
+                row.SetParent(scroller, false);
+            }
+            var panel = Child(row, $"{panelType}{i}");
             var panelComponent = panel.AddComponent(GameType(panelType));
             panel.AddComponent(GameType("ControllerButton"));
             Set(panelComponent, imageField, Child(panel.transform, "Image").AddComponent<Image>());

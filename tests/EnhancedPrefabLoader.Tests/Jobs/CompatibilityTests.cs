@@ -22,9 +22,17 @@ public sealed class CompatibilityTests : IDisposable
     [Fact]
     public void ExampleShopIsAPhoneAppThatListsAndSellsItsItems()
     {
-        run.Install("PhoneOverhaul");
+        run.AddSecondBundle();
+        string[] restockShop = ["call RestockItemScreen.Init", "frames 2", "tree Canvas/RestockItemScreen_Grp"];
 
-        var log = run.Play(
+        // Without the phone mod the shops' items sell in the game's restock shop.
+        var log = run.Play([.. restockShop, "quit"]);
+        Assert.Contains("Custom shops will not be created and custom items will go to the base game shop", log);
+        Assert.Contains("<ExampleSetBoxIcon>", log);
+        Assert.Contains("<SecondSetBoxIcon>", log);
+
+        run.Install("PhoneOverhaul");
+        log = run.Play([
             "call PhoneOverhaul.API.PhoneOverhaulAPI.OpenApp example_shop", "frames 2",
             $"tree {ShopScreen}/TopWebBar/AddressBar",
             $"tree {ShopScreen}/WebsiteTopBar/Logo",
@@ -34,7 +42,8 @@ public sealed class CompatibilityTests : IDisposable
             $"click {ShopScreen}/WebsiteTopBar/FigurineBtn/AnimGrp/BGBarGrp/BtnRaycast", "frames 2",
             $"tree {ShopScreen}/TopWebBar/AddressBar",
             $"tree {ShopScreen}/WebsiteContent_Grp",
-            "quit");
+            .. restockShop,
+            "quit"]);
 
         Assert.Contains("[Info:Phone Overhaul] Registered app example_shop (Example Shop)", log);
         Assert.DoesNotContain("[Error", log);
@@ -44,7 +53,9 @@ public sealed class CompatibilityTests : IDisposable
         Assert.Contains("=> ExampleSetBox\n", log);
         Assert.Matches(@"m_SpawnBoxRestockIndexWaitingList\n=> \[\d+\]\n", log);
         Assert.Contains("\"www.example-shop.com/shop/figurines\"", log);
-        Assert.Contains("<ExampleFigurineIcon>", log[log.LastIndexOf("> tree", StringComparison.Ordinal)..]);
+        Assert.Contains("<ExampleFigurineIcon>", log[log.IndexOf($"> tree {ShopScreen}/WebsiteContent_Grp", StringComparison.Ordinal)..]);
+        // With it they sell only in their own shops.
+        Assert.DoesNotMatch("<(Example|Second)", log[log.LastIndexOf("> tree", StringComparison.Ordinal)..]);
     }
 
     [Fact]

@@ -49,6 +49,8 @@ public sealed class ItemJobTests : IDisposable
     [Fact]
     public void ModFurnitureDecoAndWallsAreListedPlacedAndApplied()
     {
+        run.AddSecondBundle();
+
         var log = run.Play(
             "call FurnitureShopUIScreen.Init",
             "call ShopDecoPanelUI.InitDecoObject null ExamplePlant",
@@ -61,7 +63,9 @@ public sealed class ItemJobTests : IDisposable
             "tree Managers/ShopCustomizationManager",
             "quit");
 
-        Assert.Contains("FurnitureShopPanelUI2\n              Image <ExampleCounterIcon>", log);
+        // The game has a panel per base entry; the loader's row below them holds each bundle's counter.
+        Assert.Contains("HorizontalLayout(Clone)\n            FurnitureShopPanelUI0\n              Image <ExampleCounterIcon>\n" +
+            "            FurnitureShopPanelUI1\n              Image <SecondCounterIcon>", log);
         Assert.Contains("Image <ExamplePlantIcon>", log);
         Assert.Contains("=> ExampleCounter(Clone) (InteractableObject)", log);
         Assert.Contains("=> ExamplePlant(Clone) (InteractableDecoration)", log);
@@ -71,19 +75,26 @@ public sealed class ItemJobTests : IDisposable
     [Fact]
     public void ModItemsAreStockedInTheRestockShop()
     {
+        run.UseExampleCopy(d => d["Items"]![0]!["AddItemAsBoardGame"] = true);
+
         var log = run.Play(
-            "call RestockItemScreen.Init",
-            "call RestockItemScreen.EvaluateRestockItemPanelUI 1",
+            "call RestockItemScreen.Init", "frames 2",
+            "tree Canvas/RestockItemScreen_Grp",
+            "call RestockItemScreen.EvaluateRestockItemPanelUI 2",
+            "call RestockItemBoardGameScreen.EvaluateRestockItemPanelUI",
             "call InventoryBase.GetRestockDataUsingItemType ExampleSetBox",
             "call RestockManager.SpawnPackageBoxItem ExampleFigurine 4 false",
             "call RestockManager.GetItemPackagingBoxList",
             "frames 2",
             "tree Canvas/RestockItemScreen_Grp",
+            "tree Canvas/RestockItemBoardGameScreen_Grp",
             "quit");
 
-        Assert.Contains("Image <ExampleFigurineIcon>", log);
-        Assert.Contains("Image <ExampleSetPackIcon>", log);
-        Assert.Contains("Image <ExampleSetBoxIcon>", log);
+        // Each tab lists its shown items: the cards tab the pack and box, the figurine tab the figurine, which is also a board game.
+        Assert.Contains("RestockItemPanelUI0\n              Image <ExampleSetPackIcon>\n            RestockItemPanelUI1\n              Image <ExampleSetBoxIcon>", log);
+        Assert.Contains("RestockItemPanelUI0\n              Image <ExampleFigurineIcon>\n            RestockItemPanelUI1 (inactive)", log);
+        Assert.Contains("RestockItemBoardGameScreen_Grp\n  ScreenGrp (inactive)\n    AnimGrp\n      WebsiteContent_Grp\n        ScrollerGrp\n" +
+            "          HorizontalLayout\n            RestockItemPanelUI0\n              Image <ExampleFigurineIcon>", log);
         Assert.Contains("itemType=ExampleSetBox, isBigBox=True, ignoreDoubleImage=False, isHideItemUntilUnlocked=False, licensePrice=200, licenseShopLevelRequired=2", log);
         Assert.Contains("=> [PackagingBox_ExampleFigurine (InteractablePackagingBox_Item)]", log);
     }
