@@ -26,6 +26,15 @@ public class CGameManager : CSingleton<CGameManager>
 
 public class GameInstance : CSingleton<GameInstance>
 {
+    /// <summary>The game hears the coins given to the player.</summary>
+    public override void Awake()
+    {
+        base.Awake();
+        CEventManager.AddListener<CEventPlayer_AddCoin>(OnAddCoin);
+    }
+
+    public void OnAddCoin(CEventPlayer_AddCoin evt) => CPlayerData.m_CoinAmountDouble += evt.m_CoinValue;
+
     public static float GetCurrencyConversionRate() => 1f;
 
     public static string GetPriceString(float price, bool useDashAsZero = false, bool useCurrencySymbol = true, bool useCentSymbol = false, string decimalString = "F2")

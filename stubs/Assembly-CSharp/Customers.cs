@@ -18,5 +18,19 @@ public class CustomerManager : CSingleton<CustomerManager>
     public bool m_IsPlayerTrading;
     public int m_CustomerCountMax;
     public List<Customer> m_CustomerList = new List<Customer>();
-    public void EvaluateMaxCustomerCount() { }
+
+    /// <summary>The customer cap from what is placed: each decoration adds its price / 20000, each object its deco bonus.</summary>
+    public void EvaluateMaxCustomerCount()
+    {
+        ShelfManager shelfManager = CSingleton<ShelfManager>.Instance;
+        float bonus = 0f;
+        foreach (InteractableObject decoObject in shelfManager.m_DecoObjectList)
+            bonus += InventoryBase.GetItemDecoPurchaseData(decoObject.m_DecoObjectType).price / 20000f;
+        List<InteractableObject> objects = new List<InteractableObject>(shelfManager.m_InteractableObjectList);
+        objects.AddRange(shelfManager.m_ShelfList);
+        objects.AddRange(shelfManager.m_PlayTableList);
+        foreach (InteractableObject interactableObject in objects)
+            bonus += InventoryBase.GetObjectData(interactableObject.m_ObjectType).decoBonus;
+        m_CustomerCountMax = Mathf.Clamp(Mathf.RoundToInt(bonus), 0, 25);
+    }
 }

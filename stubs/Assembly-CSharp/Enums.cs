@@ -21,7 +21,7 @@ public enum EElementIndex { PYRO = 0, HYDRO = 1, NATURAL = 2, ELECTRIC = 3 }
 
 public enum EGameState { FreeRoam = 0 }
 
-public enum EItemCategory { MainProduct = 0 }
+public enum EItemCategory { MainProduct = 0, PlayMat = 1, DeckBox = 2, ComicBook = 3 }
 
 public enum EItemType
 {

@@ -63,9 +63,16 @@ public class TableGameItemSet : MonoBehaviour
     public MeshRenderer m_DeckBoxMesh;
     public MeshRenderer m_ComicBookMesh;
 
-    public void RandomizeSetup() { }
+    /// <summary>Sets the table with a random play mat, deck box and comic book.</summary>
+    public void RandomizeSetup()
+    {
+        m_TableGameItemSetData.playMatType = InventoryBase.GetRandomItemTypeFromCategory(EItemCategory.PlayMat, false);
+        m_TableGameItemSetData.deckBoxType = InventoryBase.GetRandomItemTypeFromCategory(EItemCategory.DeckBox, false);
+        m_TableGameItemSetData.comicBookType = InventoryBase.GetRandomItemTypeFromCategory(EItemCategory.ComicBook, false);
+    }
 
-    public void SpecificSetup() { }
+    /// <summary>Sets the table with the items a set names.</summary>
+    public void SpecificSetup(TableGameItemSetData tableGameItemSetData) => m_TableGameItemSetData = tableGameItemSetData;
 }
 
 public class SkyboxBlender : MonoBehaviour

@@ -194,17 +194,22 @@ public sealed class ItemJobTests : IDisposable
     {
         // A deco adds its price / 20000, furniture its deco bonus (the counter's is 1).
         run.UseExampleCopy(d => d["Prefabs"]![1]!["Price"] = 20000);
+        run.AddSecondBundle();
 
         var log = run.Play(
             "call ShelfManager.SpawnInteractableObject ExampleCounter",
+            "call ShelfManager.SpawnInteractableObject SecondCounter",
             "call ShelfManager.SpawnDecoObject ExamplePlant",
+            "call CustomerManager.EvaluateMaxCustomerCount",
+            "call CustomerManager.m_CustomerCountMax",
             "call CustomerManager.EvaluateMaxCustomerCount",
             "call CustomerManager.m_CustomerCountMax",
             "call ShelfManager.m_InteractableObjectList",
             "call ShelfManager.m_DecoObjectList",
             "quit");
 
-        Assert.Equal(2, Number(log, "CustomerManager.m_CustomerCountMax"));
+        // The game counts its own objects afresh each time, so the bonus is not added twice.
+        Assert.Equal(["3", "3"], Regex.Matches(log, @"m_CustomerCountMax\n=> (\S+)\n").Select(m => m.Groups[1].Value));
         // The finalizer puts the objects hidden from the game's count back.
         Assert.Matches(@"> call ShelfManager.m_InteractableObjectList\n=> \[[^\n]*ExampleCounter\(Clone\)", log);
         Assert.Matches(@"> call ShelfManager.m_DecoObjectList\n=> \[[^\n]*ExamplePlant\(Clone\)", log);

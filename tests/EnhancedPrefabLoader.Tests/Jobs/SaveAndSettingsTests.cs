@@ -126,18 +126,27 @@ public sealed class SaveAndSettingsTests : IDisposable
         Assert.True(prices[1] > 0 && prices[1] != prices[0], log);
     }
 
-    [Fact]
-    public void UninstallRemovesTheBundlesContentFromTheSaveAfterTheDaysEnd()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void UninstallRemovesTheBundlesContentFromTheSaveAfterTheDaysEnd(bool phoneOverhaul)
     {
+        run.AddSecondBundle();
+        if (phoneOverhaul)
+            run.Install("PhoneOverhaul");
+
         var log = run.Play(["call CPlayerData.AddDecorationInventory ExamplePlant 2", .. OpenTab, $"click {Tab}/UninstallBtn",
             $"tree {Screen}/EplSettingsDialog/Message", Confirm, $"tree {Screen}/EplSettingsDialog/Message", Confirm,
-            .. Uninstall, $"tree {Screen}/EplSettingsDialog/Message", $"tree {Tab}/Status:", "call CPlayerData.GetDecorationInventory ExamplePlant", "save", "quit"]);
+            "call CPlayerData.m_CoinAmountDouble", .. Uninstall, $"tree {Screen}/EplSettingsDialog/Message", $"tree {Tab}/Status:",
+            "call CPlayerData.GetDecorationInventory ExamplePlant", "call CPlayerData.m_CoinAmountDouble", "save", "quit"]);
 
         Assert.Contains("Message \"Uninstall 'Example Content'?\n\nAll of its cards, items, furniture and deco will be removed from this save and 50% of their value refunded.\"", log);
         Assert.Contains("Message \"Uninstall failed.\n\nCannot uninstall until end of day or while pack openers are running.\"", log);
         Assert.Contains("Purged save data for bundle 'example.content' (9 keys)", log);
         Assert.Contains("Uninstalled bundle 'example.content': removed 2 assets, refunded 15.00 coins", log);
         Assert.Contains("Message \"Uninstall complete - removed 2 assets and refunded $15.00.", log);
+        // The refund reaches the player's coins.
+        Assert.Equal(["0", "15"], Regex.Matches(log, @"m_CoinAmountDouble\n=> (\S+)\n").Select(m => m.Groups[1].Value));
         Assert.Contains("ValueText \"Loaded (uninstalled)\"", log);
         Assert.Contains("=> 0\n", log);
         Assert.Null(SavedData);

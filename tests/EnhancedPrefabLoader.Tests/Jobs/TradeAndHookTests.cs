@@ -45,12 +45,18 @@ public sealed class TradeAndHookTests : IDisposable
     public void PlayTableShowsTheExampleSetsPlayCardsAndPicksModTableItems()
     {
         Configure("[Play Tables]\nDisableBaseGamePlayCards = true\nPreferEplTableItemsChance = 100\n");
+        run.UseExampleCopy(d =>
+        {
+            d["Items"]![0]!["ItemCategory"] = "PlayMat";
+            d["Items"]![0]!["MaterialList"] = new JArray("ExampleFigurineMat");
+        });
 
         var log = run.Play(
             "call InteractablePlayTable.CustomerHasReached",
             "call InteractablePlayTable.CustomerHasReached",
             "call CardFanRandomizer.RandomizePlayCard",
             "call TableGameItemSet.RandomizeSetup",
+            "call TableGameItemSet.m_TableGameItemSetData",
             "tree Managers/ShelfManager/ShelfParentGrp/PlayTable",
             "call InventoryBase.GetRandomItemTypeFromCategory MainProduct False",
             "call InventoryBase.GetRandomItemTypeFromCategory MainProduct True",
@@ -58,9 +64,11 @@ public sealed class TradeAndHookTests : IDisposable
 
         foreach (var card in new[] { "PlayCard0", "PlayCard1", "CardSingle0", "CardDeck0" })
             Assert.Contains($"{card} [ExamplePlayCard]", log);
-        // The play mat is the game's own, so it keeps its material.
-        Assert.Contains("PlayMat [PlayMatMat]", log);
-        Assert.Matches(@"=> Example(Figurine|SetPack|SetBox)\n", log);
+        // The table's play mat is the example's: it wears its list's material, built on the game's first
+        // item material (Item0Mat); no deck box or comic book is to be had.
+        Assert.Contains("TableGameItemSetData { playMatType=ExampleFigurine, deckBoxType=None, comicBookType=None }", log);
+        Assert.Contains("PlayMat [Item0Mat]", log);
+        Assert.Matches(@"=> Example(SetPack|SetBox)\n", log);
         // No item of the category is licensed yet.
         Assert.Contains("=> None\n", log);
     }
