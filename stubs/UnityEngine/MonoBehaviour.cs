@@ -226,11 +226,12 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly List<Object> s_DestroyAtFrameEnd = new List<Object>();
 
         /// <summary>
         /// Runs one frame: advances <see cref="Time"/>, calls Start on behaviours not yet started,
         /// Update and LateUpdate on active and enabled ones, then advances pending async operations
-        /// and coroutines (end-of-frame waits last).
+        /// and coroutines (end-of-frame waits last) and destroys what was given to Destroy.
         /// </summary>
         public static void RunFrame()
         {
@@ -255,6 +256,18 @@ namespace UnityEngine
             StepCoroutines(false);
             StepCoroutines(true);
             s_Coroutines.RemoveAll(c => c.m_Done);
+            DestroyPending();
+        }
+
+        internal static void DestroyAtFrameEnd(Object obj) => s_DestroyAtFrameEnd.Add(obj);
+
+        /// <summary>Destroys what was given to Destroy, as the engine does when a frame ends.</summary>
+        public static void DestroyPending()
+        {
+            var destroyed = s_DestroyAtFrameEnd.ToArray();
+            s_DestroyAtFrameEnd.Clear();
+            foreach (var obj in destroyed)
+                Object.DestroyImmediate(obj);
         }
 
         /// <summary>Drops every scene object, coroutine, pending operation and loaded bundle and restarts time.</summary>
@@ -269,6 +282,7 @@ namespace UnityEngine
             s_ObjectSet.Clear();
             s_Coroutines.Clear();
             s_Operations.Clear();
+            s_DestroyAtFrameEnd.Clear();
             AssetBundle.UnloadAllAssetBundles(true);
             SceneManagement.SceneManager.ResetScenes();
             Time.time = Time.unscaledTime = 0f;

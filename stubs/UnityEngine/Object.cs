@@ -142,9 +142,10 @@ namespace UnityEngine
 
         #region Destroy
 
-        public static void Destroy(Object obj) => DestroyObject(obj);
+        /// <summary>As in the engine, the object stays until the end of the frame (<see cref="EngineLoop.RunFrame"/>).</summary>
+        public static void Destroy(Object obj) => EngineLoop.DestroyAtFrameEnd(obj);
 
-        public static void Destroy(Object obj, float t) => DestroyObject(obj);
+        public static void Destroy(Object obj, float t) => EngineLoop.DestroyAtFrameEnd(obj);
 
         public static void DestroyImmediate(Object obj) => DestroyObject(obj);
 

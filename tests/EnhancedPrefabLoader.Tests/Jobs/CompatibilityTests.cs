@@ -22,7 +22,6 @@ public sealed class CompatibilityTests : IDisposable
     [Fact]
     public void ExampleShopIsAPhoneAppThatListsAndSellsItsItems()
     {
-        run.Install("PhoneOverhaul");
         // Four figurines and four accessories beside the pack and box: the "all" page lists ten.
         run.UseExampleCopy(d =>
         {
@@ -31,8 +30,17 @@ public sealed class CompatibilityTests : IDisposable
                     ((JArray)d["Items"]!).Add(new JObject { ["Name"] = $"Extra {kind} {i}", ["ItemType"] = $"Extra{kind}{i}", ["ItemCategory"] = "MainProduct",
                         [flag] = true, ["BaseCost"] = 2, ["SpriteName"] = "ExampleFigurineIcon", ["Mesh"] = "ExampleFigurineMesh", ["PhoneAppId"] = "example_shop" });
         });
+        run.AddSecondBundle();
+        string[] restockShop = ["call RestockItemScreen.Init", "frames 2", "tree Canvas/RestockItemScreen_Grp"];
 
-        var log = run.Play(
+        // Without the phone mod the shops' items sell in the game's restock shop.
+        var log = run.Play([.. restockShop, "quit"]);
+        Assert.Contains("Custom shops will not be created and custom items will go to the base game shop", log);
+        Assert.Contains("<ExampleSetBoxIcon>", log);
+        Assert.Contains("<SecondSetBoxIcon>", log);
+
+        run.Install("PhoneOverhaul");
+        log = run.Play([
             "call PhoneOverhaul.API.PhoneOverhaulAPI.OpenApp example_shop", "frames 2",
             $"tree {ShopScreen}/TopWebBar/AddressBar",
             $"tree {ShopScreen}/WebsiteTopBar/Logo",
@@ -44,10 +52,11 @@ public sealed class CompatibilityTests : IDisposable
             $"tree {ShopScreen}/WebsiteContent_Grp",
             $"click {ShopScreen}/WebsiteTopBar/AllBtn/AnimGrp/BGBarGrp/BtnRaycast", "frames 2",
             $"tree {ShopScreen}/WebsiteContent_Grp",
-            "quit");
+            .. restockShop,
+            "quit"]);
 
         Assert.Contains("[Info:Phone Overhaul] Registered app example_shop (Example Shop)", log);
-        Assert.Equal(10, System.Text.RegularExpressions.Regex.Matches(log[log.LastIndexOf("> tree", StringComparison.Ordinal)..], @"RestockItemPanelUI\d\n").Count);
+        Assert.Equal(10, System.Text.RegularExpressions.Regex.Matches(log[log.IndexOf("AllBtn", StringComparison.Ordinal)..log.LastIndexOf("> call", StringComparison.Ordinal)], @"RestockItemPanelUI\d+\n").Count);
         Assert.DoesNotContain("[Error", log);
         Assert.Contains("\"www.example-shop.com/shop/cards\"", log);
         Assert.Contains("Logo <ExampleShopLogo>", log);
@@ -55,7 +64,9 @@ public sealed class CompatibilityTests : IDisposable
         Assert.Contains("=> ExampleSetBox\n", log);
         Assert.Matches(@"m_SpawnBoxRestockIndexWaitingList\n=> \[\d+\]\n", log);
         Assert.Contains("\"www.example-shop.com/shop/figurines\"", log);
-        Assert.Contains("<ExampleFigurineIcon>", log[log.LastIndexOf("figurines", StringComparison.Ordinal)..log.IndexOf("AllBtn", StringComparison.Ordinal)]);
+        Assert.Contains("<ExampleFigurineIcon>", log[log.IndexOf($"> tree {ShopScreen}/WebsiteContent_Grp", StringComparison.Ordinal)..]);
+        // With it they sell only in their own shops.
+        Assert.DoesNotMatch("<(Example|Second)", log[log.LastIndexOf("> tree", StringComparison.Ordinal)..]);
     }
 
     [Fact]
