@@ -122,8 +122,14 @@ public class CPlayerData
     public static float GetCardPrice(CardData cardData) => 0f;
     public static float GetCardPricePercentChange(int cardIndex, ECardExpansionType expansionType, bool isDestiny) => 0f;
     public static float GetCardPriceUsingIndex(int index, ECardExpansionType expansionType, bool isDestiny, int cardGrade) => 0f;
-    public static int GetCardAmount(CardData cardData) => 0;
-    public static int GetCardAmountByIndex(int index, ECardExpansionType expansionType, bool isDestiny = false) => 0;
+    public static int GetCardAmount(CardData cardData) => GetCardAmountByIndex(GetCardSaveIndex(cardData), cardData.expansionType, cardData.isDestiny);
+
+    /// <summary>The count at a save index of the collected list; a card outside the list (the base collection is kept empty here) has none.</summary>
+    public static int GetCardAmountByIndex(int index, ECardExpansionType expansionType, bool isDestiny = false)
+    {
+        List<int> cardCountList = GetCardCollectedList(expansionType, isDestiny);
+        return index >= 0 && index < cardCountList.Count ? cardCountList[index] : 0;
+    }
     public static int GetCardSaveIndex(CardData cardData) => 0;
     public static int GetTotalCardCollectedAmount() => 0;
     public static List<bool> GetIsCardCollectedList(ECardExpansionType expansionType, bool isDimension = false) => new List<bool>();

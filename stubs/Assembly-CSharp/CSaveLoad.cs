@@ -23,6 +23,7 @@ public class CGameData
     public List<int> m_DecorationInventoryList;
     public List<int> m_CollectionSortingMethodIndexList;
     public List<int> m_StockSoldList;
+    public List<CompactCardDataAmount> m_GradedCardInventoryList;
 
     /// <summary>Copies the loaded data into CPlayerData (lists missing from the file keep their current value).</summary>
     public void PropagateLoadData()
@@ -43,6 +44,7 @@ public class CGameData
         CPlayerData.m_DecorationInventoryList = m_DecorationInventoryList ?? CPlayerData.m_DecorationInventoryList;
         CPlayerData.m_CollectionSortingMethodIndexList = m_CollectionSortingMethodIndexList ?? CPlayerData.m_CollectionSortingMethodIndexList;
         CPlayerData.m_StockSoldList = m_StockSoldList ?? CPlayerData.m_StockSoldList;
+        CPlayerData.m_GradedCardInventoryList = m_GradedCardInventoryList ?? CPlayerData.m_GradedCardInventoryList;
     }
 }
 
@@ -73,7 +75,8 @@ public class CSaveLoad
             m_IsItemLicenseUnlocked = CPlayerData.m_IsItemLicenseUnlocked,
             m_DecorationInventoryList = CPlayerData.m_DecorationInventoryList,
             m_CollectionSortingMethodIndexList = CPlayerData.m_CollectionSortingMethodIndexList,
-            m_StockSoldList = CPlayerData.m_StockSoldList
+            m_StockSoldList = CPlayerData.m_StockSoldList,
+            m_GradedCardInventoryList = CPlayerData.m_GradedCardInventoryList
         };
         Directory.CreateDirectory(Application.persistentDataPath);
         File.WriteAllText(GetSavePath(saveSlotIndex), JsonSerializer.Serialize(gameData, s_JsonOptions));

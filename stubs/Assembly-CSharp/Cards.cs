@@ -14,7 +14,13 @@ public class AutoCardOpenerUI : MonoBehaviour
 public class BinderPageGrp : MonoBehaviour
 {
     public List<Card3dUIGroup> m_CardList = new List<Card3dUIGroup>();
-    public void SetSingleCard(int cardIndex, CardData cardData, int cardCount, ECollectionSortingType sortingType) { }
+
+    /// <summary>Shows a card in a slot of the page; a slot whose card the player has none of stays empty.</summary>
+    public void SetSingleCard(int cardIndex, CardData cardData, int cardCount, ECollectionSortingType sortingType)
+    {
+        m_CardList[cardIndex].gameObject.SetActive(cardCount > 0);
+        if (cardData != null) m_CardList[cardIndex].m_CardUI.SetCardUI(cardData);
+    }
 }
 
 public class Card3dUIGroup : MonoBehaviour
@@ -135,8 +141,17 @@ public class CardUI : MonoBehaviour
     public TextMeshProUGUI m_FirstEditionText;
     public TextMeshProUGUI m_MonsterNameText;
     public TextMeshProUGUI m_NumberText;
+    public TextMeshProUGUI m_RarityText;
     public CardData GetCardData() => m_CardData;
-    public void SetCardUI(CardData cardData) { m_CardData = cardData; }
+
+    /// <summary>Draws a card: its monster's name and rarity.</summary>
+    public void SetCardUI(CardData cardData)
+    {
+        m_CardData = cardData;
+        MonsterData monsterData = InventoryBase.GetMonsterData(cardData.monsterType);
+        m_MonsterNameText.text = monsterData?.GetName();
+        m_RarityText.text = monsterData?.GetRarityName();
+    }
 }
 
 public class CollectionBinderFlipAnimCtrl : MonoBehaviour
@@ -159,7 +174,7 @@ public class CollectionBinderFlipAnimCtrl : MonoBehaviour
 
     public void SetCanUpdateSort(bool canUpdate) { }
 
-    /// <summary>Lists the binder's card indices by their monster's rarity, rarest first.</summary>
+    /// <summary>Lists the binder's card indices by their monster's rarity, rarest first, on pages of twelve.</summary>
     public void SortByCardRarity()
     {
         int cardCount = CPlayerData.GetCardCollectedList(m_ExpansionType, false).Count;
@@ -171,6 +186,7 @@ public class CollectionBinderFlipAnimCtrl : MonoBehaviour
             m_SortedIndexList.Add(i);
         }
         m_SortedIndexList.Sort((a, b) => rarityList[b] != rarityList[a] ? rarityList[b].CompareTo(rarityList[a]) : a.CompareTo(b));
+        m_MaxIndex = (cardCount + 11) / 12;
     }
 
     public void UpdateBinderAllCardUI(int binderIndex, int pageIndex) { }

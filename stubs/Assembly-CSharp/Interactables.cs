@@ -135,8 +135,11 @@ public class InteractableWorkbench : InteractableObject
 {
     public List<EItemType> m_ValidStoreItemTypeList = new List<EItemType>();
     public List<Item> m_StoredItemList = new List<Item>();
-    public EItemType GetBulkBoxItemType(ECardExpansionType cardExpansionType, float totalPrice) => EItemType.None;
+    public EItemType GetBulkBoxItemType(ECardExpansionType cardExpansionType, float totalPrice) => EItemType.BulkBox_TetramonBase;
     public void Awake() { }
+
+    /// <summary>The player uses the workbench: its screen opens on it.</summary>
+    public void UseWorkbench() => WorkbenchUIScreen.OpenScreen(this);
     public void RemoveItem(Item item) { }
 }
 

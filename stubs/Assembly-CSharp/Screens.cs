@@ -176,6 +176,13 @@ public class ShowCardObtainedPage : MonoBehaviour
     public int m_TotalExpGained;
     public List<CardData> m_CardDataList = new List<CardData>();
 
+    /// <summary>Opens the page on the cards the player obtained.</summary>
+    public void OpenScreen(List<CardData> cardDataList)
+    {
+        m_CardDataList = cardDataList;
+        ShowCardObtained();
+    }
+
     /// <summary>Adds each shown card's EXP, (border + 1) x 8 for foils, to m_TotalExpGained.</summary>
     public void ShowCardObtained()
     {
@@ -287,6 +294,7 @@ public class UI_PriceTag : MonoBehaviour
 public class WorkbenchUIScreen : CSingleton<WorkbenchUIScreen>
 {
     public ECardExpansionType m_CurrentCardExpansionType;
+    public InteractableWorkbench m_InteractableWorkbench;
     public Slider m_SliderPriceLimit;
     public Slider m_SliderPriceMinimum;
     public TextMeshProUGUI m_PriceLimitMaxText;
@@ -303,6 +311,7 @@ public class WorkbenchUIScreen : CSingleton<WorkbenchUIScreen>
 
     public static void OpenScreen(InteractableWorkbench interactableWorkbench)
     {
+        Instance.m_InteractableWorkbench = interactableWorkbench;
         Instance.m_CurrentCardExpansionType = CPlayerData.m_WorkbenchCardExpansionType;
     }
 
@@ -316,19 +325,25 @@ public class WorkbenchUIScreen : CSingleton<WorkbenchUIScreen>
 
     public void OnRarityLimitUpdated(CEventPlayer_OnCardRaritySelectScreenUpdated evt) => m_RarityLimitIndex = evt.m_CardRarityIndex;
 
-    /// <summary>Bundles the collected cards of the current expansion up to the rarity limit (-1 for any): they leave the collection.</summary>
+    /// <summary>
+    /// Bundles the collected cards of the current expansion up to the rarity limit (-1 for any): they leave the
+    /// collection, and the workbench's bulk box for their total market price comes in a packaging box.
+    /// </summary>
     public void RunBundleCardBulkFunction()
     {
         int rarityLimit = m_RarityLimitIndex;
         ECardExpansionType expansionType = m_CurrentCardExpansionType;
         List<int> cardCountList = CPlayerData.GetCardCollectedList(expansionType, false);
+        float totalPrice = 0f;
         for (int i = 0; i < cardCountList.Count; i++)
         {
             if (cardCountList[i] <= 0) continue;
             CardData cardData = CPlayerData.GetCardData(i, expansionType, false);
             if (rarityLimit >= 0 && (int)InventoryBase.GetMonsterData(cardData.monsterType).Rarity > rarityLimit) continue;
+            totalPrice += CPlayerData.GetCardMarketPrice(cardData) * cardCountList[i];
             CPlayerData.ReduceCardUsingIndex(i, expansionType, false, cardCountList[i]);
         }
+        RestockManager.SpawnPackageBoxItem(m_InteractableWorkbench.GetBulkBoxItemType(expansionType, totalPrice), 1, false);
     }
 }
 

@@ -124,8 +124,13 @@ public class DeckEditScreen : UIScreenBase
     public ControllerScreenUIExtension m_ControllerScreenUIExtension;
     public void UpdateSelectedCardData(CardData cardData) { }
 
-    /// <summary>The player picks a card of the collection to put in the deck.</summary>
-    public void OnPressCardPanel(int cardIndex, ECardExpansionType expansionType) => UpdateSelectedCardData(CPlayerData.GetCardData(cardIndex, expansionType, false));
+    /// <summary>The player picks a card of the collection to put in the deck: it leaves the collection.</summary>
+    public void OnPressCardPanel(int cardIndex, ECardExpansionType expansionType)
+    {
+        CardData cardData = CPlayerData.GetCardData(cardIndex, expansionType, false);
+        CPlayerData.ReduceCard(cardData, 1);
+        UpdateSelectedCardData(cardData);
+    }
 }
 
 public class FurnitureShopConfirmPurchaseScreen : UIScreenBase

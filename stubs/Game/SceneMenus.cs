@@ -1,6 +1,8 @@
 // Stand-in for the game's scene (the game can't be had here): the card expansion and rarity pickers, the
 // collection binder's expansion switcher and the workbench screen that opens the pickers. Each picker keeps
-// its hidden screen group with the stock button grid and the template button the menu code finds by path.
+// its hidden screen group with the stock button grid and the template button the menu code finds by path;
+// the workbench screen holds its two price sliders and their max labels.
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -28,7 +30,12 @@ internal sealed partial class GameStart
         Set(binderUI, "m_ExpansionSelectScreen", switcher);
         Add(binderUI, "m_ExpansionBtnList", switcher.transform.Find("Mask/UIGroup/Tetramon_Button"));
 
-        Child(canvas, "WorkbenchUIScreen").AddComponent(GameType("WorkbenchUIScreen"));
+        var workbench = Child(canvas, "WorkbenchUIScreen").AddComponent(GameType("WorkbenchUIScreen"));
+        foreach (var (slider, label) in new[] { ("m_SliderPriceLimit", "m_PriceLimitMaxText"), ("m_SliderPriceMinimum", "m_PriceMinimumMaxText") })
+        {
+            Set(workbench, slider, Child(workbench.transform, slider[2..]).AddComponent<Slider>());
+            Set(workbench, label, Child(workbench.transform, label[2..]).AddComponent<TextMeshProUGUI>());
+        }
     }
 
     /// <summary>A hidden screen group holding a stock menu button: a controller button with its click and its label's term.</summary>

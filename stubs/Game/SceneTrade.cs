@@ -49,7 +49,7 @@ internal sealed partial class GameStart
         foreach (var name in new[] { "m_EvoAndArtistNameGrp", "m_StatGrp" })
             Set(cardUI, name, Child(card.transform, name[2..]));
         Set(cardUI, "m_RarityImage", Child(card.transform, "RarityImage").AddComponent<Image>());
-        foreach (var name in new[] { "m_FirstEditionText", "m_NumberText", "m_MonsterNameText" })
+        foreach (var name in new[] { "m_FirstEditionText", "m_NumberText", "m_MonsterNameText", "m_RarityText" })
             Set(cardUI, name, Child(card.transform, name[2..]).AddComponent<TextMeshProUGUI>());
         return cardUI;
     }

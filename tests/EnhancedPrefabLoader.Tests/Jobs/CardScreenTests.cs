@@ -34,6 +34,7 @@ public sealed class CardScreenTests : IDisposable
             "tree Managers/ShelfManager/ShelfParentGrp/CardShelf/Compartment0",
             // Bulk functions up to the set's own rarities: the workbench's up to rare, the donation box's up to secret.
             "call CPlayerData.AddCard " + Card(3) + " 2", "call CPlayerData.AddCard " + Card(4) + " 1",
+            "call InteractableWorkbench.UseWorkbench",
             "call WorkbenchUIScreen.OnCardExpansionUpdated {\"m_CardExpansionTypeIndex\":200000}",
             "call WorkbenchUIScreen.OnRarityLimitUpdated {\"m_CardRarityIndex\":200001}",
             "call WorkbenchUIScreen.RunBundleCardBulkFunction", "call CPlayerData.GetCardCollectedList ExampleSet",

@@ -119,10 +119,20 @@ public sealed class ItemJobTests : IDisposable
             "call InteractionPlayerController.IsCardPackType ExampleSetPack",
             "call InteractionPlayerController.IsCardPackType ExampleFigurine",
             "tree Managers/ShelfManager/ShelfParentGrp/Shelf/Compartment",
+            // An opened mod box and a readied mod pack take the item's material.
+            "tree Managers/Player/WalkerCtrl/OpenCardBox",
+            "tree Canvas/CardOpeningSequence/CardPackMesh",
+            "call InteractionPlayerController.HoldItem ExampleSetBox",
+            "call InteractionPlayerController.EvaluateOpenCardPack",
+            "call InteractionPlayerController.EvaluateOpenCardPack",
+            "tree Managers/Player/WalkerCtrl/OpenCardBox",
+            "tree Canvas/CardOpeningSequence/CardPackMesh",
             "quit");
 
         // The bundle material is carried over onto a copy of the game's item material.
         Assert.Contains("ItemTemplate(Clone) [Item0Mat]\n    Secondary (inactive) []", log);
+        Assert.Contains("> tree Managers/Player/WalkerCtrl/OpenCardBox\nOpenCardBox [OpenCardBoxMat]\n> tree Canvas/CardOpeningSequence/CardPackMesh\nCardPackMesh [CardPackMat]\n", log);
+        Assert.Contains("> tree Managers/Player/WalkerCtrl/OpenCardBox\nOpenCardBox [Item0Mat]\n> tree Canvas/CardOpeningSequence/CardPackMesh\nCardPackMesh [Item0Mat]\n", log);
         Assert.Contains("> call InteractionPlayerController.IsCardPackType ExampleSetPack\n=> True", log);
         Assert.Contains("> call InteractionPlayerController.IsCardPackType ExampleFigurine\n=> False", log);
     }

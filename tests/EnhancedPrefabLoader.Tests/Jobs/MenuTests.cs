@@ -5,7 +5,7 @@ namespace EnhancedPrefabLoader.Tests.Jobs;
 
 /// <summary>
 /// The card expansion menus (J33, J34) after the README start: the player opens the game's screens
-/// (call), reads the menu the loader built (tree) and presses its buttons (click).
+/// (call), reads the menu the loader built (tree) and presses its buttons (click); J33 also reads the binder's page.
 /// </summary>
 public sealed class MenuTests
 {
@@ -20,14 +20,21 @@ public sealed class MenuTests
     public void J33_SwitchesTheBinderToAModExpansionInItsCategory()
     {
         using var run = new GameRun();
-        var log = run.Play("call CollectionBinderUI.OpenSortAlbumScreen 0 0 false", $"tree {Binder}",
+        run.AddSecondBundle();
+        string[] page1 = ["call CollectionBinderFlipAnimCtrl.SortByCardRarity", "call CollectionBinderFlipAnimCtrl.UpdateBinderAllCardUI 0 1", "tree Managers/Player/CollectionBinder/BinderPageGrp"];
+        var log = run.Play(["call CollectionBinderUI.OpenSortAlbumScreen 0 0 false", $"tree {Binder}",
             $"click {Binder}/Tetramon_Button_CLONE[5]", $"tree {Binder}",
             // Previous goes back to the main menu, where the category is again the sixth entry.
             $"click {Binder}/Tetramon_Button_CLONE[1]", $"click {Binder}/Tetramon_Button_CLONE[5]", $"click {Binder}/Tetramon_Button_CLONE[0]",
-            "call CollectionBinderFlipAnimCtrl.m_ExpansionType", "quit");
+            "call CollectionBinderFlipAnimCtrl.m_ExpansionType",
+            // Page 1 of each set, sorted rarest first, shows the cards the player has.
+            "call CPlayerData.AddCard {\"monsterType\":2,\"expansionType\":\"ExampleSet\"} 1", "call CPlayerData.AddCard {\"monsterType\":3,\"expansionType\":\"SecondSet\"} 1",
+            .. page1, "call CollectionBinderUI.OnPressSwitchExpansion 200001", .. page1, "quit"]);
 
-        Assert.Equal(["Tetramon", "Destiny", "Ghost", "Starter", "Graded Cards", "Example", "Example Set", "Previous"], Labels(log));
+        Assert.Equal(["Tetramon", "Destiny", "Ghost", "Starter", "Graded Cards", "Example", "Second", "Example Set", "Previous"], Labels(log));
         Assert.Contains("=> ExampleSet\n", log);
+        Assert.Equal(["3 Tide Crab ExampleCommon", "1 Moss Golem SecondRare"],
+            Regex.Matches(log, @"\n  Card3dUI(\d+)\n(?:    .*\n)*? +MonsterNameText \(inactive\) ""([^""]*)""\n +RarityText ""(\w+)""").Select(m => $"{m.Groups[1]} {m.Groups[2]} {m.Groups[3]}"));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using EnhancedPrefabLoader.Tests.EndToEnd;
 using Newtonsoft.Json.Linq;
@@ -28,6 +29,8 @@ public sealed class SaveAndSettingsTests : IDisposable
         Regex.Matches(log, @"MainProduct false\n=> (\w+)\n").Select(m => m.Groups[1].Value).ToList();
 
     private JToken SavedData => JObject.Parse(File.ReadAllText(SlotFile))["example.content"]?["Data"];
+
+    private static string Card(string expansion) => $"{{\"monsterType\":2,\"expansionType\":\"{expansion}\"}}";
 
     [Fact]
     public void SaveWritesEachBundlesProgressToTheSlotFile()
@@ -129,17 +132,26 @@ public sealed class SaveAndSettingsTests : IDisposable
     [Fact]
     public void UninstallRemovesTheBundlesContentFromTheSaveAfterTheDaysEnd()
     {
-        var log = run.Play(["call CPlayerData.AddDecorationInventory ExamplePlant 2", .. OpenTab, $"click {Tab}/UninstallBtn",
+        // Two of the example's cards in the binder, and one of the second bundle's.
+        run.AddSecondBundle();
+        string[] cards = [Card("ExampleSet") + " 2", Card("SecondSet") + " 1"];
+        var log = run.Play(["call CPlayerData.AddDecorationInventory ExamplePlant 2", .. cards.Select(c => "call CPlayerData.AddCard " + c),
+            "call CPlayerData.GetCardMarketPrice 1 ExampleSet", .. OpenTab, $"click {Tab}/UninstallBtn",
             $"tree {Screen}/EplSettingsDialog/Message", Confirm, $"tree {Screen}/EplSettingsDialog/Message", Confirm,
-            .. Uninstall, $"tree {Screen}/EplSettingsDialog/Message", $"tree {Tab}/Status:", "call CPlayerData.GetDecorationInventory ExamplePlant", "save", "quit"]);
+            .. Uninstall, $"tree {Screen}/EplSettingsDialog/Message", $"tree {Tab}/Status:", "call CPlayerData.GetDecorationInventory ExamplePlant",
+            "call CPlayerData.GetCardAmount " + Card("SecondSet"), "save", "quit"]);
+        // Half the deco's 2 x 15 and the cards' 2 x their price.
+        var price = float.Parse(Regex.Match(log, @"GetCardMarketPrice 1 ExampleSet\n=> (\S+)").Groups[1].Value, CultureInfo.InvariantCulture);
+        var refund = (15 + price).ToString("F2", CultureInfo.InvariantCulture);
 
         Assert.Contains("Message \"Uninstall 'Example Content'?\n\nAll of its cards, items, furniture and deco will be removed from this save and 50% of their value refunded.\"", log);
         Assert.Contains("Message \"Uninstall failed.\n\nCannot uninstall until end of day or while pack openers are running.\"", log);
         Assert.Contains("Purged save data for bundle 'example.content' (9 keys)", log);
-        Assert.Contains("Uninstalled bundle 'example.content': removed 2 assets, refunded 15.00 coins", log);
-        Assert.Contains("Message \"Uninstall complete - removed 2 assets and refunded $15.00.", log);
+        Assert.Contains($"Uninstalled bundle 'example.content': removed 4 assets, refunded {refund} coins", log);
+        Assert.Contains($"Message \"Uninstall complete - removed 4 assets and refunded ${refund}.", log);
         Assert.Contains("ValueText \"Loaded (uninstalled)\"", log);
         Assert.Contains("=> 0\n", log);
+        Assert.Contains("SecondSet\"}\n=> 1\n", log);
         Assert.Null(SavedData);
     }
 

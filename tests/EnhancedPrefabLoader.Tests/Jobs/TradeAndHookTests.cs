@@ -24,21 +24,26 @@ public sealed class TradeAndHookTests : IDisposable
     public void CustomerSellsAnExampleCardAndFallsBackToBaseCardsWhileTheSetIsLocked()
     {
         Configure("[Trading]\nExcludeBaseGameCardsFromTrade = true\n");
-        string[] customerArrives = ["call CustomerTradeCardScreen.SetCustomer null null", "tree Canvas/CustomerTradeCardScreen", "quit"];
+        // The seed keeps the customer's card ungraded.
+        string[] customerArrives = ["call UnityEngine.Random.InitState 1", "call CustomerTradeCardScreen.SetCustomer null null", "tree Canvas/CustomerTradeCardScreen", "quit"];
 
         // At shop level 0 the trade chance is 0 %, so the customer sells; the card is the example
-        // set's, drawn in the mod card layout (foil mask, no stats).
-        var log = run.Play(customerArrives);
+        // set's, drawn in the mod card layout (foil mask, no stats), and the player has two of each.
+        var log = run.Play([.. Enumerable.Range(1, 4).Select(m => $"call CPlayerData.AddCard {{\"monsterType\":{m},\"expansionType\":\"ExampleSet\"}} 2"), .. customerArrives]);
         Assert.Contains("TopText \"CustomerTrade/SellOffer\"", log);
         Assert.Contains("TradeGrp_R (inactive)", log);
         Assert.Contains("MarketPriceL \"Ask Price : $", log);
         Assert.Matches(@"\n +FoilMask", log);
         Assert.Contains("  StatGrp (inactive)\n", log);
+        Assert.Contains("AlbumCountL \"X2\"", log);
+        Assert.Contains("  IsNew (inactive)\n", log);
 
         run.UseExampleCopy(d => d["CardExpansions"]![0]!["TradeUnlockLevel"] = 1);
         log = run.Play(customerArrives);
         Assert.Contains("No unlocked EPL expansions available for trading, falling back to base game expansions", log);
         Assert.DoesNotMatch(@"\n +FoilMask", log);
+        Assert.Contains("AlbumCountL \"X0\"", log);
+        Assert.Contains("  IsNew\n", log);
     }
 
     [Fact]
