@@ -26,21 +26,31 @@ namespace CollectionWeaver
         /// </summary>
         private static readonly ConcurrentDictionary<string, ListInterceptorHandler<T>> handlerCache = new ConcurrentDictionary<string, ListInterceptorHandler<T>>();
 
+        /// <summary>Keeps a registration and a search over Handlers from running at once.</summary>
+        private static readonly object registrationLock = new object();
+
         public static void RegisterHandler(ListInterceptorHandler<T> handler)
         {
-            Handlers.Add(handler);
-            // Cleared after adding, because cached entries, including cached nulls, were decided
-            // without the new handler and would keep hiding it.
-            handlerCache.Clear();
+            lock (registrationLock)
+            {
+                Handlers.Add(handler);
+                // Cleared after adding, because cached entries, including cached nulls, were
+                // decided without the new handler and would keep hiding it.
+                handlerCache.Clear();
+            }
         }
 
         private static ListInterceptorHandler<T> GetHandler(string fieldName)
         {
-            // GetOrAdd may run this factory more than once for the same name under concurrent
-            // first calls, so ShouldHandleCall should have no side effects. A null result sends
-            // the call to the plain list operation.
-            return handlerCache.GetOrAdd(fieldName, fn =>
-                Handlers.FirstOrDefault(h => h.ShouldHandleCall(fn)));
+            if (handlerCache.TryGetValue(fieldName, out var cached))
+                return cached;
+            // Searched under the lock, so a result decided before a registration is never cached
+            // after it. A null result sends the call to the plain list operation.
+            lock (registrationLock)
+            {
+                return handlerCache.GetOrAdd(fieldName, fn =>
+                    Handlers.FirstOrDefault(h => h.ShouldHandleCall(fn)));
+            }
         }
 
         public static void InvokeInsert(List<T> list, int index, T value, string fieldName)
