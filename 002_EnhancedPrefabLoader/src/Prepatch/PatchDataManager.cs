@@ -1,5 +1,6 @@
 using BepInEx;
 using EnhancedPrefabLoader.Prepatch.Models;
+using EnhancedPrefabLoader.Shared.Extensions;
 using EnhancedPrefabLoader.Shared.Helpers;
 using Newtonsoft.Json;
 
@@ -104,7 +105,7 @@ public class PatchDataManager
         var newSavePath = Path.Combine(SaveDirectory, "enum_values.json");
 
         // Files are read in this order so the current save file is applied last. Each read
-        // replaces the whole dictionary for an enum key rather than merging, so later files win.
+        // merges into the dictionary for an enum key, so later files win for a name they share.
         // This includes the case where two legacy keys map to EObjectType.
         List<string> legacyPaths =
         [
@@ -128,7 +129,11 @@ public class PatchDataManager
 
                 foreach (var pair in data)
                 {
-                    this.SavedData[this.MapLegacyKey(pair.Key)] = pair.Value;
+                    var values = this.SavedData.GetOrAdd(this.MapLegacyKey(pair.Key), _ => []);
+                    foreach (var value in pair.Value)
+                    {
+                        values[value.Key] = value.Value;
+                    }
                 }
 
                 // A legacy file is deleted only after it has parsed. A failed read leaves the file

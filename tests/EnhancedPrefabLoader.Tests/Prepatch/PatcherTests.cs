@@ -142,7 +142,7 @@ public sealed class PatcherTests : IDisposable
     public void LegacyFilesInPatcherFolderAreMigrated()
     {
         var legacyFolder = Path.Combine(Paths.PatcherPluginPath, "EnhancedPrefabLoader");
-        WriteFile(Path.Combine(legacyFolder, "savedTypes"), """{ "ItemTypes": { "OldPack": 200003 }, "FurnitureTypes": { "OldTable": 200001 } }""");
+        WriteFile(Path.Combine(legacyFolder, "savedTypes"), """{ "ItemTypes": { "OldPack": 200003 }, "FurnitureTypes": { "OldTable": 200001 }, "FurnitureObjectTypes": { "OldShelf": 200002 } }""");
         WriteFile(Path.Combine(legacyFolder, "enum_values.json"), """{ "DecoObject": { "OldRug": 200007 } }""");
 
         var launch = StartGame();
@@ -150,7 +150,7 @@ public sealed class PatcherTests : IDisposable
         var expected = new Dictionary<string, Dictionary<string, int>>
         {
             ["EItemType"] = new() { ["OldPack"] = 200003 },
-            ["EObjectType"] = new() { ["OldTable"] = 200001 },
+            ["EObjectType"] = new() { ["OldTable"] = 200001, ["OldShelf"] = 200002 },
             ["EDecoObject"] = new() { ["OldRug"] = 200007 },
         };
         Assert.Equal(expected, SavedValues());

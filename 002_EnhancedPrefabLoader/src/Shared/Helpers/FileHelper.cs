@@ -20,10 +20,11 @@ namespace EnhancedPrefabLoader.Shared.Helpers
                 MatchCasing = MatchCasing.CaseInsensitive
             });
 
-            // When one matching folder sits inside another, its files are listed once per matching
-            // ancestor.
+            // When one matching folder sits inside another, its files are found under each
+            // matching ancestor, and listed once.
             return directories
                 .SelectMany(d => Directory.GetFiles(d, "*.json", SearchOption.AllDirectories))
+                .Distinct()
                 .ToList();
         }
     }

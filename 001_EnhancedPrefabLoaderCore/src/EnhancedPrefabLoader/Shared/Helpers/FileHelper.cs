@@ -14,12 +14,12 @@ public static class FileHelper
     public static List<string> GetAllBundleDescriptorsIn(string basePath)
     {
         // Directory names match case-insensitively at any depth. A matched folder nested inside
-        // another matched folder has its JSON files returned once per enclosing match.
+        // another matched folder has its JSON files returned once.
         var dirs = Directory.EnumerateDirectories(basePath, BundleDirectoryPattern,
             new EnumerationOptions { RecurseSubdirectories = true, MatchCasing = MatchCasing.CaseInsensitive });
 
         // Every JSON file under a match is taken, including ones in subfolders. A missing basePath
         // throws.
-        return dirs.SelectMany(d => Directory.GetFiles(d, "*.json", SearchOption.AllDirectories)).ToList();
+        return dirs.SelectMany(d => Directory.GetFiles(d, "*.json", SearchOption.AllDirectories)).Distinct().ToList();
     }
 }
