@@ -115,6 +115,20 @@ public class ApiProbe : BaseUnityPlugin
         }
     }
 
+    /// <summary>
+    /// Not an API use: shows an item's icon on the shelf's price tag, on a copy of the tag with its
+    /// own atlas map, then on the shelf's tag again; returns the shelf map's item entries.
+    /// </summary>
+    public static string PriceTags(EItemType item)
+    {
+        var tag = Object.FindObjectOfType<UI_PriceTag>();
+        var copy = Object.Instantiate(tag);
+        copy.m_AtlasMap = Object.Instantiate(tag.m_AtlasMap);
+        foreach (var shown in new[] { tag, copy, tag })
+            shown.SetItemImage(item);
+        return $"items [{string.Join(", ", tag.m_AtlasMap.itemTypeValues)}] at [{string.Join(", ", tag.m_AtlasMap.itemCellIndices)}]";
+    }
+
     public static string Prices(EItemType item, EItemType source, EItemType box, string bundleId)
     {
         var items = Api.Services.ItemService;
@@ -220,7 +234,7 @@ public class ApiProbe : BaseUnityPlugin
     {
         public float GenerateItemCost(EItemType itemType, float baseCost) => baseCost * 10f;
 
-        public float GenerateItemMarketPrice(EItemType itemType, float baseCost, float minMarkup, float maxMarkup) => baseCost * 10f * maxMarkup;
+        public float GenerateItemMarketPrice(EItemType itemType, float costPrice, float minMarkup, float maxMarkup) => costPrice * 10f * maxMarkup;
     }
 
     /// <summary>Prices a card by its rarity's place in the expansion, a hundred times that when foil.</summary>

@@ -28,6 +28,7 @@ internal static class CardDataFactory
         {
             data.isFoil = (cardIndex & 1) == 1;
         }
+        data.isDestiny = isDestiny;
         data.cardGrade = cardGrade;
         return data; 
     }

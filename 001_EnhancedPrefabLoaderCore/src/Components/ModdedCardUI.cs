@@ -64,9 +64,13 @@ public class ModdedCardUI : MonoBehaviour
         // foilMask is null when CreateFoilMask found no Image, and then no foil sprite is set.
         foilMask?.GetComponent<Image>().SetSpriteAsync(cardFoilMask);
 
-        // Foil objects go under the foil mask so that its sprite clips them.
-        cardUI.m_CenterFoilGlitter.transform.SetParent(foilMask?.transform, false);
-        cardUI.m_FoilGrp.transform.SetParent(foilMask?.transform, false);
+        // Foil objects go under the foil mask so that its sprite clips them; without one they
+        // stay where they are.
+        if (foilMask != null)
+        {
+            cardUI.m_CenterFoilGlitter.transform.SetParent(foilMask.transform, false);
+            cardUI.m_FoilGrp.transform.SetParent(foilMask.transform, false);
+        }
 
         cardUI.m_EvoAndArtistNameGrp.SetActive(false);
         cardUI.m_StatGrp.SetActive(false);

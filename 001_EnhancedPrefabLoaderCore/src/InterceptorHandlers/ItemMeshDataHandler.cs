@@ -14,9 +14,9 @@ public class ItemMeshDataHandler : BaseListHandler<ItemMeshData>
 
     public override int Count(List<ItemMeshData> list, string fieldName)
     {
-        // Sized from ItemMeshData, not ItemData as in the other item lists, so this list's length
-        // can differ from theirs.
-        return 130 + EplRuntimeData.Assets.ItemLibrary.ItemMeshData.Count;
+        // Sized from ItemData like the other item lists, so each mod item keeps its slot; one
+        // without mesh data reads an empty entry.
+        return 130 + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
     }
 
     public override ItemMeshData GetItem(List<ItemMeshData> list, int index, string fieldName)
@@ -38,7 +38,7 @@ public class ItemMeshDataHandler : BaseListHandler<ItemMeshData>
         if (index >= 130)
         {
             var itemType = ItemTypeResolver.Resolve(index);
-            // Stores by item type and adds an entry if none exists, which makes Count grow.
+            // Stores by item type and adds an entry if none exists.
             EplRuntimeData.Assets.ItemLibrary.ItemMeshData[itemType] = value;
             return;
         }

@@ -7,6 +7,8 @@ namespace EnhancedPrefabLoader.Core.Patches;
 [HarmonyPatch(typeof(CSaveLoad))]
 class CSaveLoadPatches
 {
+    private static bool hasLoadedSlot;
+
     [HarmonyPatch(nameof(CSaveLoad.Save))]
     [HarmonyPrefix]
     private static void SavePrefix(int saveSlotIndex, bool skipJSONSave)
@@ -23,10 +25,16 @@ class CSaveLoadPatches
     {
         SaveDataService saveDataService = EplRuntimeData.Services.SaveDataManager;
         string path = $"{UnityEngine.Application.persistentDataPath}/PrefabLoader/EnhancedPrefabLoader_{slotIndex}";
-        // With no file for this slot, the service keeps whatever data it already holds.
+        // With no file for this slot, the slot holds no loader progress: the data of a slot loaded
+        // before in this run is reset, while the first load keeps the data the start made.
         if (File.Exists(path))
         {
             saveDataService.LoadFromFile(path);
         }
+        else if (hasLoadedSlot)
+        {
+            saveDataService.ResetAllSaveData();
+        }
+        hasLoadedSlot = true;
     }
 }

@@ -101,7 +101,7 @@ internal class CardUIService : ICardUIService
 
     private void SetCardBack(CardUI cardUI, CardData cardData, ModCardExpansionData expansion)
     {
-        Renderer renderer = cardUI.m_Card3dUIGroup?.m_CardBackMesh.GetComponent<Renderer>();
+        Renderer renderer = cardUI.m_Card3dUIGroup?.m_CardBackMesh?.GetComponent<Renderer>();
         if (renderer == null)
         {
             return;

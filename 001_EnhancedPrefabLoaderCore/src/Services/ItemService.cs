@@ -264,7 +264,7 @@ namespace EnhancedPrefabLoader.Core.Services
             // to items without one.
             if (bundleId != null && EplRuntimeData.Assets.ItemLibrary.ItemPriceGenerators.TryGetValue(bundleId, out var gen))
             {
-                return gen.GenerateItemMarketPrice(itemType, itemData.baseCost, minMarkup, maxMarkup);
+                return gen.GenerateItemMarketPrice(itemType, costPrice, minMarkup, maxMarkup);
             }
 
             if (itemData.boxFollowItemPrice == EItemType.None)

@@ -104,7 +104,7 @@ public sealed class ApiJobTests(ApiJobTests.Start start) : IClassFixture<ApiJobT
     {
         var output = Output("Prices ExampleFigurine ExampleSetPack ExampleSetBox example.content");
         Assert.Matches(@"=> cost (8|8\.\d+|9\.\d+|10(\.[0-3]\d*)?) of base 8, market 15; ", output);
-        Assert.Contains("followed base 3, markup 0.5..0.7, box follows ExampleFigurine, licences [True:250/3], generator cost 30 market 90", output);
+        Assert.Contains("followed base 3, markup 0.5..0.7, box follows ExampleFigurine, licences [True:250/3], generator cost 30 market 30", output);
     }
 
     [Fact]

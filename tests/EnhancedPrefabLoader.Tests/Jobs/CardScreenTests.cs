@@ -47,6 +47,8 @@ public sealed class CardScreenTests : IDisposable
             // A card of the game's own expansion keeps the game's lookup.
             "call ItemPriceGraphScreen.ShowCardPriceChart 0 Tetramon false 0",
             "tree Canvas/ItemPriceGraphScreen_Grp/Name",
+            // The card these screens make for a save index keeps the destiny flag they are given.
+            "call EnhancedPrefabLoader.Core.Cards.CardDataFactory.Create 3 ExampleSet true 2",
             "quit");
 
         Assert.Contains("\nName \"Ember Fox\"\n", log);
@@ -60,6 +62,7 @@ public sealed class CardScreenTests : IDisposable
         Assert.Contains("Compartment0\n  Card3dUI\n", log);
         Assert.Contains("ExampleSet\n=> [0, 0, 0, 1]\n", log);
         Assert.Contains("ExampleSet\n=> [0, 0, 0, 0]\n", log);
+        Assert.Matches(@"CardDataFactory.Create 3 ExampleSet true 2\n=> CardData \{ isDestiny=True,[^\n]*monsterType=4, cardGrade=2,", log);
     }
 
     /// <summary>A card of the example set as the start's JSON argument.</summary>

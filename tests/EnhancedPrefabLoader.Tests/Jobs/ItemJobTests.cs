@@ -195,13 +195,16 @@ public sealed class ItemJobTests : IDisposable
     [Fact]
     public void ModIconsGetCellsOnThePriceTagAtlas()
     {
-        var log = run.Play(
+        var log = run.Install("ApiTestPlugin").Play(
             "call UI_PriceTag.SetItemImage ExampleFigurine",
             "call UI_PriceTag.SetObjectImage ExampleCounter",
             "frames 2",
+            // Tags with two atlas maps take turns: each map keeps its own entries once.
+            "call ApiTestPlugin.ApiProbe.PriceTags ExampleSetPack",
             "quit");
 
         Assert.Contains("Price tag atlas extended to a 8x8 grid with 3 item and 1 furniture icon cells.", log);
+        Assert.Contains("=> items [0, 1, 2, 3, 4, 5, 6, 7, 200000, 200001, 200002] at [27, 28, 29, 30, 31, 32, 33, 34, 35, 36, 37]\n", log);
         Assert.DoesNotContain("[Error", log[log.IndexOf("> call UI_PriceTag")..]);
     }
 

@@ -64,9 +64,12 @@ public sealed class SaveAndSettingsTests : IDisposable
             .Replace("\"item\"", "\"EnhancedPrefabLoader.Models.SaveData.ItemSaveData, EnhancedPrefabLoader\"")
             .Replace("\"deco\"", "\"EnhancedPrefabLoader.Models.SaveData.DecoSaveData, EnhancedPrefabLoader\""));
         run.Content.AddRange(example);
-        var returned = run.Play("call CPlayerData.GetAverageItemCost ExampleFigurine", "call CPlayerData.GetDecorationInventory ExamplePlant", "quit");
+        var returned = run.Play("call CPlayerData.GetAverageItemCost ExampleFigurine", "call CPlayerData.GetDecorationInventory ExamplePlant",
+            "call CSaveLoad.Load 1", "call CPlayerData.GetAverageItemCost ExampleFigurine", "call CPlayerData.GetDecorationInventory ExamplePlant", "quit");
         Assert.Contains("=> 4.5\n", returned);
         Assert.Contains("=> 2\n", returned);
+        // A slot that holds no loader data starts the bundle afresh.
+        Assert.Contains("Load 1\n=> (void)\n> call CPlayerData.GetAverageItemCost ExampleFigurine\n=> 0\n> call CPlayerData.GetDecorationInventory ExamplePlant\n=> 0\n", returned);
 
         // An unreadable slot file is backed up and the game plays on with fresh progress.
         File.WriteAllText(SlotFile, "{ not json");
@@ -106,11 +109,11 @@ public sealed class SaveAndSettingsTests : IDisposable
         Assert.Contains("UninstallBtn (inactive)", title);
         var game = log[log.LastIndexOf($"> tree {Tab}")..];
         Assert.Contains("Label \"Example Content\"", game);
-        Assert.Matches("Status: \"Status:\"[^\\n]*\\s+ValueText \"Loaded with errors\"", game);
-        Assert.Matches("Furniture: \"Furniture:\"[^\\n]*\\s+ValueText \"0\"", game);
+        Assert.Contains("Status: \"Status:\"\n    ValueText \"Loaded with errors\"", game);
+        Assert.Contains("Furniture: \"Furniture:\"\n    ValueText \"0\"", game);
         Assert.Contains("ValueText \"3 (Wall: 1, Floor: 1, Ceiling: 1)\"", game);
         Assert.Contains("Label \"Example Set\"", game);
-        Assert.Matches("Cards: \"Cards:\"[^\\n]*\\s+ValueText \"4\"", game);
+        Assert.Contains("Cards: \"Cards:\"\n    ValueText \"4\"", game);
         Assert.Contains("\"[Error] A prefab in Example Content is missing a Name and will not be processed\"", game);
         Assert.Contains("\"[Warning] Example Brick Wall is missing a normal map.\"", game);
         Assert.Contains("\n  ResetPricesBtn\n", game);

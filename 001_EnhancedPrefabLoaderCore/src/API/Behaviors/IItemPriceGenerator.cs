@@ -17,8 +17,8 @@ public interface IItemPriceGenerator
     /// Returns the market price of an item.
     /// </summary>
     /// <param name="itemType">The item to price.</param>
-    /// <param name="baseCost">The item's base cost.</param>
+    /// <param name="costPrice">The item's cost price.</param>
     /// <param name="minMarkup">The minimum markup.</param>
     /// <param name="maxMarkup">The maximum markup.</param>
-    float GenerateItemMarketPrice(EItemType itemType, float baseCost, float minMarkup, float maxMarkup);
+    float GenerateItemMarketPrice(EItemType itemType, float costPrice, float minMarkup, float maxMarkup);
 }

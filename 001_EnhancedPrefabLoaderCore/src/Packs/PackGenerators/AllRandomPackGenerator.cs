@@ -20,10 +20,10 @@ internal class AllRandomPackGenerator(CardGenerationData generationData) : IPack
         }
 
         // With duplicates, makes seven independent uniform picks; Random.Range excludes its int
-        // upper bound.
+        // upper bound. An empty pool yields an empty pack.
         var selected = new List<MonsterData>();
 
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < 7 && cardPool.Count > 0; i++)
         {
             var randomIndex = Random.Range(0, cardPool.Count);
             selected.Add(cardPool[randomIndex]);

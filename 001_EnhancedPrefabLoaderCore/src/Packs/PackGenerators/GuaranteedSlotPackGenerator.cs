@@ -20,12 +20,12 @@ internal class GuaranteedSlotPackGenerator(CardGenerationData generationData) : 
         // Copies of the pools are needed only when picked cards are removed.
         var cardsByRarity = cardExpansion.GetRarityPools(cardPool, requiresMutablePools: !generationData.CanHaveDuplicates);
 
-        // Draws one card per slot. A slot whose rarities are all missing or used up is skipped and
-        // later filled randomly from the whole pool.
+        // Draws one card per slot. A slot whose weighted rarities are all missing or used up is
+        // skipped and later filled randomly from the whole pool.
         foreach (var (slot, weights) in generationData.PackSlotWeights)
         {
             var validWeights = weights
-                .Where(kvp => cardsByRarity.ContainsKey(kvp.Key))
+                .Where(kvp => kvp.Value > 0 && cardsByRarity.ContainsKey(kvp.Key))
                 .ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
             if (validWeights.Count == 0)

@@ -18,6 +18,7 @@ namespace EnhancedPrefabLoader.Core.Services.Internal
         private readonly Dictionary<EObjectType, int> objectCells = new Dictionary<EObjectType, int>();
         private readonly HashSet<int> filledCells = new HashSet<int>();
         private readonly HashSet<int> pendingCells = new HashSet<int>();
+        private readonly Dictionary<PriceTagAtlasMap, AtlasMapSnapshot> pristineMaps = new Dictionary<PriceTagAtlasMap, AtlasMapSnapshot>();
 
         private Texture2D atlas;
         private Texture2D sourceAtlas;
@@ -63,10 +64,10 @@ namespace EnhancedPrefabLoader.Core.Services.Internal
 
         private bool Build(PriceTagAtlasMap tagMap, Material tagMaterial)
         {
-            // The map is rewritten in place by ApplyMap, so it is captured only when a different
-            // map arrives; every rebuild then remaps from that first layout.
-            if (map != tagMap || pristine == null)
-                pristine = AtlasMapSnapshot.Capture(tagMap);
+            // The map is rewritten in place by ApplyMap, so each map is captured only the first
+            // time it arrives; every rebuild then remaps from that first layout.
+            if (!pristineMaps.TryGetValue(tagMap, out pristine))
+                pristineMaps[tagMap] = pristine = AtlasMapSnapshot.Capture(tagMap);
             // After a build the material holds this atlas and the grown grid size, so the source
             // is read again only for a different material; re-reading would treat the extended
             // atlas as the original.

@@ -137,9 +137,9 @@ internal class SettingsScreenService
             var locText = labelTemplate.GetComponent<Localize>();
 
             // The Localize component is removed so the template's label text is not replaced by
-            // the music term.
+            // the music term; at once, as rows are cloned from the template this frame.
             if (locText)
-                Object.Destroy(locText);
+                Object.DestroyImmediate(locText);
 
             var slider = labelTemplate.transform.Find("Music Slider");
 
