@@ -1,4 +1,3 @@
-using EnhancedPrefabLoader.Prepatch.Extensions;
 using EnhancedPrefabLoader.Shared.Extensions;
 using Mono.Cecil;
 
