@@ -68,7 +68,7 @@ public class PatchDataManager
         // stored assignment.
         if (!initialized)
         {
-            Patcher.Log.LogError($"Cannot save - not initialized");
+            Patcher.Log.LogError("Cannot save - not initialized");
             return;
         }
 
