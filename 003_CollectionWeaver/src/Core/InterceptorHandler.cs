@@ -7,7 +7,7 @@ namespace CollectionWeaver.Core
     /// <summary>
     /// Marks a class as an interceptor handler for automatic registration.
     /// Interceptor handlers should inherit from a specific interceptor type
-    /// (e.g., <see cref="CollectionWeaver.CollectionReplacement.ListInterceptorHandler{T}"/>)
+    /// (e.g., <see cref="ListInterceptorHandler{T}"/>)
     /// and override methods like <c>ListInterceptorHandler{T}.OnListLoad</c>.
     /// You can override all methods or only specific events needed for your use case.
     /// After overriding the methods, use the class to register using the <see cref="InterceptorRegistry"/>
@@ -49,7 +49,7 @@ namespace CollectionWeaver.Core
     /// </summary>
     public static class InterceptorRegistry
     {
-        public static void RegisterFromAssembly(System.Reflection.Assembly assembly)
+        public static void RegisterFromAssembly(Assembly assembly)
         {
             if (assembly is null)
                 throw new ArgumentNullException(nameof(assembly));
@@ -103,7 +103,7 @@ namespace CollectionWeaver.Core
 
             // RegisterHandler must be public and static. It is invoked with the handler instance
             // as its only argument.
-            var registerMethod = interceptorType.GetMethod("RegisterHandler", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+            var registerMethod = interceptorType.GetMethod("RegisterHandler", BindingFlags.Public | BindingFlags.Static);
 
             if (registerMethod is null)
             {
@@ -141,7 +141,7 @@ namespace CollectionWeaver.Core
             return template?.MakeGenericType(interceptorBase.GenericTypeArguments);
         }
 
-        private static void RegisterHandler(System.Reflection.MethodInfo registerMethod, Type handlerType, Type[] genericArgs)
+        private static void RegisterHandler(MethodInfo registerMethod, Type handlerType, Type[] genericArgs)
         {
             try
             {
