@@ -59,7 +59,7 @@ namespace CollectionWeaver.Extensions
         /// True when the store and the load use the same local slot, e.g. stloc.1 and ldloc.s with
         /// a variable of index 1. Argument order matters: the first must be the store.
         /// </summary>
-        internal static bool IsComplimentaryStOf(this Instruction stInstruction, Instruction ldInstruction)
+        internal static bool IsComplementaryStOf(this Instruction stInstruction, Instruction ldInstruction)
         {
             if (!stInstruction.OpCode.IsStloc() || !ldInstruction.OpCode.IsLdloc())
                 return false;
@@ -135,7 +135,7 @@ namespace CollectionWeaver.Extensions
         {
             if (inst.OpCode.FlowControl == FlowControl.Call && inst.Operand is MethodReference methodRef)
             {
-                bool isExplicitThis = (methodRef.HasThis) && inst.OpCode.Code != Code.Newobj;
+                bool isExplicitThis = methodRef.HasThis && inst.OpCode.Code != Code.Newobj;
                 return methodRef.Parameters.Count + (isExplicitThis ? 1 : 0);
             }
             return inst.OpCode.Code == Code.Switch ? 1 : 0;

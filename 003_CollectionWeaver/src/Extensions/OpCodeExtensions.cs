@@ -107,7 +107,7 @@ namespace CollectionWeaver.Extensions
         };
 
         /// <summary>
-        /// Mirrors IsLdloc, so IsComplimentaryStOf can pair a store with a load of the same slot.
+        /// Mirrors IsLdloc, so IsComplementaryStOf can pair a store with a load of the same slot.
         /// </summary>
         internal static bool IsStloc(this OpCode opCode) => opCode.Code switch
         {

@@ -191,11 +191,11 @@ namespace CollectionWeaver.IL
                 current = current.Previous;
                 if (current is null || EndsFlow(current) || IsAddressOf(current, slot))
                     break;
-                if (current.IsComplimentaryStOf(load))
+                if (current.IsComplementaryStOf(load))
                     return current;
             }
 
-            var stores = body.Instructions.Where(i => i.IsComplimentaryStOf(load)).Take(2).ToList();
+            var stores = body.Instructions.Where(i => i.IsComplementaryStOf(load)).Take(2).ToList();
             return stores.Count == 1 && !body.Instructions.Any(i => IsAddressOf(i, slot)) ? stores[0] : null;
         }
 
