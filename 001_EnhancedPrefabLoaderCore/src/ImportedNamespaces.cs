@@ -10,15 +10,9 @@ namespace EnhancedPrefabLoader.Core.Registries { }
 
 namespace EnhancedPrefabLoader.Core.Scripting { }
 
-namespace EnhancedPrefabLoader.Core.Scriptable { }
-
 namespace EnhancedPrefabLoader.Core.Collection { }
 
 namespace EnhancedPrefabLoader.Core.Cards.Services { }
-
-namespace EnhancedPrefabLoader.Services { }
-
-namespace C3.ModKit { }
 
 namespace CollectionWeaver.Core.Bindings { }
 

@@ -1,5 +1,3 @@
-// API.Lookup and API.Exceptions are imported by the loader's own files but hold no type yet; an
-// empty declaration is enough for their using directives.
-namespace EnhancedPrefabLoader.API.Lookup { }
-
+// API.Exceptions is imported by the loader's own files but holds no type yet; an empty
+// declaration is enough for its using directive.
 namespace EnhancedPrefabLoader.API.Exceptions { }

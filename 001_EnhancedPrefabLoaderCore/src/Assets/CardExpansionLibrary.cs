@@ -1,5 +1,4 @@
 using EnhancedPrefabLoader.API.Assets;
-using EnhancedPrefabLoader.API.Lookup;
 using EnhancedPrefabLoader.API.Models;
 using EnhancedPrefabLoader.Core.Models.Runtime;
 using System.Collections.Generic;

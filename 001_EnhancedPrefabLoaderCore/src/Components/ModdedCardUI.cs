@@ -1,6 +1,5 @@
 #nullable enable
 
-using C3.ModKit;
 using EnhancedPrefabLoader.API.Extensions;
 using EnhancedPrefabLoader.API.Models;
 using UnityEngine;

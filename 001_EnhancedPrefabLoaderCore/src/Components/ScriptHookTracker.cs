@@ -1,6 +1,5 @@
 using EnhancedPrefabLoader.API.Behaviors;
 using EnhancedPrefabLoader.Core.Services;
-using EnhancedPrefabLoader.Services;
 using UnityEngine;
 
 namespace EnhancedPrefabLoader.Core.Components;

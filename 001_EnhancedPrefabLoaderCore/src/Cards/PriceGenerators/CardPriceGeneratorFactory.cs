@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using EnhancedPrefabLoader.API.Behaviors;
-using EnhancedPrefabLoader.Core.Scriptable;
 using UnityEngine;
 
 namespace EnhancedPrefabLoader.Core.Cards.PriceGenerators;
