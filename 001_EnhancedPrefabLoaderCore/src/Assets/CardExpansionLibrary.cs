@@ -16,10 +16,10 @@ namespace EnhancedPrefabLoader.Core.Assets
         /// included.
         /// </summary>
         internal List<(ECardExpansionType CardExpansionType, List<Material> PlayMaterials)> PlayCardMaterialSets =>
-            _playCardMaterialSets ??= CardExpansionData.Where((KeyValuePair<ECardExpansionType, ModCardExpansionData> kvp) => kvp.Value.PlayCardMaterials.Count > 0)
-                                                       .Select((KeyValuePair<ECardExpansionType, ModCardExpansionData> kvp) => (kvp.Key, kvp.Value.PlayCardMaterials)).ToList();
+            _playCardMaterialSets ??= CardExpansionData.Where(kvp => kvp.Value.PlayCardMaterials.Count > 0)
+                                                       .Select(kvp => (kvp.Key, kvp.Value.PlayCardMaterials)).ToList();
 
-        private List<(ECardExpansionType CardExpansionType, List<Material> PlayCardMaterials)> _playCardMaterialSets;
+        private List<(ECardExpansionType CardExpansionType, List<Material> PlayMaterials)> _playCardMaterialSets;
         internal Dictionary<ECardExpansionType, int> CurrentExpansionToCurrentSort { get; set; } = [];
         /// <summary>
         /// The built-in expansions, kept apart from the ones registered in CardExpansionData.
@@ -55,7 +55,7 @@ namespace EnhancedPrefabLoader.Core.Assets
         {
             if (CardExpansionData.TryGetValue(cardData.expansionType, out ModCardExpansionData modCardExpansionData))
             {
-                return modCardExpansionData.Cards.TryGetValue(cardData.monsterType, out ModCardData cardData1) ? cardData1.MonsterData : InventoryBase.GetMonsterData(cardData.monsterType);
+                return modCardExpansionData.Cards.TryGetValue(cardData.monsterType, out ModCardData modCardData) ? modCardData.MonsterData : InventoryBase.GetMonsterData(cardData.monsterType);
             }
             return InventoryBase.GetMonsterData(cardData.monsterType);
         }
@@ -92,7 +92,7 @@ namespace EnhancedPrefabLoader.Core.Assets
             }
             foreach (EItemType item in expansionItems)
             {
-                var hasSaveData = EplRuntimeData.Services.SaveDataManager.TryGetSaveData(item, out EnhancedPrefabLoader.Core.Models.SaveData.ItemSaveData saveData);
+                var hasSaveData = EplRuntimeData.Services.SaveDataManager.TryGetSaveData(item, out Models.SaveData.ItemSaveData saveData);
                 if (hasSaveData && (saveData.IsBigBoxUnlocked || saveData.IsSmallBoxUnlocked))
                 {
                     return true;
