@@ -153,17 +153,17 @@ public class ModdedCardUI : MonoBehaviour
         // The mask clips its children without drawing its own graphic.
         rect?.gameObject.AddComponent<Mask>()?.showMaskGraphic = false;
 
-        var fgImg = cardUI.m_CenterFrameMaskGrp.GetComponent<Image>();
-        if (fgImg != null)
+        var maskGrpImage = cardUI.m_CenterFrameMaskGrp.GetComponent<Image>();
+        if (maskGrpImage != null)
         {
             var foilImg = rect?.gameObject.AddComponent<Image>();
-            foilImg?.sprite = fgImg.sprite;
-            foilImg?.color = fgImg.color;
-            foilImg?.material = fgImg.material;
+            foilImg?.sprite = maskGrpImage.sprite;
+            foilImg?.color = maskGrpImage.color;
+            foilImg?.material = maskGrpImage.material;
             foilImg?.raycastTarget = false;
-            foilImg?.type = fgImg.type;
-            foilImg?.fillMethod = fgImg.fillMethod;
-            foilImg?.fillAmount = fgImg.fillAmount;
+            foilImg?.type = maskGrpImage.type;
+            foilImg?.fillMethod = maskGrpImage.fillMethod;
+            foilImg?.fillAmount = maskGrpImage.fillAmount;
         }
         else
         {

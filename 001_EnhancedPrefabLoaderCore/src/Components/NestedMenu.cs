@@ -78,7 +78,7 @@ public class NestedMenu : MonoBehaviour
             {
                 buttonComponent.onClick.AddListener(onClick);
             }
-            buttonComponent.navigation = UnityEngine.UI.Navigation.defaultNavigation;
+            buttonComponent.navigation = Navigation.defaultNavigation;
         }
     }
 

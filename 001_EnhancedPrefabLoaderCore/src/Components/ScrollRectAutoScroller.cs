@@ -30,13 +30,13 @@ public class ScrollRectAutoScroller : MonoBehaviour
             return;
         }
 
-        var selected = UnityEngine.EventSystems.EventSystem.current;
-        if (!selected)
+        var eventSystem = UnityEngine.EventSystems.EventSystem.current;
+        if (!eventSystem)
         {
             return;
         }
 
-        var selectedObj = selected.currentSelectedGameObject;
+        var selectedObj = eventSystem.currentSelectedGameObject;
         if (!selectedObj)
         {
             return;
