@@ -65,7 +65,7 @@ internal class BundleManager
             return new BundleHandle { loadRequest = AssetBundle.LoadFromFileAsync(bundlePath) };
         }
 
-        internal System.Collections.IEnumerator WaitForLoadAsync()
+        internal IEnumerator WaitForLoadAsync()
         {
             // Also covers the preloaded case, which never has a request to wait on.
             if (IsLoaded) yield break;

@@ -10,7 +10,7 @@ internal static class CardDataFactory
         var monsterType = CPlayerData.GetMonsterTypeFromCardSaveIndex(cardIndex, expansionType);
         // Expansions missing from the library fall back to index arithmetic. With 6 non-foil and
         // 12 total cards per monster, index 8 gives a foil with border 8 % 6 = 2.
-        if (!EplRuntimeData.Assets.CardExpansionLibrary.CardExpansionData.TryGetValue(expansionType, out var infoData))
+        if (!EplRuntimeData.Assets.CardExpansionLibrary.CardExpansionData.TryGetValue(expansionType, out var expansionData))
         {
             return new CardData
             {
@@ -22,9 +22,9 @@ internal static class CardDataFactory
                 cardGrade = cardGrade
             };
         }
-        var data = infoData.Cards[monsterType].ToCardData();
+        var data = expansionData.Cards[monsterType].ToCardData();
         // With random foils, odd indices are foil.
-        if (infoData.HasRandomFoils)
+        if (expansionData.HasRandomFoils)
         {
             data.isFoil = (cardIndex & 1) == 1;
         }

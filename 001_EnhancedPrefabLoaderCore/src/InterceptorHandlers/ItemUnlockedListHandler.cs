@@ -70,8 +70,8 @@ public class ItemUnlockedListHandler : BaseListHandler<bool>
                 // not vanish silently.
                 ModLogger.Error(
                     $"Dropped save-data write to {fieldName} for '{itemType}' — no registered save data " +
-                    $"entry, so this value cannot persist. Check earlier log entries for the owning " +
-                    $"bundle's errors or warnings.");
+                    "entry, so this value cannot persist. Check earlier log entries for the owning " +
+                    "bundle's errors or warnings.");
                 return;
             }
 
