@@ -14,6 +14,4 @@ namespace EnhancedPrefabLoader.Core.Collection { }
 
 namespace EnhancedPrefabLoader.Core.Cards.Services { }
 
-namespace CollectionWeaver.Core.Bindings { }
-
 namespace CollectionWeaver.Core.Models.Core { }
