@@ -16,8 +16,8 @@ internal class CardTradeManager
 		screen.m_HasAccepted = false;
 		// The trade chance in percent equals the shop level, capped at 40. Level 25 gives 25%, and
 		// level 60 gives 40%.
-		screen.m_IsTrading = ((customerTradeData != null) ? customerTradeData.m_IsTrading : (UnityEngine.Random.Range(0, 100) < Math.Min(40, CPlayerData.m_ShopLevel)));
-		screen.m_CardData_L = ((customerTradeData != null) ? customerTradeData.m_CardData_L : this.cardSelectionService.SelectRandomCard());
+		screen.m_IsTrading = (customerTradeData != null) ? customerTradeData.m_IsTrading : (UnityEngine.Random.Range(0, 100) < Math.Min(40, CPlayerData.m_ShopLevel));
+		screen.m_CardData_L = (customerTradeData != null) ? customerTradeData.m_CardData_L : this.cardSelectionService.SelectRandomCard();
 		if (screen.m_IsTrading)
 		{
 			this.SetupTradeMode(screen, customerTradeData);
@@ -31,7 +31,7 @@ internal class CardTradeManager
 
 	private void SetupTradeMode(CustomerTradeCardScreen screen, CustomerTradeData customerTradeData)
 	{
-		screen.m_CardData_R = ((customerTradeData != null) ? customerTradeData.m_CardData_R : this.cardSelectionService.SelectPlayerCard(screen.m_CardData_L, customerTradeData));
+		screen.m_CardData_R = (customerTradeData != null) ? customerTradeData.m_CardData_R : this.cardSelectionService.SelectPlayerCard(screen.m_CardData_L, customerTradeData);
 		// If no player card can be picked, the offer falls back to a sale.
 		if (screen.m_CardData_R == null)
 		{

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace EnhancedPrefabLoader.Core.Trading;
@@ -17,7 +16,7 @@ internal class CardTradePricingService
 		}
 		screen.m_SellCardAskPrice = this.CalculateInitialAskingPrice(screen.m_SellCardMarketPrice);
 		// The integer Range excludes its maximum, so 0 to 4 declines are allowed.
-		screen.m_MaxDeclineCount = UnityEngine.Random.Range(0, 5);
+		screen.m_MaxDeclineCount = Random.Range(0, 5);
 		screen.m_DeclineCount = 0;
 	}
 
@@ -26,30 +25,30 @@ internal class CardTradePricingService
 		// The base multiplier is 0.7 to 1.2. Every tier whose threshold the market price exceeds
 		// adds more. Example: a price of 150 passes 10, 20 and 100, giving 0.71 to 1.32, so an ask
 		// of about 106.5 to 198.
-		float num = UnityEngine.Random.Range(0.7f, 1.2f);
-		foreach (ValueTuple<float, float, float> valueTuple in CardTradePricingService.PriceTiers)
+		float multiplier = Random.Range(0.7f, 1.2f);
+		foreach (var (threshold, minExtra, maxExtra) in PriceTiers)
 		{
-			if (marketPrice > valueTuple.Item1)
+			if (marketPrice > threshold)
 			{
-				num += UnityEngine.Random.Range(valueTuple.Item2, valueTuple.Item3);
+				multiplier += Random.Range(minExtra, maxExtra);
 			}
 		}
-		return num * marketPrice;
+		return multiplier * marketPrice;
 	}
 
 	/// <summary>
 	/// Each entry is a price threshold followed by the minimum and maximum extra multiplier.
 	/// </summary>
-	private static readonly ValueTuple<float, float, float>[] PriceTiers = new ValueTuple<float, float, float>[]
+	private static readonly (float Threshold, float MinExtra, float MaxExtra)[] PriceTiers = new (float Threshold, float MinExtra, float MaxExtra)[]
 	{
-		new ValueTuple<float, float, float>(10f, 0f, 0.03f),
-		new ValueTuple<float, float, float>(20f, 0f, 0.04f),
-		new ValueTuple<float, float, float>(100f, 0.01f, 0.05f),
-		new ValueTuple<float, float, float>(300f, 0.01f, 0.06f),
-		new ValueTuple<float, float, float>(500f, 0.01f, 0.08f),
-		new ValueTuple<float, float, float>(1000f, 0.01f, 0.1f),
-		new ValueTuple<float, float, float>(2000f, 0.02f, 0.11f),
-		new ValueTuple<float, float, float>(5000f, 0.03f, 0.12f),
-		new ValueTuple<float, float, float>(8000f, 0.03f, 0.12f)
+		(10f, 0f, 0.03f),
+		(20f, 0f, 0.04f),
+		(100f, 0.01f, 0.05f),
+		(300f, 0.01f, 0.06f),
+		(500f, 0.01f, 0.08f),
+		(1000f, 0.01f, 0.1f),
+		(2000f, 0.02f, 0.11f),
+		(5000f, 0.03f, 0.12f),
+		(8000f, 0.03f, 0.12f)
 	};
 }
