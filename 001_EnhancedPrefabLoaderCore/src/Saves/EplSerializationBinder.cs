@@ -32,7 +32,7 @@ internal class EplSerializationBinder : ISerializationBinder
     /// The two maps must mirror each other. A type listed in only one would either write a name
     /// that cannot be read back or be readable but never written.
     /// </summary>
-    private readonly Dictionary<string, Type> typeToName = new()
+    private readonly Dictionary<string, Type> nameToType = new()
     {
         { "item", typeof(ItemSaveData) },
         { "deco", typeof(DecoSaveData) },
@@ -40,7 +40,7 @@ internal class EplSerializationBinder : ISerializationBinder
         { "savedata", typeof(SaveData) }
     };
 
-    private readonly Dictionary<Type, string> nameToType = new()
+    private readonly Dictionary<Type, string> typeToName = new()
     {
         { typeof(ItemSaveData), "item" },
         { typeof(DecoSaveData), "deco" },
@@ -59,7 +59,7 @@ internal class EplSerializationBinder : ISerializationBinder
     {
         // The assembly name is ignored, so a short name resolves the same no matter which assembly
         // the file names.
-        if (!typeToName.TryGetValue(typeName, out var type))
+        if (!nameToType.TryGetValue(typeName, out var type))
             throw new InvalidOperationException($"Unauthorized type resolution attempted for '{typeName}'.");
 
         return type;
@@ -77,7 +77,7 @@ internal class EplSerializationBinder : ISerializationBinder
         // A null assembly name makes Json.NET write only the short name in $type.
         assemblyName = null;
 
-        if (!nameToType.TryGetValue(serializedType, out typeName))
+        if (!typeToName.TryGetValue(serializedType, out typeName))
             throw new InvalidOperationException($"Cannot serialize unmapped type: {serializedType.Name}");
     }
 }
