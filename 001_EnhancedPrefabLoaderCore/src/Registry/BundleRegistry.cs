@@ -38,9 +38,9 @@ namespace EnhancedPrefabLoader.Core.Registry
                 this.assetTracker.Register(bundleInfo.BundleId, objectType);
             }
 
-            foreach (EDecoObject objectType in bundleInfo.decoObjects)
+            foreach (EDecoObject decoObject in bundleInfo.decoObjects)
             {
-                this.assetTracker.Register(bundleInfo.BundleId, objectType);
+                this.assetTracker.Register(bundleInfo.BundleId, decoObject);
             }
 
             foreach (ECardExpansionType expansionType in bundleInfo.expansionTypes)
@@ -55,14 +55,14 @@ namespace EnhancedPrefabLoader.Core.Registry
                 this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Wall.ToString(), wallTexture);
             }
 
-            foreach (string wallTexture in bundleInfo.ceilingTextures)
+            foreach (string ceilingTexture in bundleInfo.ceilingTextures)
             {
-                this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Ceiling.ToString(), wallTexture);
+                this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Ceiling.ToString(), ceilingTexture);
             }
 
-            foreach (string wallTexture in bundleInfo.floorTextures)
+            foreach (string floorTexture in bundleInfo.floorTextures)
             {
-                this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Floor.ToString(), wallTexture);
+                this.assetTracker.Register(bundleInfo.BundleId, DecoFlags.Floor.ToString(), floorTexture);
             }
 
             // A bundle (and its id) may be scanned and registered more than once during one load.
