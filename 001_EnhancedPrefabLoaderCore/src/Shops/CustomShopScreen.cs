@@ -17,10 +17,10 @@ namespace EnhancedPrefabLoader.Core.Shops;
 internal class CustomShopScreen : RestockItemScreen, ICustomShopScreen
 {
 	private string displayName = string.Empty;
-	private TextMeshProUGUI? pageUrl = null!;
-	private Image? pageLogo = null!;
-	private Image? pageHeader = null!;
-	private Image? pageBackground = null!;
+	private TextMeshProUGUI? pageUrl;
+	private Image? pageLogo;
+	private Image? pageHeader;
+	private Image? pageBackground;
 
 	private Color originalHeaderColor;
 	private Color originalBackgroundColor;
@@ -66,31 +66,31 @@ internal class CustomShopScreen : RestockItemScreen, ICustomShopScreen
 		m_SortBtnList = m_SortUIScreen.transform.Find("Screen_Grp/AnimGrp/Mask/UIGroup").Cast<Transform>()
 			.Select(t => t.GetComponent<ControllerButton>()).ToList();
 
-		var transform = m_AnimGrp.Find("WebsiteTopBar");
+		var topBar = m_AnimGrp.Find("WebsiteTopBar");
 
-		m_TotalCostText = transform.Find("TotalPriceBG/TotalPrice")?.GetComponent<TextMeshProUGUI>()!;
-		m_CartNotification = transform.Find("NotificationGrp").gameObject;
+		m_TotalCostText = topBar.Find("TotalPriceBG/TotalPrice")?.GetComponent<TextMeshProUGUI>()!;
+		m_CartNotification = topBar.Find("NotificationGrp").gameObject;
 		m_TotalCartItemCountText = m_CartNotification.transform.Find("NotificationText")?
 			.GetComponent<TextMeshProUGUI>();
-		var checkoutButton = transform.Find("CheckoutBtn/BtnRaycast").GetComponent<Button>();
+		var checkoutButton = topBar.Find("CheckoutBtn/BtnRaycast").GetComponent<Button>();
 		// Replacing the event drops every listener carried over from the source screen, so clicks
 		// reach only this instance.
 		checkoutButton.onClick = new Button.ButtonClickedEvent();
 		checkoutButton.onClick.AddListener(OnPressCheckoutButton);
 
-		var packButton = transform.Find("PackBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
+		var packButton = topBar.Find("PackBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
 		packButton.onClick = new Button.ButtonClickedEvent();
 		packButton.onClick.AddListener(() => OnScreenSelection(0));
 
-		var accessoriesButton = transform.Find("AccessoriesBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
+		var accessoriesButton = topBar.Find("AccessoriesBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
 		accessoriesButton.onClick = new Button.ButtonClickedEvent();
 		accessoriesButton.onClick.AddListener(() => OnScreenSelection(1));
 
-		var figurineButton = transform.Find("FigurineBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
+		var figurineButton = topBar.Find("FigurineBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
 		figurineButton.onClick = new Button.ButtonClickedEvent();
 		figurineButton.onClick.AddListener(() => OnScreenSelection(2));
 
-		var allButton = transform.Find("AllBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
+		var allButton = topBar.Find("AllBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
 		allButton.onClick = new Button.ButtonClickedEvent();
 		allButton.onClick.AddListener(() => OnScreenSelection(3));
 
@@ -98,7 +98,7 @@ internal class CustomShopScreen : RestockItemScreen, ICustomShopScreen
 		closeButton.onClick = new Button.ButtonClickedEvent();
 		closeButton.onClick.AddListener(CloseScreen);
 
-		var sortButton = transform.Find("SortBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
+		var sortButton = topBar.Find("SortBtn/AnimGrp/BGBarGrp/BtnRaycast").GetComponent<Button>();
 		sortButton.onClick = new Button.ButtonClickedEvent();
 		sortButton.onClick.AddListener(OpenSortScreen);
 
@@ -280,9 +280,9 @@ internal class CustomShopScreen : RestockItemScreen, ICustomShopScreen
 			};
 
 			var itemCount = Mathf.Min(4, m_RestockItemPanelUIList.Count - i);
-			for (var count = i; count < itemCount + i; count++)
+			for (var panelIndex = i; panelIndex < itemCount + i; panelIndex++)
 			{
-				controllerBtnList.rowList.Add(m_RestockItemPanelUIList[count].GetComponent<ControllerButton>());
+				controllerBtnList.rowList.Add(m_RestockItemPanelUIList[panelIndex].GetComponent<ControllerButton>());
 			}
 
 			controllerScreenUiExtension.m_ControllerBtnColumnList.Add(controllerBtnList);
