@@ -201,8 +201,7 @@ internal class ShopInventoryManager
                 // Records where the custom wall textures start: the list count before the first
                 // one is added. ??= keeps only the first value, including across later runs. For
                 // example, with 12 base entries, the custom textures occupy index 12 onward.
-                var index = library.firstInsertedWallTexture ?? CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_WallDecoDataList.Count;
-                library.firstInsertedWallTexture ??= index;
+                library.firstInsertedWallTexture ??= CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_WallDecoDataList.Count;
                 CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_WallDecoDataList.Add(wallTextureData.ShopDecoData);
             }
         }
@@ -217,8 +216,7 @@ internal class ShopInventoryManager
             foreach (ModShopDecoData floorTextureData in EplRuntimeData.Assets.DecoLibrary.DecoFloorTextureData)
             {
                 var library = EplRuntimeData.Assets.DecoLibrary;
-                var index = library.firstInsertedFloorTexture ?? CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_FloorDecoDataList.Count;
-                library.firstInsertedFloorTexture ??= index;
+                library.firstInsertedFloorTexture ??= CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_FloorDecoDataList.Count;
                 CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_FloorDecoDataList.Add(floorTextureData.ShopDecoData);
             }
         }
@@ -233,8 +231,7 @@ internal class ShopInventoryManager
             foreach (ModShopDecoData ceilingTextureData in EplRuntimeData.Assets.DecoLibrary.DecoCeilingTextureData)
             {
                 var library = EplRuntimeData.Assets.DecoLibrary;
-                var index = library.firstInsertedCeilingTexture ?? CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_CeilingDecoDataList.Count;
-                library.firstInsertedCeilingTexture ??= index;
+                library.firstInsertedCeilingTexture ??= CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_CeilingDecoDataList.Count;
                 CSingleton<InventoryBase>.Instance.m_ObjectData_SO.m_CeilingDecoDataList.Add(ceilingTextureData.ShopDecoData);
             }
         }
