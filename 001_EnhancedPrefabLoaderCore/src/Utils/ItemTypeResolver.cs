@@ -7,7 +7,7 @@ namespace EnhancedPrefabLoader.Core.Utils;
 /// </summary>
 internal static class ItemTypeResolver
 {
-    private const int BaseItemTypeCount = 130;
+    internal const int BaseItemTypeCount = 130;
     private static readonly RegisteredEnumOrder<EItemType> registeredOrder = new();
 
     internal static EItemType Resolve(int index)

@@ -10,6 +10,7 @@ using EnhancedPrefabLoader.Core.Extensions;
 using EnhancedPrefabLoader.Core.Models.Runtime;
 using EnhancedPrefabLoader.Core.Models.SaveData;
 using EnhancedPrefabLoader.Core.Packs.PackGenerators;
+using EnhancedPrefabLoader.Core.Utils;
 using EnhancedPrefabLoader.Shared.Enums;
 using EnhancedPrefabLoader.Shared.Extensions;
 using EnhancedPrefabLoader.Shared.Models;
@@ -172,16 +173,16 @@ internal class ItemProcessor
             return templateMaterial;
 
         var itemMeshDataList = InventoryBase.Instance.m_StockItemData_SO.m_ItemMeshDataList;
-        var scan = Mathf.Min(itemMeshDataList.Count, 130); // base-game item types only, skip mod-registered ones
+        var scan = Mathf.Min(itemMeshDataList.Count, ItemTypeResolver.BaseItemTypeCount); // base-game item types only, skip mod-registered ones
 
         Material eligibleStandardFallback = null;
         Material eligibleAnyFallback = null;
 
         for (var i = 0; i < scan; i++)
         {
-            var mid = itemMeshDataList[i];
-            Material material = mid.material, materialSecondary = mid.materialSecondary;
-            var materialList = mid.materialList ?? [];
+            var itemMeshData = itemMeshDataList[i];
+            Material material = itemMeshData.material, materialSecondary = itemMeshData.materialSecondary;
+            var materialList = itemMeshData.materialList ?? [];
 
             var candidateCount = 0;
             // The array is sized for primary, secondary and list entries. Null slots are skipped
@@ -189,8 +190,8 @@ internal class ItemProcessor
             var materialSlots = new Material[2 + materialList.Count];
             materialSlots[candidateCount++] = material;
             materialSlots[candidateCount++] = materialSecondary;
-            foreach (var matList in materialList)
-                materialSlots[candidateCount++] = matList;
+            foreach (var listMaterial in materialList)
+                materialSlots[candidateCount++] = listMaterial;
 
             foreach (var candidate in materialSlots)
             {
@@ -339,7 +340,7 @@ internal class ItemProcessor
         }
 
         // Build restock data
-        var itemFlags = (ItemFlags)((byte)((item.IsCardBox || item.IsCardPack) ? 0x8 : ((item.AddItemAsBoardGame ? 0x1 : 0x0) | (item.AddItemAsAccessory ? 0x2 : 0x0) | (item.AddItemAsFigurine ? 0x4 : 0x0))));
+        var itemFlags = (item.IsCardBox || item.IsCardPack) ? ItemFlags.TCG : (item.AddItemAsBoardGame ? ItemFlags.BoardGame : ItemFlags.None) | (item.AddItemAsAccessory ? ItemFlags.Accessory : ItemFlags.None) | (item.AddItemAsFigurine ? ItemFlags.Figurine : ItemFlags.None);
 
         if (!EplRuntimeData.Assets.LookupLibrary.RestockDataLookup.TryGetValue(itemType, out var restockDataList))
         {
@@ -349,8 +350,8 @@ internal class ItemProcessor
 
         // TryAdd keeps the first shop linked to an item type. The link is made only if the shop is
         // already registered when this item is processed.
-        if (!string.IsNullOrWhiteSpace(item.PhoneAppId) && EplRuntimeData.Assets.ShopLibrary.CustomShops.TryGetValue(item.PhoneAppId, out var value))
-            EplRuntimeData.Assets.ShopLibrary.ItemShopLookup.TryAdd(itemType, value);
+        if (!string.IsNullOrWhiteSpace(item.PhoneAppId) && EplRuntimeData.Assets.ShopLibrary.CustomShops.TryGetValue(item.PhoneAppId, out var customShop))
+            EplRuntimeData.Assets.ShopLibrary.ItemShopLookup.TryAdd(itemType, customShop);
 
         // Each box size adds one restock entry, so an item with both sizes gets two.
         if (item.HasSmallBox)
