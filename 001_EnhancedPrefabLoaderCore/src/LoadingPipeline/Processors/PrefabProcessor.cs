@@ -54,7 +54,7 @@ internal class PrefabProcessor
 
         // Enum.Parse throws for a name EObjectType does not define. Nothing here catches it, so
         // the exception reaches the caller.
-        var objectType = global::System.Enum.Parse<EObjectType>(prefab.ObjectType);
+        var objectType = System.Enum.Parse<EObjectType>(prefab.ObjectType);
         var newFurnitureData = new ModFurniturePurchaseData
         {
             Icon = new StreamingAsset(bundleInfo.BundlePath, prefab.SpriteName),
@@ -109,7 +109,7 @@ internal class PrefabProcessor
                 BaseDecoData = new DecoData
                 {
                     name = prefab.Name,
-                    decoType = global::System.Enum.Parse<EDecoType>(prefab.DecoType),
+                    decoType = System.Enum.Parse<EDecoType>(prefab.DecoType),
                     spawnPrefab = prefabObj.GetComponent<InteractableObject>()
                 },
                 BasePurchaseData = new DecoPurchaseData
@@ -127,7 +127,7 @@ internal class PrefabProcessor
 
             // Parsed only after the prefab has been patched, so an undefined DecoObject name
             // throws after that work is done.
-            var decoObject = global::System.Enum.Parse<EDecoObject>(prefab.DecoObject);
+            var decoObject = System.Enum.Parse<EDecoObject>(prefab.DecoObject);
             bundleInfo.decoObjects.Add(decoObject);
             EplRuntimeData.Assets.DecoLibrary.DecoObjectData[decoObject] = data;
 

@@ -34,7 +34,7 @@ internal class GuaranteedSlotPackGenerator(CardGenerationData generationData) : 
             var selectedRarity = validWeights.GetWeightedRandom();
             var rarityPool = cardsByRarity[selectedRarity];
 
-            int randomIndex = UnityEngine.Random.Range(0, rarityPool.Count);
+            int randomIndex = Random.Range(0, rarityPool.Count);
             selectedCards.Add(rarityPool[randomIndex]);
 
             if (!generationData.CanHaveDuplicates)
