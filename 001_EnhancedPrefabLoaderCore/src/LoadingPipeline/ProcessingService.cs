@@ -81,12 +81,12 @@ namespace EnhancedPrefabLoader.Core.LoadingPipeline
 
         private void ProcessAssemblies(List<string> assemblies, BundleInfo bundleInfo)
         {
-            foreach (var assem in assemblies)
+            foreach (var assemblyName in assemblies)
             {
                 // Assembly names are resolved relative to the bundle's own folder. For example, a
                 // bundle in Mods/Pack with the entry "Extra.dll" loads Mods/Pack/Extra.dll.
                 var dir = Path.GetDirectoryName(bundleInfo.BundlePath);
-                var path = Path.Combine(dir, assem);
+                var path = Path.Combine(dir, assemblyName);
                 if (File.Exists(path))
                 {
                     try
@@ -102,8 +102,8 @@ namespace EnhancedPrefabLoader.Core.LoadingPipeline
                 }
                 else
                 {
-                    bundleInfo.errors.Add($"{assem} not found in directory {dir}");
-                    ModLogger.Error($"{assem} not found in directory {dir}");
+                    bundleInfo.errors.Add($"{assemblyName} not found in directory {dir}");
+                    ModLogger.Error($"{assemblyName} not found in directory {dir}");
                 }
             }
         }

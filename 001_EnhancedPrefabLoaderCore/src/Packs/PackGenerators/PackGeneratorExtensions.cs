@@ -23,9 +23,9 @@ internal static class PackGeneratorExtensions
                 .ToDictionary(g => g.Key, g => g.ToList());
         }
 
-        var expansionData = cardExpansionData.CardsByRarity;
+        var cardsByRarity = cardExpansionData.CardsByRarity;
 
-        return requiresMutablePools ? expansionData.ToDictionary(kvp => kvp.Key, kvp => new List<MonsterData>(kvp.Value)) : expansionData;
+        return requiresMutablePools ? cardsByRarity.ToDictionary(kvp => kvp.Key, kvp => new List<MonsterData>(kvp.Value)) : cardsByRarity;
     }
 
     /// <summary>
