@@ -34,7 +34,7 @@ namespace EnhancedPrefabLoader.Core.Patches
 
             if (matcher.IsValid)
             {
-                System.Reflection.Emit.Label skipInstantiate = il.DefineLabel();
+                Label skipInstantiate = il.DefineLabel();
 
                 // The label goes on the spawner getter. The check is inserted before the original
                 // card load, so that load stays intact on the fall-through path.

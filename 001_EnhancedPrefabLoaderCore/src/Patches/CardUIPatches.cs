@@ -28,7 +28,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             System.Reflection.MethodInfo getMonsterDataMethod = AccessTools.Method(typeof(CardExpansionLibrary), nameof(CardExpansionLibrary.GetMonsterData), new[] { typeof(CardData) });
             // Holds the CardData while the library instance is pushed beneath it, because
             // GetMonsterData is an instance call.
-            System.Reflection.Emit.LocalBuilder localCardData = il.DeclareLocal(typeof(CardData));
+            LocalBuilder localCardData = il.DeclareLocal(typeof(CardData));
 
             CodeMatcher matcher = new CodeMatcher(instructions)
                 .MatchForward(false,

@@ -31,7 +31,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             System.Reflection.MethodInfo cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
             System.Reflection.MethodInfo getMonsterDataMethod = AccessTools.Method(typeof(CardExpansionLibrary), nameof(CardExpansionLibrary.GetMonsterData), new[] { typeof(CardData) });
             System.Reflection.MethodInfo createMethod = AccessTools.Method(typeof(CardDataFactory), nameof(CardDataFactory.Create));
-            System.Reflection.Emit.LocalBuilder localCardData = il.DeclareLocal(typeof(CardData));
+            LocalBuilder localCardData = il.DeclareLocal(typeof(CardData));
 
             CodeMatcher matcher = new CodeMatcher(instructions)
                 .MatchForward(false,

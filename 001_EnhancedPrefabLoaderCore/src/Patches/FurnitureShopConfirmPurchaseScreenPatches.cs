@@ -23,7 +23,7 @@ internal class FurnitureShopConfirmPurchaseScreenPatches
         var mImageField = AccessTools.Field(typeof(FurnitureShopConfirmPurchaseScreen), nameof(FurnitureShopConfirmPurchaseScreen.m_Image));
         var iconField = AccessTools.Field(typeof(FurniturePurchaseData), nameof(FurniturePurchaseData.icon));
 
-        var originalSetSpriteMethod = AccessTools.Method(typeof(UnityEngine.UI.Image), "set_sprite");
+        var originalSetSpriteMethod = AccessTools.Method(typeof(Image), "set_sprite");
         // The overload is picked by its parameters. The Image and FurniturePurchaseData must
         // already be on the stack in that order.
         var newSetSpriteMethod = AccessTools.Method(typeof(ImageExtensions), nameof(ImageExtensions.SetSprite), [typeof(Image), typeof(FurniturePurchaseData)]);

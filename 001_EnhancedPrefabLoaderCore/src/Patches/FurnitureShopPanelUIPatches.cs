@@ -23,7 +23,7 @@ internal class FurnitureShopPanelUIPatches
         var mImageField = AccessTools.Field(typeof(FurnitureShopPanelUI), nameof(FurnitureShopPanelUI.m_Image));
         var iconField = AccessTools.Field(typeof(FurniturePurchaseData), nameof(FurniturePurchaseData.icon));
 
-        var originalSetSpriteMethod = AccessTools.Method(typeof(UnityEngine.UI.Image), "set_sprite");
+        var originalSetSpriteMethod = AccessTools.Method(typeof(Image), "set_sprite");
         // The overload is chosen by the parameter types Image and FurniturePurchaseData, which
         // matches the stack left after the rewrite.
         var newSetSpriteMethod = AccessTools.Method(typeof(ImageExtensions), nameof(ImageExtensions.SetSprite), [typeof(Image), typeof(FurniturePurchaseData)]);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using EnhancedPrefabLoader.Core.Models.Runtime;
-using EnhancedPrefabLoader.Core.Patches;
 using HarmonyLib;
 using UnityEngine;
 
