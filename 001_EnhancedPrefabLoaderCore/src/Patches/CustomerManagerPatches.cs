@@ -1,3 +1,4 @@
+using EnhancedPrefabLoader.Core.Utils;
 using HarmonyLib;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,7 +24,7 @@ class CustomerManagerPatches
     /// <summary>
     /// Any object type value at or above this counts as custom.
     /// </summary>
-    private const int CustomEnumStartValue = 200000;
+    private const int CustomEnumStartValue = RegisteredEnumOrder<EObjectType>.ModEnumBase;
 
     [HarmonyPatch("EvaluateMaxCustomerCount")]
     [HarmonyPrefix]

@@ -1,4 +1,5 @@
 using EnhancedPrefabLoader.API.Extensions;
+using EnhancedPrefabLoader.Core.Utils;
 using HarmonyLib;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace EnhancedPrefabLoader.Core.Patches
         {
             // Monster types at or above 200000 return the name stored on the data instead of going
             // through the game's lookup.
-            if ((int)__instance.MonsterType < 200000)
+            if ((int)__instance.MonsterType < RegisteredEnumOrder<EMonsterType>.ModEnumBase)
             {
                 return true;
             }
@@ -40,7 +41,7 @@ namespace EnhancedPrefabLoader.Core.Patches
         [HarmonyPostfix]
         private static void GetRarityNamePostfix(MonsterData __instance, ref string __result)
         {
-            if ((int)__instance.MonsterType < 200000)
+            if ((int)__instance.MonsterType < RegisteredEnumOrder<EMonsterType>.ModEnumBase)
             {
                 return;
             }
