@@ -166,7 +166,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             int expressionEnd = expMatcher.Pos;
 
             //Preserve the local variable the original expression stored its result into
-            CodeInstruction cardDataStore = null;
+            CodeInstruction expLocalStore = null;
 
             // The first stloc.s between the anchors is the local the old expression stored into,
             // and it is reused as the store target for the new result.
@@ -174,12 +174,12 @@ namespace EnhancedPrefabLoader.Core.Patches
             {
                 if (instructionList[i].opcode == OpCodes.Stloc_S)
                 {
-                    cardDataStore = new CodeInstruction(OpCodes.Stloc_S, instructionList[i].operand);
+                    expLocalStore = new CodeInstruction(OpCodes.Stloc_S, instructionList[i].operand);
                     break;
                 }
             }
 
-            if (cardDataStore == null)
+            if (expLocalStore == null)
             {
                 ModLogger.Error("[CardOpeningSequencePatches.UpdateTranspiler]: Failed to find exp local between anchors, leaving Update unpatched");
                 return instructionList;
@@ -193,7 +193,7 @@ namespace EnhancedPrefabLoader.Core.Patches
                 .RemoveInstructions(expressionEnd - expressionStart)
                 .InsertAndAdvance(
                     new CodeInstruction(OpCodes.Call, processCardExp),
-                    cardDataStore);
+                    expLocalStore);
 
             return expMatcher.InstructionEnumeration();
         }

@@ -21,10 +21,10 @@ namespace EnhancedPrefabLoader.Core.Patches
         [HarmonyPatch("SetCardUI")]
         static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions, ILGenerator il)
         {
-            System.Reflection.MethodInfo getItemFromName = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
+            System.Reflection.MethodInfo inventoryGetMonsterData = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
             System.Reflection.FieldInfo monsterTypeField = AccessTools.Field(typeof(CardData), nameof(CardData.monsterType));
-            System.Reflection.MethodInfo eplRuntimeServiceGet = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-            System.Reflection.MethodInfo cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
+            System.Reflection.MethodInfo eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+            System.Reflection.MethodInfo cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
             System.Reflection.MethodInfo getMonsterDataMethod = AccessTools.Method(typeof(CardExpansionLibrary), nameof(CardExpansionLibrary.GetMonsterData), new[] { typeof(CardData) });
             // Holds the CardData while the library instance is pushed beneath it, because
             // GetMonsterData is an instance call.
@@ -34,7 +34,7 @@ namespace EnhancedPrefabLoader.Core.Patches
                 .MatchForward(false,
                     new CodeMatch(OpCodes.Ldarg_1),
                     new CodeMatch(OpCodes.Ldfld, monsterTypeField),
-                    new CodeMatch(OpCodes.Call, getItemFromName));
+                    new CodeMatch(OpCodes.Call, inventoryGetMonsterData));
 
             if (matcher.IsValid)
             {
@@ -44,8 +44,8 @@ namespace EnhancedPrefabLoader.Core.Patches
                        .RemoveInstruction() //cardData: matches the object on top of the stack
                        .InsertAndAdvance(
                            new CodeInstruction(OpCodes.Stloc_S, localCardData),
-                           new CodeInstruction(OpCodes.Call, eplRuntimeServiceGet),
-                           new CodeInstruction(OpCodes.Callvirt, cardExpansionServiceGet),
+                           new CodeInstruction(OpCodes.Call, eplAssetsGetter),
+                           new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter),
                            new CodeInstruction(OpCodes.Ldloc_S, localCardData),
                            new CodeInstruction(OpCodes.Callvirt, getMonsterDataMethod))
                        .RemoveInstruction(); //Call InventoryBase.GetMonsterData

@@ -25,10 +25,10 @@ namespace EnhancedPrefabLoader.Core.Patches
         {
             System.Reflection.ConstructorInfo cardDataCtor = AccessTools.Constructor(typeof(CardData));
             System.Reflection.FieldInfo expansionTypeField = AccessTools.Field(typeof(CardData), nameof(CardData.expansionType));
-            System.Reflection.MethodInfo getItemFromNameMethod = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
+            System.Reflection.MethodInfo inventoryGetMonsterDataMethod = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
             System.Reflection.FieldInfo monsterTypeField = AccessTools.Field(typeof(CardData), nameof(CardData.monsterType));
-            System.Reflection.MethodInfo eplRuntimeServiceGet = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-            System.Reflection.MethodInfo cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
+            System.Reflection.MethodInfo eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+            System.Reflection.MethodInfo cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
             System.Reflection.MethodInfo getMonsterDataMethod = AccessTools.Method(typeof(CardExpansionLibrary), nameof(CardExpansionLibrary.GetMonsterData), new[] { typeof(CardData) });
             System.Reflection.MethodInfo createMethod = AccessTools.Method(typeof(CardDataFactory), nameof(CardDataFactory.Create));
             LocalBuilder localCardData = il.DeclareLocal(typeof(CardData));
@@ -67,7 +67,7 @@ namespace EnhancedPrefabLoader.Core.Patches
                            .MatchForward(false,
                                new CodeMatch(OpCodes.Ldloc_0),
                                new CodeMatch(OpCodes.Ldfld, monsterTypeField),
-                               new CodeMatch(OpCodes.Call, getItemFromNameMethod))
+                               new CodeMatch(OpCodes.Call, inventoryGetMonsterDataMethod))
                            .Repeat(repeatMatcher =>
                            {
                                // Keeps ldloc.0 and removes ldfld and the call, leaving the
@@ -77,8 +77,8 @@ namespace EnhancedPrefabLoader.Core.Patches
                                       .RemoveInstructions(2)
                                       .InsertAndAdvance(
                                           new CodeInstruction(OpCodes.Stloc_S, localCardData),
-                                          new CodeInstruction(OpCodes.Call, eplRuntimeServiceGet),
-                                          new CodeInstruction(OpCodes.Callvirt, cardExpansionServiceGet),
+                                          new CodeInstruction(OpCodes.Call, eplAssetsGetter),
+                                          new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter),
                                           new CodeInstruction(OpCodes.Ldloc_S, localCardData),
                                           new CodeInstruction(OpCodes.Callvirt, getMonsterDataMethod));
                            });

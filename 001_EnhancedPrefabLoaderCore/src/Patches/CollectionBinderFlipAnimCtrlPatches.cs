@@ -58,12 +58,12 @@ internal class CollectionBinderFlipAnimCtrlPatches {
     private static IEnumerable<CodeInstruction> EnterViewUpCloseStateTranspiler(IEnumerable<CodeInstruction> instructions, ILGenerator il) {
         var getMonsterDataMethod = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
         var monsterTypeField = AccessTools.Field(typeof(CardData), nameof(CardData.monsterType));
-        var eplRuntimeServiceGet = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-        var cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(Core.Assets.EplAssets), nameof(Core.Assets.EplAssets.CardExpansionLibrary));
+        var eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+        var cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(Core.Assets.EplAssets), nameof(Core.Assets.EplAssets.CardExpansionLibrary));
         var getMonsterDataMethod_wrapper = AccessTools.Method(typeof(Core.Assets.CardExpansionLibrary), nameof(Core.Assets.CardExpansionLibrary.GetMonsterData), [typeof(CardData)]);
 
         // Holds the CardData loaded by ldloc.0 while the library instance is pushed beneath it.
-        var localMonsterType = il.DeclareLocal(typeof(CardData));
+        var localCardData = il.DeclareLocal(typeof(CardData));
         var matcher = new CodeMatcher(instructions)
             .MatchForward(false,
                 new CodeMatch(i => i.opcode == OpCodes.Ldloc_0),
@@ -75,10 +75,10 @@ internal class CollectionBinderFlipAnimCtrlPatches {
             // This removes the ldfld, inserts the new sequence, and then removes the original
             // call.
             matcher.Advance(1).RemoveInstruction().InsertAndAdvance(
-                new CodeInstruction(OpCodes.Stloc_S, localMonsterType),
-                new CodeInstruction(OpCodes.Call, eplRuntimeServiceGet),
-                new CodeInstruction(OpCodes.Callvirt, cardExpansionServiceGet),
-                new CodeInstruction(OpCodes.Ldloc_S, localMonsterType),
+                new CodeInstruction(OpCodes.Stloc_S, localCardData),
+                new CodeInstruction(OpCodes.Call, eplAssetsGetter),
+                new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter),
+                new CodeInstruction(OpCodes.Ldloc_S, localCardData),
                 new CodeInstruction(OpCodes.Callvirt, getMonsterDataMethod_wrapper)
             ).RemoveInstruction();
         }
@@ -95,8 +95,8 @@ internal class CollectionBinderFlipAnimCtrlPatches {
     private static IEnumerable<CodeInstruction> SortByCardRarityTranspiler(IEnumerable<CodeInstruction> instructions, ILGenerator il) {
         var getMonsterDataMethod = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
         var expansionTypeField = AccessTools.Field(typeof(CollectionBinderFlipAnimCtrl), "m_ExpansionType");
-        var eplRuntimeServiceGet = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-        var cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(Core.Assets.EplAssets), nameof(Core.Assets.EplAssets.CardExpansionLibrary));
+        var eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+        var cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(Core.Assets.EplAssets), nameof(Core.Assets.EplAssets.CardExpansionLibrary));
         var getMonsterDataMethod_expansion = AccessTools.Method(typeof(Core.Assets.CardExpansionLibrary), nameof(Core.Assets.CardExpansionLibrary.GetMonsterData), [typeof(ECardExpansionType), typeof(EMonsterType)]);
 
         var localMonsterType = il.DeclareLocal(typeof(EMonsterType));
@@ -107,8 +107,8 @@ internal class CollectionBinderFlipAnimCtrlPatches {
         // sit beneath it on the stack.
         return matcher.Repeat(matcher => matcher.InsertAndAdvance(
                 new CodeInstruction(OpCodes.Stloc_S, localMonsterType),
-                new CodeInstruction(OpCodes.Call, eplRuntimeServiceGet),
-                new CodeInstruction(OpCodes.Callvirt, cardExpansionServiceGet),
+                new CodeInstruction(OpCodes.Call, eplAssetsGetter),
+                new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter),
                 new CodeInstruction(OpCodes.Ldarg_0),
                 new CodeInstruction(OpCodes.Ldfld, expansionTypeField),
                 new CodeInstruction(OpCodes.Ldloc_S, localMonsterType),

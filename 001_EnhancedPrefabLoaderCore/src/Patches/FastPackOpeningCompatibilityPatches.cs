@@ -89,14 +89,14 @@ internal static class FastPackOpeningCompatibilityPatches
             {
                 // With useEnd false, the matcher sits on the Ldloc_S, so its operand is the local
                 // that holds the ItemMeshData.
-                object mdLocal = matcher.Instruction.operand; // keeps the original local operand
+                object meshDataLocal = matcher.Instruction.operand; // keeps the original local operand
 
                 // The two loads go in before the Ldnull, and then the Ldnull is removed. Only the
                 // trailing null argument becomes the mesh data's materialList; the
                 // materialSecondary load stays.
                 matcher.Advance(2) // Move past the Ldloc_S and Ldfld (materialSecondary)
                     .InsertAndAdvance(
-                        new CodeInstruction(OpCodes.Ldloc_S, mdLocal),
+                        new CodeInstruction(OpCodes.Ldloc_S, meshDataLocal),
                         new CodeInstruction(OpCodes.Ldfld, materialListField))
                     .RemoveInstructions(1);
             }

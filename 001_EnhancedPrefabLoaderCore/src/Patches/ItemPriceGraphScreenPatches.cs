@@ -21,20 +21,20 @@ namespace EnhancedPrefabLoader.Core.Patches
         private static IEnumerable<CodeInstruction> ShowCardPriceChartTranspiler(IEnumerable<CodeInstruction> instructions)
         {
             // Build MethodInfo and FieldInfo objects for patching the instructions we want to add or remove
-            ConstructorInfo returnCardDataCtor = AccessTools.Constructor(typeof(CardData), Type.EmptyTypes);
+            ConstructorInfo cardDataCtor = AccessTools.Constructor(typeof(CardData), Type.EmptyTypes);
             MethodInfo getMonsterData = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
             FieldInfo monsterTypeField = AccessTools.Field(typeof(CardData), nameof(CardData.monsterType));
             FieldInfo cardGradeField = AccessTools.Field(typeof(CardData), nameof(CardData.cardGrade));
-            MethodInfo gameplayManagerDataGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-            MethodInfo collectionPackLibraryGetter = AccessTools.PropertyGetter(typeof(Assets.EplAssets), nameof(Assets.EplAssets.CardExpansionLibrary));
+            MethodInfo eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+            MethodInfo cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(Assets.EplAssets), nameof(Assets.EplAssets.CardExpansionLibrary));
             MethodInfo getMonsterDataWithCardData = AccessTools.Method(typeof(Assets.CardExpansionLibrary), nameof(Assets.CardExpansionLibrary.GetMonsterData), new[] { typeof(CardData) });
-            MethodInfo returnCardDataFactory = AccessTools.Method(typeof(CardDataFactory), nameof(CardDataFactory.Create));
+            MethodInfo cardDataFactoryCreate = AccessTools.Method(typeof(CardDataFactory), nameof(CardDataFactory.Create));
 
             // Convert to a list instead of enumerable to allow indexing
             List<CodeInstruction> codeInstructions = instructions.ToList();
             // Anchors on the first parameterless CardData constructor. Everything from it through
             // the following cardGrade store is replaced.
-            CodeMatcher codeMatcher = new CodeMatcher(codeInstructions).MatchForward(false, new CodeMatch(OpCodes.Newobj, returnCardDataCtor));
+            CodeMatcher codeMatcher = new CodeMatcher(codeInstructions).MatchForward(false, new CodeMatch(OpCodes.Newobj, cardDataCtor));
             if (!codeMatcher.IsValid)
             {
                 ModLogger.Error("[ItemPriceGraphScreenPatches.ShowCardPriceChartTranspiler]: Failed to find CardData ctor anchor, leaving ShowCardPriceChart unpatched");
@@ -54,7 +54,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             int cardGradeIndex = codeMatcher.Pos;
 
             // Cut out instructions between the last two markers and insert replacement instructions
-            codeMatcher.Start().Advance(cardCtorIndex).RemoveInstructions(cardGradeIndex - cardCtorIndex + 1).InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_1), new CodeInstruction(OpCodes.Ldarg_2), new CodeInstruction(OpCodes.Ldarg_3), new CodeInstruction(OpCodes.Ldarg, 4), new CodeInstruction(OpCodes.Call, returnCardDataFactory), new CodeInstruction(OpCodes.Stloc_2));
+            codeMatcher.Start().Advance(cardCtorIndex).RemoveInstructions(cardGradeIndex - cardCtorIndex + 1).InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_1), new CodeInstruction(OpCodes.Ldarg_2), new CodeInstruction(OpCodes.Ldarg_3), new CodeInstruction(OpCodes.Ldarg, 4), new CodeInstruction(OpCodes.Call, cardDataFactoryCreate), new CodeInstruction(OpCodes.Stloc_2));
 
             // Find the new match location and replace the instructions to get the monster data with our own call
             codeMatcher.Start().MatchForward(false, new CodeMatch(OpCodes.Ldloc_2), new CodeMatch(OpCodes.Ldfld, monsterTypeField), new CodeMatch(OpCodes.Call, getMonsterData));
@@ -67,7 +67,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             }
             // Replaces the load, the monsterType read and the InventoryBase.GetMonsterData call
             // with EplRuntimeData.Assets.CardExpansionLibrary.GetMonsterData(card).
-            codeMatcher.RemoveInstructions(3).InsertAndAdvance(new CodeInstruction(OpCodes.Call, gameplayManagerDataGetter), new CodeInstruction(OpCodes.Callvirt, collectionPackLibraryGetter), new CodeInstruction(OpCodes.Ldloc_2), new CodeInstruction(OpCodes.Callvirt, getMonsterDataWithCardData));
+            codeMatcher.RemoveInstructions(3).InsertAndAdvance(new CodeInstruction(OpCodes.Call, eplAssetsGetter), new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter), new CodeInstruction(OpCodes.Ldloc_2), new CodeInstruction(OpCodes.Callvirt, getMonsterDataWithCardData));
 
             return codeMatcher.InstructionEnumeration();
         }

@@ -17,7 +17,7 @@ namespace EnhancedPrefabLoader.Core.Patches
         {
             CodeInstruction itemDataLoad;
 
-            var m_ItemImage = AccessTools.Field(typeof(RestockItemPanelUI), nameof(RestockItemPanelUI.m_ItemImage));
+            var itemImageField = AccessTools.Field(typeof(RestockItemPanelUI), nameof(RestockItemPanelUI.m_ItemImage));
             var getSprite = AccessTools.Method(typeof(Image), "get_sprite");
             var setSprite = AccessTools.Method(typeof(Image), "set_sprite");
 
@@ -29,7 +29,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             var matcher = new CodeMatcher(codeInstructions)
                 .MatchForward(
                     false,
-                    new CodeMatch(OpCodes.Ldfld, m_ItemImage),
+                    new CodeMatch(OpCodes.Ldfld, itemImageField),
                     new CodeMatch(c => c.IsLdloc()),
                     new CodeMatch(OpCodes.Ldfld),
                     new CodeMatch(OpCodes.Callvirt, setSprite)

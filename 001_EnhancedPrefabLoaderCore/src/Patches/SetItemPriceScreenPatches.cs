@@ -15,7 +15,7 @@ namespace EnhancedPrefabLoader.Core.Patches
         [HarmonyTranspiler]
         private static IEnumerable<CodeInstruction> OpenScreenTranspiler(IEnumerable<CodeInstruction> codeInstructions)
         {
-            var m_ItemImage = AccessTools.Field(typeof(SetItemPriceScreen), nameof(SetItemPriceScreen.m_ItemImage));
+            var itemImageField = AccessTools.Field(typeof(SetItemPriceScreen), nameof(SetItemPriceScreen.m_ItemImage));
             var setSprite = AccessTools.Method(typeof(Image), "set_sprite");
 
             var replacementSetSpriteMethod = AccessTools.Method(typeof(ImageExtensions), nameof(ImageExtensions.SetSprite), [typeof(Image), typeof(ItemData), typeof(EItemType)]);
@@ -23,7 +23,7 @@ namespace EnhancedPrefabLoader.Core.Patches
             var matcher = new CodeMatcher(codeInstructions)
                 .MatchForward(
                     false, 
-                    new CodeMatch(OpCodes.Ldfld, m_ItemImage),
+                    new CodeMatch(OpCodes.Ldfld, itemImageField),
                     new CodeMatch(OpCodes.Ldarg_1),
                     new CodeMatch(OpCodes.Call),
                     new CodeMatch(OpCodes.Ldfld),

@@ -60,7 +60,7 @@ namespace EnhancedPrefabLoader.Core.Patches
 
             List<CodeInstruction> matchedInstructionList = matcher.Instructions();
 
-            CodeInstruction tempCardDataLocalOpcode = null;
+            CodeInstruction expLocalStore = null;
             // The first Stloc_S between the anchors is taken as the exp local, and its store is
             // re-emitted after the new call.
             for (int i = cardTypeLocalOpcodeEnd; i < totalExpGainedTargetOpcodeStart; i++)
@@ -70,11 +70,11 @@ namespace EnhancedPrefabLoader.Core.Patches
                     continue;
                 }
 
-                tempCardDataLocalOpcode = new CodeInstruction(OpCodes.Stloc_S, matchedInstructionList[i].operand);
+                expLocalStore = new CodeInstruction(OpCodes.Stloc_S, matchedInstructionList[i].operand);
                 break;
             }
 
-            if (tempCardDataLocalOpcode == null)
+            if (expLocalStore == null)
             {
                 ModLogger.Error($"[{nameof(ShowCardObtainedPagePatches)}.{nameof(ShowCardObtainedTranspiler)}]: Failed to find exp local between anchors, leaving {nameof(ShowCardObtainedPage.ShowCardObtained)} unpatched");
                 return instructionList;
@@ -87,7 +87,7 @@ namespace EnhancedPrefabLoader.Core.Patches
                 .RemoveInstructions(totalExpGainedTargetOpcodeStart - cardTypeLocalOpcodeEnd)
                 .InsertAndAdvance(
                     new CodeInstruction(OpCodes.Call, processCardExpInfo),
-                    tempCardDataLocalOpcode
+                    expLocalStore
                 );
 
             return matcher.InstructionEnumeration();

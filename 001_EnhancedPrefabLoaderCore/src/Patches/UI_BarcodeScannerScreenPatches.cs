@@ -19,7 +19,7 @@ internal class UI_BarcodeScannerScreenPatches
     {
         var m_ItemImageField = AccessTools.Field(typeof(UI_BarcodeScannerScreen), nameof(UI_BarcodeScannerScreen.m_ItemImage));
         var set_SpriteMethod = AccessTools.Method(typeof(Image), "set_sprite");
-        var setSpriteCardPackMethod = AccessTools.Method(typeof(ImageExtensions), nameof(ImageExtensions.SetSprite), [typeof(Image), typeof(ItemData), typeof(EItemType)]);
+        var itemSetSpriteMethod = AccessTools.Method(typeof(ImageExtensions), nameof(ImageExtensions.SetSprite), [typeof(Image), typeof(ItemData), typeof(EItemType)]);
 
 
         // Matches the m_ItemImage load, local 0, any field load, and then the sprite setter.
@@ -43,7 +43,7 @@ internal class UI_BarcodeScannerScreenPatches
                 .RemoveInstructions(2)
                 .InsertAndAdvance(
                     new CodeInstruction(OpCodes.Ldarg_1),
-                    new CodeInstruction(OpCodes.Call, setSpriteCardPackMethod)
+                    new CodeInstruction(OpCodes.Call, itemSetSpriteMethod)
                 );
         }
 

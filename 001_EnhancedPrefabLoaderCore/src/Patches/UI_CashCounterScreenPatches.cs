@@ -23,8 +23,8 @@ internal class UI_CashCounterScreenPatches
         var getMonsterDataMethod = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
         var monsterTypeField = AccessTools.Field(typeof(CardData), nameof(CardData.monsterType));
 
-        var eplRuntimeServiceGet = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-        var cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
+        var eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+        var cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
         var eplGetMonsterDataMethod = AccessTools.Method(typeof(CardExpansionLibrary), nameof(CardExpansionLibrary.GetMonsterData), [typeof(CardData)]);
 
         var cardDataVar = il.DeclareLocal(typeof(CardData));
@@ -41,8 +41,8 @@ internal class UI_CashCounterScreenPatches
             .Repeat(m => m.RemoveInstructions(2)
                           .InsertAndAdvance(
                               new CodeInstruction(OpCodes.Stloc_S, cardDataVar),
-                              new CodeInstruction(OpCodes.Call, eplRuntimeServiceGet),
-                              new CodeInstruction(OpCodes.Callvirt, cardExpansionServiceGet),
+                              new CodeInstruction(OpCodes.Call, eplAssetsGetter),
+                              new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter),
                               new CodeInstruction(OpCodes.Ldloc_S, cardDataVar),
                               new CodeInstruction(OpCodes.Callvirt, eplGetMonsterDataMethod)
                           ))

@@ -32,8 +32,8 @@ internal class WorkbenchUIScreenPatches
     {
         var getMonsterDataMethod = AccessTools.Method(typeof(InventoryBase), nameof(InventoryBase.GetMonsterData));
 
-        var eplRuntimeServiceGet = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
-        var cardExpansionServiceGet = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
+        var eplAssetsGetter = AccessTools.PropertyGetter(typeof(EplRuntimeData), nameof(EplRuntimeData.Assets));
+        var cardExpansionLibraryGetter = AccessTools.PropertyGetter(typeof(EplAssets), nameof(EplAssets.CardExpansionLibrary));
         var eplGetMonsterDataMethod = AccessTools.Method(typeof(CardExpansionLibrary), nameof(CardExpansionLibrary.GetMonsterData), [typeof(ECardExpansionType), typeof(EMonsterType)]);
 
         var monsterTypeVar = il.DeclareLocal(typeof(EMonsterType));
@@ -49,8 +49,8 @@ internal class WorkbenchUIScreenPatches
             .If(c => c.IsValid, c => c.RemoveInstruction()
                         .InsertAndAdvance(
                                new CodeInstruction(OpCodes.Stloc_S, monsterTypeVar),
-                               new CodeInstruction(OpCodes.Call, eplRuntimeServiceGet),
-                               new CodeInstruction(OpCodes.Callvirt, cardExpansionServiceGet),
+                               new CodeInstruction(OpCodes.Call, eplAssetsGetter),
+                               new CodeInstruction(OpCodes.Callvirt, cardExpansionLibraryGetter),
                                new CodeInstruction(OpCodes.Ldloc_1),
                                new CodeInstruction(OpCodes.Ldloc_S, monsterTypeVar),
                                new CodeInstruction(OpCodes.Callvirt, eplGetMonsterDataMethod)
