@@ -154,7 +154,7 @@ class CPlayerDataPatches
 
     [HarmonyPatch(nameof(GetCardSaveIndex))]
     [HarmonyPrefix]
-    private static bool GetCardSaveIndex(CardData cardData, ref int __result)
+    private static bool GetCardSaveIndexPrefix(CardData cardData, ref int __result)
     {
         if (!EplRuntimeData.Assets.CardExpansionLibrary.CardExpansionData.TryGetValue(cardData.expansionType, out ModCardExpansionData cardExpansionData)) return true;
 
