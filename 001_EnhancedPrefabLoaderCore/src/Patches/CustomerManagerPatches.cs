@@ -32,9 +32,9 @@ class CustomerManagerPatches
     {
         HiddenItemsState state = new();
         __state = state;
-        ShelfManager sm = ShelfManager.Instance;
+        ShelfManager shelfManager = ShelfManager.Instance;
 
-        sm.m_DecoObjectList.RemoveAll(x =>
+        shelfManager.m_DecoObjectList.RemoveAll(x =>
         {
             if ((int)x.m_DecoObjectType >= CustomEnumStartValue)
             {
@@ -44,7 +44,7 @@ class CustomerManagerPatches
             return false;
         });
 
-        sm.m_InteractableObjectList.RemoveAll(x =>
+        shelfManager.m_InteractableObjectList.RemoveAll(x =>
         {
             if ((int)x.m_ObjectType >= CustomEnumStartValue)
             {
@@ -54,7 +54,7 @@ class CustomerManagerPatches
             return false;
         });
 
-        sm.m_ShelfList.RemoveAll(x =>
+        shelfManager.m_ShelfList.RemoveAll(x =>
         {
             if ((int)x.m_ObjectType >= CustomEnumStartValue)
             {
@@ -64,7 +64,7 @@ class CustomerManagerPatches
             return false;
         });
 
-        sm.m_PlayTableList.RemoveAll(x =>
+        shelfManager.m_PlayTableList.RemoveAll(x =>
         {
             if ((int)x.m_ObjectType >= CustomEnumStartValue)
             {
@@ -88,9 +88,9 @@ class CustomerManagerPatches
         {
             float extraBonus = 0f;
 
-            foreach (InteractableObject i in __state.DecoObjects)
+            foreach (InteractableObject decoObject in __state.DecoObjects)
             {
-                DecoPurchaseData itemDecoPurchaseData = InventoryBase.GetItemDecoPurchaseData(i.m_DecoObjectType);
+                DecoPurchaseData itemDecoPurchaseData = InventoryBase.GetItemDecoPurchaseData(decoObject.m_DecoObjectType);
                 if (itemDecoPurchaseData != null)
                     extraBonus += itemDecoPurchaseData.price / 20000f;
             }
@@ -104,9 +104,9 @@ class CustomerManagerPatches
 
     private static void AddDecoBonus<T>(List<T> items, ref float extraBonus) where T : InteractableObject
     {
-        foreach (T i in items)
+        foreach (T item in items)
         {
-            ObjectData objectData = InventoryBase.GetObjectData(i.m_ObjectType);
+            ObjectData objectData = InventoryBase.GetObjectData(item.m_ObjectType);
             if (objectData != null)
                 extraBonus += objectData.decoBonus;
         }
@@ -122,15 +122,15 @@ class CustomerManagerPatches
     {
         // Null when the prefix failed before setting the state.
         if (__state == null || !__state.HasData) return;
-        ShelfManager sm = ShelfManager.Instance;
+        ShelfManager shelfManager = ShelfManager.Instance;
 
         if (__state.DecoObjects.Count > 0)
-            sm.m_DecoObjectList.AddRange(__state.DecoObjects);
+            shelfManager.m_DecoObjectList.AddRange(__state.DecoObjects);
         if (__state.Interactables.Count > 0)
-            sm.m_InteractableObjectList.AddRange(__state.Interactables);
+            shelfManager.m_InteractableObjectList.AddRange(__state.Interactables);
         if (__state.Shelves.Count > 0)
-            sm.m_ShelfList.AddRange(__state.Shelves);
+            shelfManager.m_ShelfList.AddRange(__state.Shelves);
         if (__state.PlayTables.Count > 0)
-            sm.m_PlayTableList.AddRange(__state.PlayTables);
+            shelfManager.m_PlayTableList.AddRange(__state.PlayTables);
     }
 }
