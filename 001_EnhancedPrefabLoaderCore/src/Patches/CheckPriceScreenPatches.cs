@@ -17,13 +17,13 @@ internal class CheckPriceScreenPatches {
     [HarmonyPatch(nameof(CheckPriceScreen.EvaluateItemPanelUI))]
     [HarmonyPostfix]
     private static void EvaluateItemPanelUIPostfix(CheckPriceScreen __instance, int pageIndex) {
-        var shopData = EplRuntimeData.Services.ShopInventoryManager;
-        var customItems = shopData.GetCustomShopItemsForCheckPricePage(pageIndex);
+        var shopInventoryManager = EplRuntimeData.Services.ShopInventoryManager;
+        var customItems = shopInventoryManager.GetCustomShopItemsForCheckPricePage(pageIndex);
         if (customItems.Count == 0) return;
 
         // Custom items fill the panel slots after this page's base-game items, e.g. 7 base items
         // puts custom item 2 in panel 9.
-        var baseIndex = shopData.GetBaseGameItemCountForCheckPricePage(pageIndex);
+        var baseIndex = shopInventoryManager.GetBaseGameItemCountForCheckPricePage(pageIndex);
 
         for (var i = 0; i < customItems.Count; i++) {
             var panelUIIndex = baseIndex + i;
