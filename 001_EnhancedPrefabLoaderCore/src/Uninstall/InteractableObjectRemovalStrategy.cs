@@ -27,14 +27,8 @@ internal class InteractableObjectRemovalStrategy : IAssetRemovalStrategy
 		int assetsRemoved = 0;
 		float totalValue = 0f;
 		// The matching objects are listed in full before any of them is destroyed below.
-		List<InteractableObject> objectsToRemove = CSingleton<ShelfManager>.Instance.m_ShelfParentGrp.Cast<Transform>().Select(delegate(Transform t)
-		{
-			return t.GetComponent<InteractableObject>();
-		}).Where(delegate(InteractableObject i)
-		{
-			return i != null && (this.furnitures.Contains(i.m_ObjectType) || this.decos.Contains(i.m_DecoObjectType));
-		}).ToList<InteractableObject>();
-		FurnitureLibrary ass = EplRuntimeData.Assets.FurnitureLibrary;
+		List<InteractableObject> objectsToRemove = CSingleton<ShelfManager>.Instance.m_ShelfParentGrp.Cast<Transform>().Select(t => t.GetComponent<InteractableObject>()).Where(i => i != null && (this.furnitures.Contains(i.m_ObjectType) || this.decos.Contains(i.m_DecoObjectType))).ToList();
+		FurnitureLibrary furnitureLibrary = EplRuntimeData.Assets.FurnitureLibrary;
 		foreach (InteractableObject interactableObject in objectsToRemove)
 		{
 			// CardItemCombiShelf is checked before CardShelf because a combi shelf is also a
@@ -64,11 +58,10 @@ internal class InteractableObjectRemovalStrategy : IAssetRemovalStrategy
 										WarehouseShelf? warehouseShelf = interactableObject as WarehouseShelf;
 										if (warehouseShelf == null)
 										{
-											ModFurniturePurchaseData modFurniturePurchaseData;
 											// Any other type is priced from the mod furniture
 											// data, or else as a deco. An object found in neither
 											// adds nothing to the total.
-											if (ass.FurnitureData.TryGetValue(interactableObject.m_ObjectType, out modFurniturePurchaseData))
+											if (furnitureLibrary.FurnitureData.TryGetValue(interactableObject.m_ObjectType, out ModFurniturePurchaseData modFurniturePurchaseData))
 											{
 												totalValue += modFurniturePurchaseData.BaseFurniturePurchaseData.price;
 											}
@@ -83,43 +76,43 @@ internal class InteractableObjectRemovalStrategy : IAssetRemovalStrategy
 											// entry, so every shelf type matched here must exist
 											// in FurnitureLibrary.
 											this.EmptyWarehouseShelf(warehouseShelf);
-											totalValue += ass.FurnitureData[warehouseShelf.m_ObjectType].BaseFurniturePurchaseData.price;
+											totalValue += furnitureLibrary.FurnitureData[warehouseShelf.m_ObjectType].BaseFurniturePurchaseData.price;
 										}
 									}
 									else
 									{
 										this.EmptyShelf(shelf);
-										totalValue += ass.FurnitureData[shelf.m_ObjectType].BaseFurniturePurchaseData.price;
+										totalValue += furnitureLibrary.FurnitureData[shelf.m_ObjectType].BaseFurniturePurchaseData.price;
 									}
 								}
 								else
 								{
 									this.EmptyWorkbench(interactableWorkbench);
-									totalValue += ass.FurnitureData[interactableWorkbench.m_ObjectType].BaseFurniturePurchaseData.price;
+									totalValue += furnitureLibrary.FurnitureData[interactableWorkbench.m_ObjectType].BaseFurniturePurchaseData.price;
 								}
 							}
 							else
 							{
 								EmptyCardShelf(cardShelf);
-								totalValue += ass.FurnitureData[cardShelf.m_ObjectType].BaseFurniturePurchaseData.price;
+								totalValue += furnitureLibrary.FurnitureData[cardShelf.m_ObjectType].BaseFurniturePurchaseData.price;
 							}
 						}
 						else
 						{
 							this.EmptyCombiShelf(cardItemCombiShelf);
-							totalValue += ass.FurnitureData[cardItemCombiShelf.m_ObjectType].BaseFurniturePurchaseData.price;
+							totalValue += furnitureLibrary.FurnitureData[cardItemCombiShelf.m_ObjectType].BaseFurniturePurchaseData.price;
 						}
 					}
 					else
 					{
 						EmptyCardStorageShelf(interactableCardStorageShelf);
-						totalValue += ass.FurnitureData[interactableCardStorageShelf.m_ObjectType].BaseFurniturePurchaseData.price;
+						totalValue += furnitureLibrary.FurnitureData[interactableCardStorageShelf.m_ObjectType].BaseFurniturePurchaseData.price;
 					}
 				}
 				else
 				{
 					EmptyBulkDonationBox(interactableBulkDonationBox);
-					totalValue += ass.FurnitureData[interactableBulkDonationBox.m_ObjectType].BaseFurniturePurchaseData.price;
+					totalValue += furnitureLibrary.FurnitureData[interactableBulkDonationBox.m_ObjectType].BaseFurniturePurchaseData.price;
 				}
 			}
 			else
@@ -146,18 +139,16 @@ internal class InteractableObjectRemovalStrategy : IAssetRemovalStrategy
 	private void EmptyWarehouseShelf(WarehouseShelf warehouseShelf)
 	{
 		// Counts the loose items inside the boxes sitting on the shelf.
-		foreach (ShelfCompartment shelfCompartment in from p in warehouseShelf.m_StorageCompartmentList.SelectMany((InteractableStorageCompartment s) => s.m_ShelfCompartment.m_InteractablePackagingBoxList)
-		select p.m_ItemCompartment)
+		foreach (ShelfCompartment itemCompartment in warehouseShelf.m_StorageCompartmentList.SelectMany(s => s.m_ShelfCompartment.m_InteractablePackagingBoxList).Select(p => p.m_ItemCompartment))
 		{
-			this.itemsToRestock[shelfCompartment.m_ItemType] = this.itemsToRestock.GetValueOrDefault(shelfCompartment.m_ItemType, 0) + shelfCompartment.m_StoredItemList.Count;
+			this.itemsToRestock[itemCompartment.m_ItemType] = this.itemsToRestock.GetValueOrDefault(itemCompartment.m_ItemType, 0) + itemCompartment.m_StoredItemList.Count;
 		}
 		// Also counts the box records the compartments hold without a spawned box.
-		foreach (ShelfCompartment shelfCompartment2 in from s in warehouseShelf.m_StorageCompartmentList
-		select s.m_ShelfCompartment)
+		foreach (ShelfCompartment shelfCompartment in warehouseShelf.m_StorageCompartmentList.Select(s => s.m_ShelfCompartment))
 		{
-			for (int i = 0; i < shelfCompartment2.GetStoredBoxRecordCount(); i++)
+			for (int i = 0; i < shelfCompartment.GetStoredBoxRecordCount(); i++)
 			{
-				StoredBoxRecord storedBoxRecord = shelfCompartment2.PeekStoredBoxRecord(i);
+				StoredBoxRecord storedBoxRecord = shelfCompartment.PeekStoredBoxRecord(i);
 				this.itemsToRestock[storedBoxRecord.itemType] = this.itemsToRestock.GetValueOrDefault(storedBoxRecord.itemType, 0) + storedBoxRecord.amount;
 			}
 		}
@@ -192,7 +183,7 @@ internal class InteractableObjectRemovalStrategy : IAssetRemovalStrategy
 	private static void EmptyCardShelf(CardShelf cardShelf)
 	{
 		// Only the first card of each non-empty compartment is returned, one copy each.
-		foreach (InteractableCardCompartment interactableCardCompartment in cardShelf.m_CardCompartmentList.Where((InteractableCardCompartment c) => c.m_StoredCardList.Count > 0))
+		foreach (InteractableCardCompartment interactableCardCompartment in cardShelf.m_CardCompartmentList.Where(c => c.m_StoredCardList.Count > 0))
 		{
 			foreach (InteractableCardPriceTag interactableCardPriceTag in interactableCardCompartment.m_InteractablePriceTagList)
 			{
@@ -235,23 +226,18 @@ internal class InteractableObjectRemovalStrategy : IAssetRemovalStrategy
 
 	private void RestockItems()
 	{
-		foreach (KeyValuePair<EItemType, int> keyValuePair in this.itemsToRestock)
+		foreach (var (itemType, count) in this.itemsToRestock)
 		{
-			EItemType key;
-			int value;
-			keyValuePair.Deconstruct(out key, out value);
-			EItemType eitemType = key;
-			int num = value;
-			int num2 = num;
-			int maxItemCountInBox = RestockManager.GetMaxItemCountInBox(eitemType, true);
+			int remaining = count;
+			int maxItemCountInBox = RestockManager.GetMaxItemCountInBox(itemType, true);
 			// Example: 25 items with a box maximum of 8 gives CeilToInt(3.125) = 4 boxes, holding
 			// 8, 8, 8 and 1.
-			int num3 = Mathf.CeilToInt((float)num / (float)maxItemCountInBox);
-			for (int i = 0; i < num3; i++)
+			int boxCount = Mathf.CeilToInt((float)count / maxItemCountInBox);
+			for (int i = 0; i < boxCount; i++)
 			{
-				int num4 = (num2 >= maxItemCountInBox) ? maxItemCountInBox : num2;
-				RestockManager.SpawnPackageBoxItem(eitemType, num4, true);
-				num2 -= num4;
+				int boxAmount = remaining >= maxItemCountInBox ? maxItemCountInBox : remaining;
+				RestockManager.SpawnPackageBoxItem(itemType, boxAmount, true);
+				remaining -= boxAmount;
 			}
 		}
 	}
