@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -28,11 +27,9 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 		RemoveFromPlayTables();
 		RemoveFromHeldItems();
 		float restockValue = RemoveFromRestockQueue();
-		ValueTuple<int, float> valueTuple = RemoveFromStoredBoxRecords();
-		int storedBoxRecordsRemoved = valueTuple.Item1;
-		float storedRecordValue = valueTuple.Item2;
+		(int storedBoxRecordsRemoved, float storedRecordValue) = RemoveFromStoredBoxRecords();
 		// Items are valued before they are disabled.
-		float totalValue = this.removedItems.Sum((Item i) => RestockManager.GetItemMarketPrice(i.m_ItemType)) + restockValue + storedRecordValue;
+		float totalValue = this.removedItems.Sum(i => RestockManager.GetItemMarketPrice(i.m_ItemType)) + restockValue + storedRecordValue;
 		foreach (Item item in this.removedItems)
 		{
 			ItemSpawnManager.DisableItem(item);
@@ -41,7 +38,7 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 		return RemovalResult.Success(this.removedItems.Count + storedBoxRecordsRemoved, totalValue);
 	}
 
-	private ValueTuple<int, float> RemoveFromStoredBoxRecords()
+	private (int Removed, float Value) RemoveFromStoredBoxRecords()
 	{
 		int removed = 0;
 		float value = 0f;
@@ -63,7 +60,7 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 					else
 					{
 						removed++;
-						value += RestockManager.GetItemMarketPrice(record.itemType) * (float)record.amount;
+						value += RestockManager.GetItemMarketPrice(record.itemType) * record.amount;
 					}
 				}
 				for (int i = keep.Count - 1; i >= 0; i--)
@@ -76,7 +73,7 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 				}
 			}
 		}
-		return new ValueTuple<int, float>(removed, value);
+		return (removed, value);
 	}
 
 	/// <summary>
@@ -99,32 +96,32 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 	private void RemoveFromPackagingBoxes()
 	{
 		// Works on a copy, because boxes are destroyed while it walks.
-		List<InteractablePackagingBox_Item> toRemove = RestockManager.GetItemPackagingBoxList().ToList<InteractablePackagingBox_Item>();
-		foreach (InteractablePackagingBox_Item interactablePackagingBox_Item in toRemove)
+		List<InteractablePackagingBox_Item> toRemove = RestockManager.GetItemPackagingBoxList().ToList();
+		foreach (InteractablePackagingBox_Item packagingBox in toRemove)
 		{
 			// A box matches by its own item type or by the type of its contents.
-			if (this.items.Contains(interactablePackagingBox_Item.m_ItemType) || this.items.Contains(interactablePackagingBox_Item.m_ItemCompartment.m_ItemType))
+			if (this.items.Contains(packagingBox.m_ItemType) || this.items.Contains(packagingBox.m_ItemCompartment.m_ItemType))
 			{
-				if (interactablePackagingBox_Item.m_IsStored)
+				if (packagingBox.m_IsStored)
 				{
-					interactablePackagingBox_Item.m_BoxStoredCompartment.RemoveBox(interactablePackagingBox_Item);
-					if (interactablePackagingBox_Item.m_BoxStoredCompartment.m_ItemAmount == 0)
+					packagingBox.m_BoxStoredCompartment.RemoveBox(packagingBox);
+					if (packagingBox.m_BoxStoredCompartment.m_ItemAmount == 0)
 					{
-						interactablePackagingBox_Item.m_BoxStoredCompartment.RemoveLabel(false);
+						packagingBox.m_BoxStoredCompartment.RemoveLabel(false);
 					}
 				}
 				// The items are collected before EmptyItemCompartment clears the list.
-				this.removedItems.AddRange(interactablePackagingBox_Item.m_ItemCompartment.m_StoredItemList);
-				EmptyItemCompartment(interactablePackagingBox_Item.m_ItemCompartment);
-				interactablePackagingBox_Item.OnDestroyed();
+				this.removedItems.AddRange(packagingBox.m_ItemCompartment.m_StoredItemList);
+				EmptyItemCompartment(packagingBox.m_ItemCompartment);
+				packagingBox.OnDestroyed();
 			}
 		}
 	}
 
 	private void RemoveFromShelves()
 	{
-		ShelfManager instance = CSingleton<ShelfManager>.Instance;
-		foreach (ShelfCompartment shelfCompartment in instance.m_ShelfList.SelectMany((Shelf s) => s.m_ItemCompartmentList).Concat(instance.m_CardItemCombiShelfList.SelectMany((CardItemCombiShelf s) => s.GetShelfItemCompartmentList())))
+		ShelfManager shelfManager = CSingleton<ShelfManager>.Instance;
+		foreach (ShelfCompartment shelfCompartment in shelfManager.m_ShelfList.SelectMany(s => s.m_ItemCompartmentList).Concat(shelfManager.m_CardItemCombiShelfList.SelectMany(s => s.GetShelfItemCompartmentList())))
 		{
 			if (this.items.Contains(shelfCompartment.m_ItemType) && shelfCompartment.m_ItemAmount != 0)
 			{
@@ -136,11 +133,11 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 
 	private void RemoveFromWorkbenches()
 	{
-		ShelfManager instance = CSingleton<ShelfManager>.Instance;
-		foreach (InteractableWorkbench interactableWorkbench in instance.m_WorkbenchList)
+		ShelfManager shelfManager = CSingleton<ShelfManager>.Instance;
+		foreach (InteractableWorkbench interactableWorkbench in shelfManager.m_WorkbenchList)
 		{
 			// Works on a copy, because RemoveItem changes the list being walked.
-			foreach (Item item in interactableWorkbench.m_StoredItemList.Where((Item i) => this.items.Contains(i.m_ItemType)).ToList<Item>())
+			foreach (Item item in interactableWorkbench.m_StoredItemList.Where(i => this.items.Contains(i.m_ItemType)).ToList())
 			{
 				this.removedItems.Add(item);
 				interactableWorkbench.RemoveItem(item);
@@ -150,13 +147,13 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 
 	private void RemoveFromAutoPackOpeners()
 	{
-		ShelfManager instance = CSingleton<ShelfManager>.Instance;
-		foreach (InteractableAutoPackOpener interactableAutoPackOpener in instance.m_AutoPackOpenerList)
+		ShelfManager shelfManager = CSingleton<ShelfManager>.Instance;
+		foreach (InteractableAutoPackOpener interactableAutoPackOpener in shelfManager.m_AutoPackOpenerList)
 		{
-			List<Item> list = interactableAutoPackOpener.m_StoredItemList.Where((Item i) => this.items.Contains(i.m_ItemType)).ToList<Item>();
-			if (list.Count != 0)
+			List<Item> toRemove = interactableAutoPackOpener.m_StoredItemList.Where(i => this.items.Contains(i.m_ItemType)).ToList();
+			if (toRemove.Count != 0)
 			{
-				foreach (Item item in list)
+				foreach (Item item in toRemove)
 				{
 					this.removedItems.Add(item);
 					interactableAutoPackOpener.RemoveItem(item);
@@ -171,8 +168,8 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 
 	private void RemoveFromPlayTables()
 	{
-		ShelfManager instance = CSingleton<ShelfManager>.Instance;
-		foreach (InteractablePlayTable interactablePlayTable in instance.m_PlayTableList)
+		ShelfManager shelfManager = CSingleton<ShelfManager>.Instance;
+		foreach (InteractablePlayTable interactablePlayTable in shelfManager.m_PlayTableList)
 		{
 			for (int i = 0; i < interactablePlayTable.m_TableGameItemSetDataList.Count; i++)
 			{
@@ -189,12 +186,12 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 
 	private void RemoveFromHeldItems()
 	{
-		InteractionPlayerController instance = CSingleton<InteractionPlayerController>.Instance;
-		if (!instance)
+		InteractionPlayerController controller = CSingleton<InteractionPlayerController>.Instance;
+		if (!controller)
 		{
 			return;
 		}
-		List<Item> heldItems = instance.m_HoldItemList;
+		List<Item> heldItems = controller.m_HoldItemList;
 		bool removed = false;
 		// Walks backwards so RemoveAt does not shift entries that are still unchecked.
 		for (int i = heldItems.Count - 1; i >= 0; i--)
@@ -210,24 +207,24 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 		{
 			return;
 		}
-		CPlayerData.m_HoldItemTypeList.RemoveAll((EItemType t) => this.items.Contains(t));
+		CPlayerData.m_HoldItemTypeList.RemoveAll(t => this.items.Contains(t));
 		// With empty hands the player returns to free roam. Otherwise the remaining items are
 		// moved into the first hold positions.
 		if (heldItems.Count == 0)
 		{
-			instance.SetCurrentGameState(EGameState.FreeRoam);
-			instance.m_IsHoldItemMode = false;
+			controller.SetCurrentGameState(EGameState.FreeRoam);
+			controller.m_IsHoldItemMode = false;
 			return;
 		}
 		for (int j = 0; j < heldItems.Count; j++)
 		{
-			heldItems[j].SmoothLerpToTransform(instance.m_HoldCardPackPosList[j], instance.m_HoldCardPackPosList[j], true);
+			heldItems[j].SmoothLerpToTransform(controller.m_HoldCardPackPosList[j], controller.m_HoldCardPackPosList[j], true);
 		}
 	}
 
 	private float RemoveFromRestockQueue()
 	{
-		RestockManager instance = CSingleton<RestockManager>.Instance;
+		RestockManager restockManager = CSingleton<RestockManager>.Instance;
 		float value = 0f;
 		// Walks backwards. The two CPlayerData lists are parallel, so both lose the same index.
 		for (int i = CPlayerData.m_SpawnBoxRestockIndexWaitingList.Count - 1; i >= 0; i--)
@@ -237,12 +234,12 @@ internal class ItemRemovalStrategy : IAssetRemovalStrategy
 			{
 				int maxItemCountInBox = RestockManager.GetMaxItemCountInBox(restockData.itemType, restockData.isBigBox);
 				// Example: a price of 2, 16 per box and a count of 3 give 96.
-				value += RestockManager.GetItemMarketPrice(restockData.itemType) * (float)maxItemCountInBox * (float)CPlayerData.m_SpawnBoxItemCountWaitingList[i];
+				value += RestockManager.GetItemMarketPrice(restockData.itemType) * maxItemCountInBox * CPlayerData.m_SpawnBoxItemCountWaitingList[i];
 				CPlayerData.m_SpawnBoxRestockIndexWaitingList.RemoveAt(i);
 				CPlayerData.m_SpawnBoxItemCountWaitingList.RemoveAt(i);
-				if (i < instance.m_SpawnBoxItemWaitingList.Count)
+				if (i < restockManager.m_SpawnBoxItemWaitingList.Count)
 				{
-					instance.m_SpawnBoxItemWaitingList.RemoveAt(i);
+					restockManager.m_SpawnBoxItemWaitingList.RemoveAt(i);
 				}
 			}
 		}
