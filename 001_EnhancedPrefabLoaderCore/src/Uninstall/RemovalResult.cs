@@ -51,12 +51,12 @@ internal class RemovalResult
 	{
 		// The result stays a success only if both are. Counts and values add up, and error
 		// messages are joined by newlines.
-		this.IsSuccess = (this.IsSuccess && other.IsSuccess);
+		this.IsSuccess = this.IsSuccess && other.IsSuccess;
 		this.AssetsRemoved += other.AssetsRemoved;
 		this.TotalValue += other.TotalValue;
 		if (!string.IsNullOrWhiteSpace(other.ErrorMessage))
 		{
-			this.ErrorMessage = (string.IsNullOrWhiteSpace(this.ErrorMessage) ? other.ErrorMessage : (this.ErrorMessage + "\n" + other.ErrorMessage));
+			this.ErrorMessage = string.IsNullOrWhiteSpace(this.ErrorMessage) ? other.ErrorMessage : this.ErrorMessage + "\n" + other.ErrorMessage;
 		}
 	}
 }

@@ -25,21 +25,19 @@ internal class TournamentRemovalStrategy : IAssetRemovalStrategy
 			foreach (TournamentPrizeDataList tournamentPrizeDataList in tournamentData.m_PrizeDataList)
 			{
 				// Counted before RemoveAll discards them. Each prize adds its m_Count, not 1.
-				foreach (TournamentPrizeData arg in tournamentPrizeDataList.m_PrizeDataList.Where((TournamentPrizeData p) => p.IsBundleContent(this.cardExpansions, this.items)))
+				foreach (TournamentPrizeData prize in tournamentPrizeDataList.m_PrizeDataList.Where(p => p.IsBundleContent(this.cardExpansions, this.items)))
 				{
-					removed += arg.m_Count;
-					value += GetPrizeValue(arg);
+					removed += prize.m_Count;
+					value += GetPrizeValue(prize);
 				}
-				tournamentPrizeDataList.m_PrizeDataList.RemoveAll((TournamentPrizeData p) => p.IsBundleContent(this.cardExpansions, this.items));
+				tournamentPrizeDataList.m_PrizeDataList.RemoveAll(p => p.IsBundleContent(this.cardExpansions, this.items));
 			}
 		}
 		// Covers customer tournaments at every play table plus the player's own. Nulls, including
 		// a null player entry, are skipped.
-		foreach (CustomerTournamentData customerTournamentData in from d in CSingleton<ShelfManager>.Instance.m_PlayTableList.SelectMany((InteractablePlayTable t) => t.m_CustomerTournamentDataList).Append(CPlayerData.m_PlayerTournamentData)
-		where d != null
-		select d)
+		foreach (CustomerTournamentData customerTournamentData in CSingleton<ShelfManager>.Instance.m_PlayTableList.SelectMany(t => t.m_CustomerTournamentDataList).Append(CPlayerData.m_PlayerTournamentData).Where(d => d != null))
 		{
-			customerTournamentData.m_PrizeDataList.RemoveAll((TournamentPrizeData p) => p.IsBundleContent(this.cardExpansions, this.items));
+			customerTournamentData.m_PrizeDataList.RemoveAll(p => p.IsBundleContent(this.cardExpansions, this.items));
 			if (customerTournamentData.m_TargetPrizeData != null && customerTournamentData.m_TargetPrizeData.IsBundleContent(this.cardExpansions, this.items))
 			{
 				customerTournamentData.m_TargetPrizeData = null;
@@ -52,9 +50,9 @@ internal class TournamentRemovalStrategy : IAssetRemovalStrategy
 	{
 		if (!prize.IsCard())
 		{
-			return RestockManager.GetItemMarketPrice(prize.m_ItemType) * (float)prize.m_Count;
+			return RestockManager.GetItemMarketPrice(prize.m_ItemType) * prize.m_Count;
 		}
-		return CPlayerData.GetCardMarketPrice(prize.m_CardData) * (float)prize.m_Count;
+		return CPlayerData.GetCardMarketPrice(prize.m_CardData) * prize.m_Count;
 	}
 
 	private HashSet<ECardExpansionType> cardExpansions;
