@@ -66,11 +66,11 @@ internal class SettingsDialog
 		}
 		if (cancelButton == null)
 		{
-			cancelButton = buttons.FirstOrDefault((Button b) => b != confirmButton);
+			cancelButton = buttons.FirstOrDefault(b => b != confirmButton);
 		}
-		Transform confirmGroup = ((bool)confirmButton ? confirmButton.transform.parent : null);
-		Transform cancelGroup = ((bool)cancelButton ? cancelButton.transform.parent : null);
-		if ((bool)confirmButton)
+		Transform confirmGroup = confirmButton ? confirmButton.transform.parent : null;
+		Transform cancelGroup = cancelButton ? cancelButton.transform.parent : null;
+		if (confirmButton)
 		{
 			// A new event is needed because RemoveAllListeners leaves the template's persistent
 			// calls in place, and those would still run the keybind handlers.
@@ -79,11 +79,11 @@ internal class SettingsDialog
 			confirmLabel = FindGroupLabel(confirmGroup);
 			StripNonGraphicBehaviours(confirmLabel);
 		}
-		if ((bool)cancelButton)
+		if (cancelButton)
 		{
 			cancelButton.onClick = new Button.ButtonClickedEvent();
 			cancelButton.onClick.AddListener(OnCancelPressed);
-			cancelButtonGroup = (cancelGroup ? cancelGroup.gameObject : null);
+			cancelButtonGroup = cancelGroup ? cancelGroup.gameObject : null;
 			TextMeshProUGUI cancelLabel = FindGroupLabel(cancelGroup);
 			StripNonGraphicBehaviours(cancelLabel);
 			SetText(cancelLabel, "Cancel");
@@ -95,9 +95,9 @@ internal class SettingsDialog
 			{
 				return false;
 			}
-			return !(confirmGroup && ((Component)t).transform.IsChildOf(confirmGroup)) && !(cancelGroup && ((Component)t).transform.IsChildOf(cancelGroup));
+			return !(confirmGroup && t.transform.IsChildOf(confirmGroup)) && !(cancelGroup && t.transform.IsChildOf(cancelGroup));
 		});
-		if ((bool)messageText)
+		if (messageText)
 		{
 			StripNonGraphicBehaviours(messageText);
 			messageText.enableWordWrapping = true;
@@ -119,7 +119,7 @@ internal class SettingsDialog
 		onConfirm = confirmAction;
 		SetText(messageText, message);
 		SetText(confirmLabel, "Confirm");
-		if ((bool)cancelButtonGroup)
+		if (cancelButtonGroup)
 		{
 			cancelButtonGroup.SetActive(value: true);
 		}
@@ -140,7 +140,7 @@ internal class SettingsDialog
 		onConfirm = null;
 		SetText(messageText, message);
 		SetText(confirmLabel, "OK");
-		if ((bool)cancelButtonGroup)
+		if (cancelButtonGroup)
 		{
 			cancelButtonGroup.SetActive(value: false);
 		}
@@ -150,7 +150,7 @@ internal class SettingsDialog
 	internal void Hide()
 	{
 		onConfirm = null;
-		if ((bool)dialogRoot)
+		if (dialogRoot)
 		{
 			dialogRoot.SetActive(value: false);
 		}
@@ -174,7 +174,7 @@ internal class SettingsDialog
 
 	private bool CanShow()
 	{
-		if ((bool)dialogRoot && (bool)confirmButton)
+		if (dialogRoot && confirmButton)
 		{
 			return messageText;
 		}
@@ -183,7 +183,7 @@ internal class SettingsDialog
 
 	private static TextMeshProUGUI FindGroupLabel(Transform buttonGroup)
 	{
-		if ((bool)buttonGroup && (bool)buttonGroup)
+		if (buttonGroup)
 		{
 			return buttonGroup.GetComponentInChildren<TextMeshProUGUI>(includeInactive: true);
 		}
@@ -196,12 +196,12 @@ internal class SettingsDialog
 	/// </summary>
 	private static void StripNonGraphicBehaviours(TextMeshProUGUI label)
 	{
-		if ((bool)label && (bool)label)
+		if (label)
 		{
-			MonoBehaviour[] components = ((Component)label).GetComponents<MonoBehaviour>();
+			MonoBehaviour[] components = label.GetComponents<MonoBehaviour>();
 			for (int i = 0; i < components.Length; i++)
 			{
-				if (!(components[i] is Graphic))
+				if (components[i] is not Graphic)
 				{
 					UnityEngine.Object.Destroy(components[i]);
 				}
@@ -223,9 +223,9 @@ internal class SettingsDialog
 
 	private static void SetText(TextMeshProUGUI tmp, string text)
 	{
-		if ((bool)tmp)
+		if (tmp)
 		{
-			((TMP_Text)tmp).text = text;
+			tmp.text = text;
 		}
 	}
 }
