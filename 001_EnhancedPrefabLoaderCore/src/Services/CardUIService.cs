@@ -66,7 +66,7 @@ internal class CardUIService : ICardUIService
         if (moddedCardUIs.TryGetValue(cardUI, out var moddedCardUI))
         {
             // A card's own foil mask takes precedence over the expansion's.
-            StreamingAsset<Sprite> foilMask = (expansion.Cards[cardData.monsterType].FoilMask ?? expansion.FoilMask);
+            StreamingAsset<Sprite> foilMask = expansion.Cards[cardData.monsterType].FoilMask ?? expansion.FoilMask;
             moddedCardUI.ApplyModdedCardSpecs(cardMask, foilMask);
             // Turning the object off and on again makes its OnDisable/OnEnable handlers run after
             // the new specs are applied.
@@ -114,8 +114,8 @@ internal class CardUIService : ICardUIService
         StreamingAsset<Texture> cardback = modCardData.Cardback ?? expansion.CardBack;
         // Expansions share one material unless a card has its own cardback. For example, expansion
         // "X" gives key "X", or "X_<MonsterType>" for such a card.
-        string key = ((modCardData.Cardback == null) ? expansion.Name : $"{expansion.Name}_{modCardData.MonsterData.MonsterType}");
-        Material cardBackMaterial = EplRuntimeData.Caches.CardBackMaterials.GetOrAdd(key, delegate
+        string key = modCardData.Cardback == null ? expansion.Name : $"{expansion.Name}_{modCardData.MonsterData.MonsterType}";
+        Material cardBackMaterial = EplRuntimeData.Caches.CardBackMaterials.GetOrAdd(key, _ =>
         {
             Material newMaterial = new Material(originalMaterial);
             newMaterial.SetTextureAsync("_BaseMap", cardback);
