@@ -177,9 +177,9 @@ internal class SaveDataService
         // Orphans are dropped outright, while live bundle containers stay registered and only have
         // their data reset.
         orphanedSaveData.Clear();
-        foreach (var saveData in saveData.Values)
+        foreach (var bundleSaveData in saveData.Values)
         {
-            saveData.ResetData();
+            bundleSaveData.ResetData();
         }
     }
 
@@ -191,14 +191,14 @@ internal class SaveDataService
     {
         var dataToSave = new Dictionary<string, SaveData>();
 
-        foreach (var (modId, orphanedSaveData) in orphanedSaveData)
+        foreach (var (modId, orphanedBundleData) in orphanedSaveData)
         {
-            dataToSave.GetOrAdd(modId, _ => new SaveData()).MergeFrom(orphanedSaveData);
+            dataToSave.GetOrAdd(modId, _ => new SaveData()).MergeFrom(orphanedBundleData);
         }
 
-        foreach (var (modId, saveData) in saveData)
+        foreach (var (modId, bundleSaveData) in saveData)
         {
-            dataToSave.GetOrAdd(modId, _ => new SaveData()).MergeFrom(saveData);
+            dataToSave.GetOrAdd(modId, _ => new SaveData()).MergeFrom(bundleSaveData);
         }
         
         saveDataSerializationService.SaveToFile(dataToSave, filePath);
