@@ -95,7 +95,7 @@ namespace EnhancedPrefabLoader.Core.Services.Internal
 
             int? insertedIndex;
             List<ShopDecoData> dataList;
-            DecoFlags decoObjectType;
+            DecoFlags category;
 
             // Anything outside 0 to 2 is never blocked.
             switch (categoryIndex)
@@ -103,17 +103,17 @@ namespace EnhancedPrefabLoader.Core.Services.Internal
                 case 0:
                     insertedIndex = lookup.firstInsertedWallTexture;
                     dataList = objData.m_WallDecoDataList;
-                    decoObjectType = DecoFlags.Wall;
+                    category = DecoFlags.Wall;
                     break;
                 case 1:
                     insertedIndex = lookup.firstInsertedFloorTexture;
                     dataList = objData.m_FloorDecoDataList;
-                    decoObjectType = DecoFlags.Floor;
+                    category = DecoFlags.Floor;
                     break;
                 case 2:
                     insertedIndex = lookup.firstInsertedCeilingTexture;
                     dataList = objData.m_CeilingDecoDataList;
-                    decoObjectType = DecoFlags.Ceiling;
+                    category = DecoFlags.Ceiling;
                     break;
                 default:
                     return false;
@@ -127,7 +127,7 @@ namespace EnhancedPrefabLoader.Core.Services.Internal
             }
 
             // The tracker keys deco assets by the category flag's name plus the asset name.
-            return TryBlockPurchase(decoObjectType.ToString(), dataList[shopDecoIndex].name);
+            return TryBlockPurchase(category.ToString(), dataList[shopDecoIndex].name);
         }
 
         /// <summary>
