@@ -13,7 +13,7 @@ namespace EnhancedPrefabLoader.Core.Services.Internal;
 internal class CardSelectionService
 {
     // Pack bonus configurations - unlocking pack item, foil chance bonus, graded chance bonus
-    private static readonly (EItemType item, int levelBonus, int foilBonus)[] PackBonuses =
+    private static readonly (EItemType item, int foilBonus, int gradedBonus)[] PackBonuses =
     {
         (EItemType.RareCardPack, 0, 2),
         (EItemType.EpicCardPack, 0, 2),
@@ -35,8 +35,8 @@ internal class CardSelectionService
            .GetWeightedRandom();
 
         // Calculate cumulative bonuses from pack items
-        var (levelBonus, foilBonus) = PackBonuses.Where(b => CPlayerData.m_ShopLevel >= InventoryBase.GetUnlockItemLevelRequired(b.item))
-           .Aggregate((normalBonus: 0, foilBonus: 0), (acc, b) => (acc.normalBonus + b.levelBonus, acc.foilBonus + b.foilBonus));
+        var (foilBonus, gradedBonus) = PackBonuses.Where(b => CPlayerData.m_ShopLevel >= InventoryBase.GetUnlockItemLevelRequired(b.item))
+           .Aggregate((foilBonus: 0, gradedBonus: 0), (acc, b) => (acc.foilBonus + b.foilBonus, acc.gradedBonus + b.gradedBonus));
 
         // Select random card from valid indices
         int validCards = InventoryBase.GetShownMonsterList(expansion)
@@ -50,7 +50,7 @@ internal class CardSelectionService
         bool isDestiny = expansion == ECardExpansionType.Ghost && Random.Range(0, 100) < 50;
 
         // Determine if we generate a graded card
-        CardData cardData = Random.Range(0, 100) < foilBonus
+        CardData cardData = Random.Range(0, 100) < gradedBonus
             ? CPlayerData.GetGradedCardData(new CompactCardDataAmount
             {
                 cardSaveIndex = cardIndex,
@@ -63,11 +63,11 @@ internal class CardSelectionService
         // Apply foil to Ghost expansion
         if (expansion == ECardExpansionType.Ghost)
         {
-            // Only Ghost cards get isFoil overwritten here. The chance is levelBonus percent, the
+            // Only Ghost cards get isFoil overwritten here. The chance is foilBonus percent, the
             // summed second field of every PackBonuses entry whose unlock level the shop has
-            // reached. With all seven reached, levelBonus is 5, and foilBonus, which drives the
+            // reached. With all seven reached, foilBonus is 5, and gradedBonus, which drives the
             // graded roll above, is 15.
-            cardData.isFoil = Random.Range(0, 100) < levelBonus;
+            cardData.isFoil = Random.Range(0, 100) < foilBonus;
         }
 
         return cardData;
@@ -342,9 +342,9 @@ internal class CardSelectionService
         }
 
         // Calculate what the final total would be when this expansion is at full weight
-        int finalTotalCardCount = Mathf.RoundToInt((allWeights.Values.Sum()) * targetPercentage / (1.0f - targetPercentage));
+        int maxWeight = Mathf.RoundToInt(allWeights.Values.Sum() * targetPercentage / (1.0f - targetPercentage));
 
         // Calculate progressive weight toward the maximum possible based on the target percentage
-        return CalculateExpansionWeight(expansionType, unlockLevel, 1, finalTotalCardCount);
+        return CalculateExpansionWeight(expansionType, unlockLevel, 1, maxWeight);
     }
 }
