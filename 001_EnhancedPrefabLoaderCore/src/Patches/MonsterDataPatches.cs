@@ -1,5 +1,4 @@
 using EnhancedPrefabLoader.API.Extensions;
-using EnhancedPrefabLoader.Core.Utils;
 using HarmonyLib;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace EnhancedPrefabLoader.Core.Patches
         {
             // Monster types at or above 200000 return the name stored on the data instead of going
             // through the game's lookup.
-            if ((int)__instance.MonsterType < RegisteredEnumOrder<EMonsterType>.ModEnumBase)
+            if ((int)__instance.MonsterType < 200000)
             {
                 return true;
             }
@@ -41,7 +40,7 @@ namespace EnhancedPrefabLoader.Core.Patches
         [HarmonyPostfix]
         private static void GetRarityNamePostfix(MonsterData __instance, ref string __result)
         {
-            if ((int)__instance.MonsterType < RegisteredEnumOrder<EMonsterType>.ModEnumBase)
+            if ((int)__instance.MonsterType < 200000)
             {
                 return;
             }
