@@ -1,11 +1,9 @@
 using CollectionWeaver.Core;
 using CollectionWeaver.Core.Bindings;
-using CollectionWeaver.Core.Models.Core;
 using EnhancedPrefabLoader.API.Models;
 using EnhancedPrefabLoader.Core.LoadingPipeline.Processors;
 using EnhancedPrefabLoader.Core.Models;
 using EnhancedPrefabLoader.Core.Models.Runtime;
-using EnhancedPrefabLoader.Core.Registries;
 using EnhancedPrefabLoader.Shared.Extensions;
 using EnhancedPrefabLoader.Shared.Models;
 using I2.Loc;

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
 using EnhancedPrefabLoader.Core.Assets;
-using EnhancedPrefabLoader.Core.Cards.Services;
 using EnhancedPrefabLoader.Core.Extensions;
-using EnhancedPrefabLoader.Core.Models.Media;
 using HarmonyLib;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reflection.Emit;
 using EnhancedPrefabLoader.API.Extensions;
 using EnhancedPrefabLoader.Core.Assets;
-using EnhancedPrefabLoader.Core.Cards.Services;
 using EnhancedPrefabLoader.Core.Extensions;
 using HarmonyLib;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection.Emit;
-using EnhancedPrefabLoader.Core.Collection;
 using HarmonyLib;
 using UnityEngine;
 

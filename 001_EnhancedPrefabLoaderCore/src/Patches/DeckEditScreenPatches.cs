@@ -1,5 +1,4 @@
 using EnhancedPrefabLoader.Core.Extensions;
-using EnhancedPrefabLoader.Core.Runtime;
 using HarmonyLib;
 using UnityEngine;
 

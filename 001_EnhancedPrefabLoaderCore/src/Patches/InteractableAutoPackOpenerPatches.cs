@@ -1,5 +1,4 @@
 using EnhancedPrefabLoader.Core.Models.Runtime;
-using EnhancedPrefabLoader.Core.Runtime;
 using HarmonyLib;
 
 namespace EnhancedPrefabLoader.Core.Patches;

@@ -1,4 +1,3 @@
-using EnhancedPrefabLoader.Core.Runtime;
 using HarmonyLib;
 
 namespace EnhancedPrefabLoader.Core.Patches;

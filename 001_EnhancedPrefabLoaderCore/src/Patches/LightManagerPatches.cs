@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using EnhancedPrefabLoader.Core.Scripting;
 using HarmonyLib;
 using UnityEngine;
 

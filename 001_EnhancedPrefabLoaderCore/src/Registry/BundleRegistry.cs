@@ -1,4 +1,3 @@
-using EnhancedPrefabLoader.API.Exceptions;
 using EnhancedPrefabLoader.API.Models;
 using EnhancedPrefabLoader.API.Registry;
 using EnhancedPrefabLoader.Core.Assets;

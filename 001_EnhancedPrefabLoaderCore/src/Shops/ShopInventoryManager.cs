@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EnhancedPrefabLoader.Core.Extensions;
 using EnhancedPrefabLoader.Core.ExternalBridges;
-using EnhancedPrefabLoader.Core.Logging;
 using EnhancedPrefabLoader.Core.Models.Runtime;
 
 using EnhancedPrefabLoader.Shared.Enums;
