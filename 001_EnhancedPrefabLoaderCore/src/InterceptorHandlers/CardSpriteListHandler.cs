@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CollectionWeaver.Core;
+using EnhancedPrefabLoader.Core.Utils;
 using UnityEngine;
 
 namespace EnhancedPrefabLoader.Core.InterceptorHandlers;
@@ -17,7 +18,7 @@ public class CardSpriteListHandler : BaseListHandler<Sprite>
     {
         // From index 8 on, the stored list is not indexed. Card backs reuse the first image, and
         // foil masks return null.
-        if (index >= 8)
+        if (index >= CardExpansionTypeResolver.BaseExpansionTypeCount)
             return fieldName switch
             {
                 "MonsterData_ScriptableObject.m_CardBackImageList" => list[0],

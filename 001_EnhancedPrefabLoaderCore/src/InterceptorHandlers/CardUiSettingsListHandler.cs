@@ -16,7 +16,7 @@ public class CardUiSettingsListHandler : BaseListHandler<CardUISetting>
     {
         // From index 8 on, each call builds a new setting with only the expansion type resolved
         // from the index. Edits to it are not kept.
-        if (index >= 8)
+        if (index >= CardExpansionTypeResolver.BaseExpansionTypeCount)
             return new CardUISetting
             {
                 expansionType = CardExpansionTypeResolver.Resolve(index)

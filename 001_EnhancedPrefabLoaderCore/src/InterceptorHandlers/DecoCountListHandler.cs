@@ -24,7 +24,7 @@ public class DecoCountListHandler : BaseListHandler<int>
 
     public override int GetItem(List<int> list, int index, string fieldName)
     {
-        if (index >= 184)
+        if (index >= DecoObjectResolver.BaseDecoObjectCount)
         {
             var decoObject = DecoObjectResolver.Resolve(index);
             if (EplRuntimeData.Services.SaveDataManager.TryGetSaveData<EDecoObject,
@@ -42,7 +42,7 @@ public class DecoCountListHandler : BaseListHandler<int>
     public override void SetItem(List<int> list, int index, int value, string fieldName)
     {
         // The stored list is never written or extended past index 184.
-        if (index >= 184)
+        if (index >= DecoObjectResolver.BaseDecoObjectCount)
         {
             var decoObject = DecoObjectResolver.Resolve(index);
             if (EplRuntimeData.Services.SaveDataManager.TryGetSaveData<EDecoObject,

@@ -20,7 +20,7 @@ public class DecoDataListHandler : BaseListHandler<DecoData>
 
     public override DecoData GetItem(List<DecoData> list, int index, string fieldName)
     {
-        if (index >= 184)
+        if (index >= DecoObjectResolver.BaseDecoObjectCount)
         {
             var decoObject = DecoObjectResolver.Resolve(index);
             if (!EplRuntimeData.Assets.DecoLibrary.DecoObjectData.TryGetValue(
@@ -35,7 +35,7 @@ public class DecoDataListHandler : BaseListHandler<DecoData>
 
     public override void SetItem(List<DecoData> list, int index, DecoData value, string fieldName)
     {
-        if (index >= 184)
+        if (index >= DecoObjectResolver.BaseDecoObjectCount)
         {
             var decoObject = DecoObjectResolver.Resolve(index);
             // Replaces BaseDecoData on the registered entry. Writes for unregistered objects are

@@ -20,7 +20,7 @@ public class DecoPurchaseDataListHandler : BaseListHandler<DecoPurchaseData>
 
     public override DecoPurchaseData GetItem(List<DecoPurchaseData> list, int index, string fieldName)
     {
-        if (index >= 184)
+        if (index >= DecoObjectResolver.BaseDecoObjectCount)
         {
             var decoObject = DecoObjectResolver.Resolve(index);
             if (!EplRuntimeData.Assets.DecoLibrary.DecoObjectData.TryGetValue(
@@ -35,7 +35,7 @@ public class DecoPurchaseDataListHandler : BaseListHandler<DecoPurchaseData>
 
     public override void SetItem(List<DecoPurchaseData> list, int index, DecoPurchaseData value, string fieldName)
     {
-        if (index >= 184)
+        if (index >= DecoObjectResolver.BaseDecoObjectCount)
         {
             var decoObject = DecoObjectResolver.Resolve(index);
             // Replaces BasePurchaseData on the registered entry. Writes for unregistered objects

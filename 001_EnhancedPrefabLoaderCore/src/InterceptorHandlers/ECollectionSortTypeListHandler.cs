@@ -16,7 +16,7 @@ public class ECollectionSortTypeListHandler : BaseListHandler<int>
     {
         // From index 8 on, the sort index is kept per expansion type in
         // CurrentExpansionToCurrentSort.
-        if (index >= 8)
+        if (index >= CardExpansionTypeResolver.BaseExpansionTypeCount)
         {
             var expansionType = CardExpansionTypeResolver.Resolve(index);
             if (!EplRuntimeData.Assets.CardExpansionLibrary.CurrentExpansionToCurrentSort.TryGetValue(
@@ -36,7 +36,7 @@ public class ECollectionSortTypeListHandler : BaseListHandler<int>
 
     public override void SetItem(List<int> list, int index, int value, string fieldName)
     {
-        if (index >= 8)
+        if (index >= CardExpansionTypeResolver.BaseExpansionTypeCount)
         {
             var expansionType = CardExpansionTypeResolver.Resolve(index);
             // Creates the entry if it is absent. No save-data check is made here.

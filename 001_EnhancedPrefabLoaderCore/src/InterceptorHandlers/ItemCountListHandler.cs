@@ -17,7 +17,7 @@ public class ItemCountListHandler : BaseListHandler<int>
 
     public override int GetItem(List<int> list, int index, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
 
@@ -35,7 +35,7 @@ public class ItemCountListHandler : BaseListHandler<int>
 
     public override void SetItem(List<int> list, int index, int value, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
 

@@ -16,12 +16,12 @@ public class ItemDataListHandler : BaseListHandler<ItemData>
     {
         // Uses a fixed 130 rather than list.Count, so modded items always start at index 130.
         // Example: 3 modded items give a count of 133.
-        return 130 + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
+        return ItemTypeResolver.BaseItemTypeCount + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
     }
 
     public override ItemData GetItem(List<ItemData> list, int index, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             if (!EplRuntimeData.Assets.ItemLibrary.ItemData.TryGetValue(itemType, out var modItemData))

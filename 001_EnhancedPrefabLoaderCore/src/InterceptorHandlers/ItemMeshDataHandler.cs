@@ -16,12 +16,12 @@ public class ItemMeshDataHandler : BaseListHandler<ItemMeshData>
     {
         // Sized from ItemData like the other item lists, so each mod item keeps its slot; one
         // without mesh data reads an empty entry.
-        return 130 + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
+        return ItemTypeResolver.BaseItemTypeCount + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
     }
 
     public override ItemMeshData GetItem(List<ItemMeshData> list, int index, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             if (!EplRuntimeData.Assets.ItemLibrary.ItemMeshData.TryGetValue(itemType, out var itemMeshData))
@@ -35,7 +35,7 @@ public class ItemMeshDataHandler : BaseListHandler<ItemMeshData>
 
     public override void SetItem(List<ItemMeshData> list, int index, ItemMeshData value, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             // Stores by item type and adds an entry if none exists.

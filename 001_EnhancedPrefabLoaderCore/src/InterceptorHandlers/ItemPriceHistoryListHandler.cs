@@ -15,12 +15,12 @@ public class ItemPriceHistoryListHandler : BaseListHandler<FloatList>
     public override int Count(List<FloatList> list, string fieldName)
     {
         // The length follows ItemData, not the number of save entries.
-        return 130 + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
+        return ItemTypeResolver.BaseItemTypeCount + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
     }
 
     public override FloatList GetItem(List<FloatList> list, int index, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             if (EplRuntimeData.Services.SaveDataManager.TryGetSaveData<EItemType,
@@ -52,7 +52,7 @@ public class ItemPriceHistoryListHandler : BaseListHandler<FloatList>
 
     public override void SetItem(List<FloatList> list, int index, FloatList value, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             if (EplRuntimeData.Services.SaveDataManager.TryGetSaveData<EItemType,

@@ -22,12 +22,12 @@ public class ItemPriceListHandler : BaseListHandler<float>
 
     public override int Count(List<float> list, string fieldName)
     {
-        return 130 + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
+        return ItemTypeResolver.BaseItemTypeCount + EplRuntimeData.Assets.ItemLibrary.ItemData.Count;
     }
 
     public override float GetItem(List<float> list, int index, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             if (EplRuntimeData.Services.SaveDataManager.TryGetSaveData<EItemType,
@@ -52,7 +52,7 @@ public class ItemPriceListHandler : BaseListHandler<float>
 
     public override void SetItem(List<float> list, int index, float value, string fieldName)
     {
-        if (index >= 130)
+        if (index >= ItemTypeResolver.BaseItemTypeCount)
         {
             var itemType = ItemTypeResolver.Resolve(index);
             if (EplRuntimeData.Services.SaveDataManager.TryGetSaveData<EItemType,

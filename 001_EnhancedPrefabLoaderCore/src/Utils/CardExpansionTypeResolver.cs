@@ -8,7 +8,7 @@ namespace EnhancedPrefabLoader.Core.Utils;
 /// </summary>
 internal static class CardExpansionTypeResolver
 {
-    private const int BaseExpansionTypeCount = 8;
+    internal const int BaseExpansionTypeCount = 8;
     private static readonly RegisteredEnumOrder<ECardExpansionType> registeredOrder = new();
 
     internal static ECardExpansionType Resolve(int index)

@@ -7,7 +7,7 @@ namespace EnhancedPrefabLoader.Core.Utils;
 /// </summary>
 internal static class DecoObjectResolver
 {
-    private const int BaseDecoObjectCount = 184;
+    internal const int BaseDecoObjectCount = 184;
     private static readonly RegisteredEnumOrder<EDecoObject> registeredOrder = new();
 
     internal static EDecoObject Resolve(int index)
